@@ -1,0 +1,7 @@
+namespace Torrarex.SharpDXEngine.Rendering
+{
+    public static class RenderingOptions
+    {       
+        public static bool ForceDiscardOnDynamicGeometryUpdates;
+    }
+}
