@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Torrarex.GameEngine.Rendering;
 using Torrarex.GameEngine.Scenes.Partitioning;
 using Torrarex.SharpDXEngine.Rendering.Core;
+using Torrarex.SharpDXEngine.Rendering.Renderers;
 using Torrarex.SharpDXEngine.Rendering.Shaders;
 
 namespace Torrarex.SharpDXEngine.Rendering.RenderLists

@@ -66,7 +66,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
                 {
                     currentMaskId = UpdateMask(context, visitor, technique, currentMaskId, node.Renderer.TargetMaskId);
 
-                    if (_lastCameraId != ((SceneNode)_currentCamera).Id)
+                    if (_lastCameraId != ((SceneNode)_currentCamera).Id || context.CurrentSortMode != renderer.SortMode)
                     {
                         context.SpriteBatch.Flush(context);
 
@@ -76,7 +76,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
                         context.ConstantBufferPerFrame2D.UpdateValue(ref context.ConstantsPerFrame2D, context);
                     }
 
-                    context.CurrentSortMode = renderer.RenderMode;
+                    context.CurrentSortMode = renderer.SortMode;
                     context.CurrentLayer = node.Renderer.Layer;
                     context.SpriteBatch.Draw(context, node.SceneNode as SpriteNode);
                 }
@@ -113,14 +113,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
 
         private void DrawRenderer(Renderer renderer, IMaterialImplementation material, Camera nodeCamera, int layer, ShaderTechnique technique, RenderContext context)
         {
-            if (!material.PrepareDraw(renderer, technique, context))
-                return;
-
-            if (material.Effect != null)
-                if (!material.Effect.Apply(renderer, material, technique, context))
-                    return;
-
-            if (_lastCameraId != ((SceneNode)nodeCamera).Id)
+            if (_lastCameraId != ((SceneNode)nodeCamera).Id || context.CurrentSortMode != renderer.SortMode)
             {
                 var vp = nodeCamera.ViewProjection;
                 vp.Transpose();
@@ -130,7 +123,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
                     context.ConstantsPerFrame2D.ViewProjection = vp;
                     context.ConstantBufferPerFrame2D.UpdateValue(ref context.ConstantsPerFrame2D, context);
 
-                    context.CurrentSortMode = renderer.RenderMode;
+                    context.CurrentSortMode = renderer.SortMode;
                     context.CurrentLayer = renderer.Layer;
                 }
                 else
@@ -141,8 +134,15 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
                 }
             }
 
+            if (!material.PrepareDraw(renderer, technique, context))
+                return;
+
+            if (material.Effect != null)
+                if (!material.Effect.Apply(renderer, material, technique, context))
+                    return;
+
             renderer.Draw(material, technique, context);
-            context.CurrentSortMode = renderer.RenderMode;
+            context.CurrentSortMode = renderer.SortMode;
             context.CurrentLayer = layer;
         }
     }

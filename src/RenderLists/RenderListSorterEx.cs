@@ -41,7 +41,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
                 layer2D = layer;
             }
 
-            if (lastIdx != nodeList.Count - 1)
+            if (lastIdx <= nodeList.Count - 1)
                 ProcessBucket(visitor, nodeList, lastIdx, nodeList.Count - 1, layer2D);
         }
 

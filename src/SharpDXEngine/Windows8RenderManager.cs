@@ -1,4 +1,4 @@
-using Torrarex.GameEngine.Core.EngineManagers;
+using static Torrarex.GameEngine.Core.EngineManagers;
 using Torrarex.GameEngine.Rendering;
 using Torrarex.GameEngine.Rendering.RenderTargets;
 using Torrarex.GameEngine.Rendering.RenderTargets.Settings;

@@ -86,7 +86,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
                     }
                     catch
                     {
-                        BufferCount = 2;
+                        desc.BufferCount = BufferCount = 2;
                         SwapChain = ToDispose(CreateSwapChain(factory2, DeviceManager.Device3D, desc));
                     }
 

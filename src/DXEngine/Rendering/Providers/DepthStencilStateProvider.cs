@@ -85,7 +85,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Providers
             {
                 case StencilBufferWrite.Decr: return StencilOperation.DecrementAndClamp;
                 case StencilBufferWrite.Incr: return StencilOperation.IncrementAndClamp;
-                case StencilBufferWrite.Invert: return StencilOperation.Zero;
+                case StencilBufferWrite.Invert: return StencilOperation.Invert;
                 case StencilBufferWrite.Keep: return StencilOperation.Keep;
             }
             throw new Exception("Write mode not supported");

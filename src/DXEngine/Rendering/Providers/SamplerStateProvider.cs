@@ -35,13 +35,13 @@ namespace Torrarex.SharpDXEngine.Rendering.Providers
             {
                 if (i == (int)TextureSamplerAddressMode.Wrap)
                 {
-                    ssd.AddressU = TextureAddressMode.Clamp;
-                    ssd.AddressV = TextureAddressMode.Clamp;
+                    ssd.AddressU = TextureAddressMode.Wrap;
+                    ssd.AddressV = TextureAddressMode.Wrap;
                 }
                 else
                 {
-                    ssd.AddressU = i == (int)TextureSamplerAddressMode.Clamp || i == (int)TextureSamplerAddressMode.Border ? TextureAddressMode.Wrap : TextureAddressMode.Clamp;
-                    ssd.AddressV = i == (int)TextureSamplerAddressMode.Mirror || i == (int)TextureSamplerAddressMode.Border ? TextureAddressMode.Wrap : TextureAddressMode.Clamp;
+                    ssd.AddressU = i == (int)TextureSamplerAddressMode.Mirror ? TextureAddressMode.Mirror : i == (int)TextureSamplerAddressMode.Border ? TextureAddressMode.Border : TextureAddressMode.Clamp;
+                    ssd.AddressV = ssd.AddressU;
                 }
                 for (var j = 0; j < 4; j++)
                 {

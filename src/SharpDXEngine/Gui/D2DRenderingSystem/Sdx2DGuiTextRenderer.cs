@@ -220,7 +220,6 @@ namespace Torrarex.SharpDXEngine.Gui.D2DRenderingSystem
 				_outlineBrush = null;
 			}
 
-			_devices.Dispose();
 			_devices = null;
             base.DisposeManagedResources();
 		}

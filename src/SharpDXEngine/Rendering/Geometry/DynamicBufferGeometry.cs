@@ -39,7 +39,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Geometry
 
         public override void Initialize()
         {
-            ResizeBuffer(MaxVertices, MaxIndices);
+            ResizeBuffer(MaxVertices, MaxIndices, true);
         }
 
         public void Lock(int numVerticesToUpdate, out int vertexPosition)

@@ -59,6 +59,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Lights
 
         private void UpdateConstants(RenderContext context)
         {
+            this.ConstantsData = new BasicLightConstants();
             this.ConstantsData.AmbientColor = Vector3.Multiply(this.AmbientColor.ToVector3(), this.AmbientPower);
             
             var directionalLight = this.ActiveLights[0] as IDirectionalLight;

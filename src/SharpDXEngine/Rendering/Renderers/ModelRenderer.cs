@@ -130,7 +130,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers
 
 
         // Loads the renderer and any dependent resources.
-        public async void Load(RendererCallback.Load callback)
+        public async void Load(RendererCallback.Load callback = null)
         {
             await LoadInternalAsync();
 

@@ -158,9 +158,9 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
 				return false;
 
 			// Update dynamic constant buffers
-			context.State.SetConstantBuffer(1, PerObjectConstantsBinding, ConstantBuffer.Buffer);
 			ReadConstants(renderer, material, technique, ref Constants);
 			ConstantBuffer.UpdateValue(ref Constants, context);
+			context.State.SetConstantBuffer(1, PerObjectConstantsBinding, ConstantBuffer.Buffer);
 
 			return true;
 		}
@@ -175,10 +175,10 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
 
 			// Instance constants
 
-			context.State.SetConstantBuffer(1, PerObjectConstantsBinding, InstancedConstantBuffer.Buffer);
 			for (int i = 0; i < renderers.Count; i++)
 				ReadInstanceConstants(i, renderers[i], materials[i], technique, ref InstancedConstants);
 			InstancedConstantBuffer.UpdateValue(ref InstancedConstants, context);
+			context.State.SetConstantBuffer(1, PerObjectConstantsBinding, InstancedConstantBuffer.Buffer);
 
 			return true;
 		}

@@ -92,6 +92,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Models
                         do
                         {
                         } while (++pos < streamContent.Length && streamContent[pos] != '\n');
+                        pos--;
                         ignoreLine = true;
                         lineStart = true;
                         columnCount = 1;

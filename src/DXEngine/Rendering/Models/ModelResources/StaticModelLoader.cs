@@ -56,6 +56,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Models
 
         public void LoadStream(Stream fileStream, ModelLoadingOptions options, ModelLoaderCallback callback)
         {
+            options = options ?? new ModelLoadingOptions();
             using (var reader = new BinaryReader(fileStream))
             {
                 //Read header

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Torrarex.GameEngine.Core.EngineManagers;
+using EngineManager = Torrarex.GameEngine.Core.EngineManagers;
 using Torrarex.GameEngine.Maths;
 using Torrarex.GameEngine.Scenes;
 using Torrarex.GameEngine.Scenes.Nodes;

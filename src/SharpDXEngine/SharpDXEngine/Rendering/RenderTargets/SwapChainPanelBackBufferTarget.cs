@@ -5,6 +5,8 @@ using Torrarex.Win10.Core.Helpers;
 using Torrarex.Win10.Core.Threading;
 using SharpDX.DXGI;
 using SharpDX.Direct3D11;
+using Device1 = SharpDX.Direct3D11.Device1;
+using ComObject = SharpDX.ComObject;
 using Windows.Graphics.Display;
 using Windows.UI.Core;
 using Windows.UI.Xaml;

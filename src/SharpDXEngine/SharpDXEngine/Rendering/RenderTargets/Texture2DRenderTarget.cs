@@ -8,6 +8,7 @@ using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using Format = SharpDX.DXGI.Format;
+using Color4 = SharpDX.Color4;
 
 namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
 {
@@ -114,7 +115,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
 			using(var depthBuffer = new Texture2D(((RenderDeviceManager)(devices)).Device3D, depthBufferDescription))
 				_depthStencilView = ToDispose(new DepthStencilView(((RenderDeviceManager)(devices)).Device3D, depthBuffer, depthStencilViewDescription));
 
-			_texturePkg.UpdateTexture(_texture2D);
+			_texturePkg.UpdateTexture(_texture2D, null, true);
 			
 			base.Reset(devices);
         }

@@ -149,7 +149,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Materials
         /// <Postcondition>
         /// 1) According to loaded state, Load or callback will be called no matter what.
         /// </Postcondition>
-        public void Load(MaterialCallback.Load callback)
+        public void Load(MaterialCallback.Load callback = null)
         {
             HasLoadStarted = true;
 

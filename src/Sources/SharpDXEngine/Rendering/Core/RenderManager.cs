@@ -11,6 +11,7 @@ using Torrarex.SharpDXEngine.Rendering.Text.Fonts;
 using Torrarex.SharpDXEngine.Rendering.Textures;
 using SharpDX;
 using Torrarex.GameEngine.Maths;
+using Color3 = Torrarex.GameEngine.Maths.Color3;
 using Torrarex.SharpDXEngine.Rendering.RenderTargets;
 using Torrarex.Win10.Core.Storage.Obsolete;
 using Torrarex.Win10.Core.Utils;
@@ -293,7 +294,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
          {
             ISceneNode node;
             request[nodeIndex].Node.TryGetTarget(out node);
-            if (node != null)
+            if (node != null && node.Renderer != null)
             {
                if (node.Renderer != null)
                {

@@ -130,6 +130,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers.Particles.Mercury {
         /// <param name="callback">Triggered after all emitters are loaded.</param>
         private void LoadEmitters(Action callback) {
             int loadRemaining = ParticleEffect.Emitters.Count;
+            if (loadRemaining == 0) callback.SafeInvoke();
 
             // Can't use cs-async-await style, because load emitter uses lambda for callback from another
             // thread that will not be awaited

@@ -17,6 +17,21 @@ namespace Torrarex.SharpDXEngine.Rendering.Vertices
             {
                 return new Vector3(Position.X, Position.Y, Position.Z);
             }
+            set
+            {
+                Position.X = value.X;
+                Position.Y = value.Y;
+                Position.Z = value.Z;
+            }
+        }
+
+        public VertexPositionNormalTexture(float X, float Y, float Z, 
+            float nx, float ny, float nz, 
+            float u, float v)
+        {            
+            Position = new Vector4(X, Y, Z, 1.0f);
+            Normal = new Vector3(nx, ny, nz);
+            TexCoord = new Vector2(u, v);
         }
 
         public VertexPositionNormalTexture(Vector4 pos, Vector3 normal, Vector2 texcoord)

@@ -13,7 +13,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Vertices
         public float Brightness;
         public float AlphaThreshold;
 
-        public VertexSpriteBatch(Vector3 pos, Color4 color, Vector2 texcoord, float brightness, float alphaThreshold)
+        public VertexSpriteBatch(Vector3 pos, Color4 color, Vector2 texcoord, float brightness = 1.0f, float alphaThreshold = 0.0f)
         {
             Position = new Vector4(pos, 1.0f);
             Color = color;
