@@ -33,9 +33,9 @@ namespace Torrarex.SharpDXEngine.Core
                     factory,
                     format.FontFamily,
                     fontCollection,
-                    format.FontWeight,
-                    format.FontStyle,
-                    format.FontStretch,
+                    (FontWeight)format.FontWeight,
+                    (FontStyle)format.FontStyle,
+                    (FontStretch)format.FontStretch,
                     actualFontSize);
             }
             else
@@ -43,15 +43,15 @@ namespace Torrarex.SharpDXEngine.Core
                 nativeFormat = new TextFormat(
                                 factory,
                                 format.FontFamily,
-                                format.FontWeight,
-                                format.FontStyle,
-                                format.FontStretch,
+                                (FontWeight)format.FontWeight,
+                                (FontStyle)format.FontStyle,
+                                (FontStretch)format.FontStretch,
                                 actualFontSize);
             }
 
-            nativeFormat.TextAlignment = format.TextAlignment;
-            nativeFormat.WordWrapping = format.WordWrapping;
-            nativeFormat.ParagraphAlignment = format.ParagraphAlignment;
+            nativeFormat.TextAlignment = (TextAlignment)format.TextAlignment;
+            nativeFormat.WordWrapping = (WordWrapping)format.WordWrapping;
+            nativeFormat.ParagraphAlignment = (ParagraphAlignment)format.ParagraphAlignment;
             nativeFormat.ReadingDirection = format.ReadingDirection == GameEngine.Gui.Text.ReadingDirection.LeftToRight
                     ? global::SharpDX.DirectWrite.ReadingDirection.LeftToRight
                     : global::SharpDX.DirectWrite.ReadingDirection.RightToLeft;

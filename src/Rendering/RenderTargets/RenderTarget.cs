@@ -3,7 +3,6 @@ using Windows.Foundation;
 using Windows.Storage;
 using Color4 = Torrarex.GameEngine.Maths.Color4;
 using Torrarex.SharpDXEngine.Rendering.Core;
-using Torrarex.SharpDXEngine.Rendering.Resources.Utils;
 using Torrarex.GameEngine.Rendering.RenderTargets;
 using Torrarex.Win10.Core.Utils;
 

@@ -1,6 +1,5 @@
 using Torrarex.GameEngine.Gui.RenderRequests;
 using Torrarex.GameEngine.Rendering;
-using Torrarex.SharpDXEngine.Rendering.Assets;
 using Torrarex.SharpDXEngine.Rendering.Core;
 using Torrarex.SharpDXEngine.Rendering.Geometries;
 using Torrarex.SharpDXEngine.Rendering.Materials;

@@ -350,6 +350,9 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
 
          // Models
          EngineManagers.Resources.AddResourceLoader(new Models.ModelResourceLoader(), ".staticmodel", ".obj");
+
+         // Particle effects
+         EngineManagers.Resources.AddResourceLoader(new GameEngine.Particles.Mercury.ParticleEffectResourceLoader());
       }
       #endregion
    }

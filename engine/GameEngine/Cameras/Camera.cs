@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using Torrarex.GameEngine.Core;
+using Torrarex.GameEngine.Maths;
+using Torrarex.GameEngine.Rendering;
+using Torrarex.GameEngine.Rendering.RenderTargets;
+using Torrarex.GameEngine.Scenes.Nodes;
+
+namespace Torrarex.GameEngine.Cameras
+{
+    /// <summary>
+    /// A camera is a node: its world transform places it, View is the inverse of that transform.
+    /// A Mode2D camera draws the 2D nodes (renderer RenderMode 2D) through a screen projection: x right, y down,
+    /// one unit per pixel of its target, origin at the top-left. A Mode3D camera draws the 3D nodes through a
+    /// left-handed perspective projection looking along +Z. Both follow the size of their render target.
+    /// </summary>
+    public class Camera : SceneNode
+    {
+        private IRenderTarget _renderTarget;
+
+        public Camera(DisplayDimensionMode mode)
+        {
+            Mode = mode;
+            if (mode == DisplayDimensionMode.Mode3D)
+            {
+                NearPlane = 0.1f;
+                FarPlane = 1000f;
+            }
+            else
+            {
+                NearPlane = 0f;
+                FarPlane = 1f;
+            }
+        }
+
+        public DisplayDimensionMode Mode { get; }
+
+        // Vertical field of view in radians (3D only).
+        public float FieldOfView { get; set; } = (float)Math.PI / 4f;
+
+        public float NearPlane { get; set; }
+
+        public float FarPlane { get; set; }
+
+        public Matrix View { get; private set; } = Matrix.Identity;
+
+        public Matrix Projection { get; private set; } = Matrix.Identity;
+
+        public Matrix ViewProjection { get; private set; } = Matrix.Identity;
+
+        // The target the camera draws into; the back buffer unless set.
+        public IRenderTarget RenderTarget
+        {
+            get => _renderTarget ?? EngineManagers.RenderManager?.Target;
+            set => _renderTarget = value;
+        }
+
+        // The node the camera hangs from; null until the camera is added to a scene.
+        public SceneNode AttachedNode => Parent;
+
+        // Layers this camera does not draw.
+        public List<int> IgnoredList { get; } = new List<int>();
+
+        // Screen position in pixels of the render target (top-left origin) and depth 0 (near) .. 1 (far).
+        public Vector3 Project(Vector3 world)
+        {
+            Vector3 ndc = Vector3.TransformCoordinate(world, ViewProjection);
+            GetTargetSize(out float width, out float height);
+            return new Vector3((ndc.X + 1f) * 0.5f * width, (1f - ndc.Y) * 0.5f * height, ndc.Z);
+        }
+
+        protected override void OnTransformUpdated()
+        {
+            GetTargetSize(out float width, out float height);
+            Matrix projection;
+            if (Mode == DisplayDimensionMode.Mode3D)
+            {
+                projection = Matrix.PerspectiveFovLH(FieldOfView, width / height, NearPlane, FarPlane);
+            }
+            else
+            {
+                Matrix.OrthoOffCenterLH(0f, width, height, 0f, NearPlane, FarPlane, out projection);
+            }
+
+            View = Matrix.Invert(SceneTransform);
+            Projection = projection;
+            ViewProjection = View * projection;
+        }
+
+        private void GetTargetSize(out float width, out float height)
+        {
+            var target = RenderTarget;
+            width = target != null && target.Width > 0 ? target.Width : 1f;
+            height = target != null && target.Height > 0 ? target.Height : 1f;
+        }
+    }
+}

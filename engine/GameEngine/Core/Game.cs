@@ -1,0 +1,183 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Torrarex.GameEngine.Gui.Render.RenderingSystems;
+using Torrarex.GameEngine.Rendering;
+using Torrarex.GameEngine.Scenes;
+using Torrarex.Win10.Core.Resources;
+using Torrarex.Win10.Core.Threading;
+using Torrarex.Win10.Core.Utils;
+using Windows.UI.Xaml.Media;
+
+namespace Torrarex.GameEngine.Core
+{
+    /// <summary>
+    /// Creates the engine managers from a backend's factory and runs the frames: update the scene,
+    /// draw it through the render manager, then draw the GUI controls.
+    /// </summary>
+    public abstract class Game : DisposableComponent
+    {
+        private const int BackgroundFrameMilliseconds = 16;
+
+        private readonly GameTime _time = new GameTime();
+        private EngineThreadLocation _threadLocation;
+        private Thread _loopThread;
+        private volatile bool _loopRunning;
+
+        /// <summary>
+        /// Listeners that run when the app suspends; the game pauses after all their tasks complete.
+        /// </summary>
+        public event Func<Task> Suspending;
+
+        public event Action Resuming;
+
+        public bool IsInitialized { get; private set; }
+
+        public bool IsPaused { get; private set; }
+
+        public Scene Scene { get; private set; }
+
+        protected void Initialize(IImplementationFactory factory, IRenderManager renderManager, GuiRenderingSystemTypes guiRenderingSystemType,
+            Scene scene, EngineThreadLocation threadLocation, int soundSampleRate)
+        {
+            Scene = scene;
+            _threadLocation = threadLocation;
+
+            EngineManagers.ImplementationFactory = factory;
+            EngineManagers.Resources = new ResourceRegistry();
+            EngineManagers.Display = new DisplayManager();
+            EngineManagers.Scene = scene;
+            EngineManagers.ShaderProvider = new Provider<object>(true, null);
+            EngineManagers.GeometryProvider = factory.NewGeometryProvider();
+            EngineManagers.Sounds = factory.NewSoundManager(soundSampleRate);
+            EngineManagers.RenderManager = renderManager;
+            renderManager.Initialize();
+            EngineManagers.TextWriter = factory.NewTextWriterManager();
+            EngineManagers.Gui = factory.NewGuiRenderManager(guiRenderingSystemType);
+            EngineManagers.Gui.Initialize(scene, renderManager);
+
+            IsInitialized = true;
+            CreateListeners();
+        }
+
+        public void Pause()
+        {
+            IsPaused = true;
+            _time.Pause();
+        }
+
+        public void Resume()
+        {
+            IsPaused = false;
+        }
+
+        /// <summary>
+        /// Starts the game loop.
+        /// </summary>
+        protected virtual void CreateListeners()
+        {
+            if (_threadLocation == EngineThreadLocation.MainThread)
+            {
+                CompositionTarget.Rendering += OnRendering;
+                return;
+            }
+
+            ActionQueue.Instance.SetEnabled(true);
+            _loopRunning = true;
+            _loopThread = new Thread(RunLoop) { IsBackground = true, Name = "Engine loop" };
+            _loopThread.Start();
+        }
+
+        /// <summary>
+        /// Stops the game loop.
+        /// </summary>
+        protected virtual void RemoveListeners()
+        {
+            CompositionTarget.Rendering -= OnRendering;
+            if (_loopThread != null)
+            {
+                _loopRunning = false;
+                if (_loopThread != Thread.CurrentThread)
+                {
+                    _loopThread.Join();
+                }
+
+                _loopThread = null;
+                ActionQueue.Instance.SetEnabled(false);
+            }
+        }
+
+        protected bool SuspendingHasListeners()
+        {
+            return Suspending != null;
+        }
+
+        /// <summary>
+        /// Awaits the Suspending listeners one after another, then calls done.
+        /// </summary>
+        protected async void OnSuspending(Action done)
+        {
+            var listeners = Suspending;
+            if (listeners != null)
+            {
+                foreach (Func<Task> listener in listeners.GetInvocationList())
+                {
+                    await listener();
+                }
+            }
+
+            done();
+        }
+
+        protected void OnResuming()
+        {
+            Resuming?.Invoke();
+        }
+
+        protected override void DisposeInternal()
+        {
+            RemoveListeners();
+            if (IsInitialized)
+            {
+                IsInitialized = false;
+                EngineManagers.Gui?.Dispose();
+                EngineManagers.Sounds?.Dispose();
+                EngineManagers.ShaderProvider.Clear();
+                EngineManagers.GeometryProvider.Clear();
+                EngineManagers.RenderManager.Dispose();
+            }
+
+            base.DisposeInternal();
+        }
+
+        private void OnRendering(object sender, object e)
+        {
+            if (!IsPaused)
+            {
+                RunFrame();
+            }
+        }
+
+        private void RunLoop()
+        {
+            while (_loopRunning)
+            {
+                if (!IsPaused)
+                {
+                    RunFrame();
+                }
+
+                Thread.Sleep(BackgroundFrameMilliseconds);
+            }
+        }
+
+        private void RunFrame()
+        {
+            _time.Update();
+            ActionQueue.Instance.Execute();
+            Scene.Update(_time);
+            EngineManagers.RenderManager.Draw(_time, Scene);
+            EngineManagers.Gui.Draw(Scene.Controls);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Torrarex.GameEngine.Core
+{
+    /// <summary>
+    /// App suspension: the game calls Suspend when Application Suspending completes and Resume on Resuming.
+    /// Playing sounds pause while suspended.
+    /// </summary>
+    public static class Lifecycle
+    {
+        public static bool IsSuspended { get; private set; }
+
+        public static void Suspend()
+        {
+            IsSuspended = true;
+            EngineManagers.Sounds?.PauseAll();
+        }
+
+        public static void Resume()
+        {
+            IsSuspended = false;
+            EngineManagers.Sounds?.ResumeAll();
+        }
+    }
+}

@@ -1,0 +1,158 @@
+using System;
+
+namespace Torrarex.GameEngine.Rendering
+{
+    // 2D sorts before 3D (RenderListSorterEx compares the int values). Every 2D spelling is 0, every 3D spelling is 1.
+    // Dimension_3D and Stereo gate an IDepthRenderer cast in the effects, so they must be the 2D value.
+    public enum DisplayDimensionMode
+    {
+        Mode2D = 0,
+        HighRes2D = Mode2D,
+        Display2D = Mode2D,
+        Dimension_3D = Mode2D,
+        Stereo = Mode2D,
+        Mode3D = 1,
+        High3D = Mode3D
+    }
+
+    // 0..6 index BlendStateProvider's table. The "auto" names (None, Default, BlendModeRuntimeDetection) resolve to
+    // BlendModeOpaque or BlendModeTransparency when a material requires blending; BaseMaterial resolves None to
+    // Opaque when blending is required, so Opaque is the alpha-blended state.
+    public enum BlendMode
+    {
+        NoColorWrite = 0,
+        NoBlend = 1,
+        AlphaBlend = 2,
+        PremultipliedAlpha = 3,
+        Add = 4,
+        Subtract = 5,
+        AlphaIn = 6,
+        None = NoBlend,
+        Default = NoBlend,
+        BlendModeRuntimeDetection = NoBlend,
+        BlendModeOpaque = NoBlend,
+        BlendModeTransparency = AlphaBlend,
+        Opaque = AlphaBlend
+    }
+
+    // D3D11 order, 1-based (RasterizerStateProvider indexes value - 1). Clockwise culls the clockwise (front) faces.
+    public enum CullMode
+    {
+        None = 1,
+        Front = 2,
+        Back = 3,
+        Clockwise = Front
+    }
+
+    // Indexes DepthStencilStateProvider: 0 no test/no write, 1 test only, 2 test and write, 3 write only.
+    public enum DepthBufferUsage
+    {
+        Disabled = 0,
+        ReadOnly = 1,
+        ReadWrite = 2,
+        On = ReadWrite
+    }
+
+    // 0..3 are built by DepthStencilStateProvider; 0 (with test 0) means the stencil is off.
+    public enum StencilBufferWrite
+    {
+        Keep = 0,
+        Incr = 1,
+        Decr = 2,
+        Invert = 3,
+        Off = Keep,
+        WriteOne = Incr
+    }
+
+    // 0..4 are built by DepthStencilStateProvider. Greater passes where the stencil value is above the reference,
+    // i.e. on the pixels a mask incremented (reference 0).
+    public enum StencilBufferTest
+    {
+        Always = 0,
+        Equal = 1,
+        Greater = 2,
+        Less = 3,
+        NotEqual = 4,
+        Off = Always,
+        None = Always,
+        MaskMatchingPixelsTest = Greater
+    }
+
+    public enum TextureSamplerAddressMode
+    {
+        Wrap = 0,
+        Clamp = 1,
+        Mirror = 2,
+        Border = 3
+    }
+
+    public enum TextureSamplerSmoothingMode
+    {
+        Point = 0,
+        Box = 1,
+        Linear = 2,
+        Anisotropic = 3
+    }
+
+    [Flags]
+    public enum SpriteFlip
+    {
+        None = 0,
+        Horizontal = 1,
+        Vertical = 2
+    }
+
+    public enum RendererImplementationType
+    {
+        Custom,
+        Model,
+        Sprite,
+        Sprite3D,
+        Trail3D,
+        Trail2D
+    }
+
+    public enum ParticleRendererImplementationType
+    {
+        Quad
+    }
+
+    public enum MaterialImplementationType
+    {
+        Textured,
+        LightedTextured,
+        Particle
+    }
+
+    public enum LightingMethod
+    {
+        None,
+        VertexLighting,
+        PixelLighting
+    }
+
+    public enum Direct3DDeviceStatus
+    {
+        OK,
+        DEVICE_REMOVED,
+        DEVICE_RESET,
+        DEVICE_HUNG,
+        DRIVER_INTERNAL_ERROR,
+        INVALID_CALL,
+        DXGI_ERROR
+    }
+
+    [Flags]
+    public enum DisplayViewState
+    {
+        Default = 0,
+        LogicalView = 1,
+        Filled = 2,
+        FullScreen = 4,
+        Horizontal = 8,
+        Snapped = 16,
+        Landscape = 32,
+        LandscapeFlipped = 64,
+        Portrait = 128
+    }
+}

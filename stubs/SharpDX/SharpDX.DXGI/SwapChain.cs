@@ -1,0 +1,105 @@
+// Stand-in for SharpDX 4 (not the real library): the DXGI swap chain. Its back buffer is a Direct3D11 Texture2D
+// of the asked size (buffer 0, as in the flip model under D3D11); ResizeBuffers gives it new memory, Present counts
+// and throws SharpDXException with the device's reason once the device was marked removed.
+using System;
+using SharpDX.Mathematics.Interop;
+
+namespace SharpDX.DXGI
+{
+    public struct SwapChainDescription1
+    {
+        public int Width;
+        public int Height;
+        public Format Format;
+        public RawBool Stereo;
+        public SampleDescription SampleDescription;
+        public Usage Usage;
+        public int BufferCount;
+        public Scaling Scaling;
+        public SwapEffect SwapEffect;
+    }
+
+    public class SwapChain : DXGIObject
+    {
+        private Direct3D11.Device _device;
+        private Direct3D11.Texture2D _backBuffer;
+        private SwapChainDescription1 _description;
+        private object _window;
+
+        protected SwapChain()
+        {
+        }
+
+        internal void Create(ComObject device, object coreWindow, SwapChainDescription1 description)
+        {
+            _device = device.QueryInterface<Direct3D11.Device>();
+            _window = coreWindow;
+            ResolveSize(ref description.Width, ref description.Height);
+            _description = description;
+            _backBuffer = new Direct3D11.Texture2D(_device, new Direct3D11.Texture2DDescription
+            {
+                Width = description.Width,
+                Height = description.Height,
+                Format = description.Format,
+                MipLevels = 1,
+                ArraySize = 1,
+                SampleDescription = description.SampleDescription,
+                Usage = Direct3D11.ResourceUsage.Default,
+                BindFlags = Direct3D11.BindFlags.RenderTarget | Direct3D11.BindFlags.ShaderResource
+            });
+        }
+
+        /// <summary>Stand-in member: how many times Present succeeded.</summary>
+        public int PresentCount { get; private set; }
+
+        public SwapChainDescription1 Description1 => _description;
+
+        public Result Present(int syncInterval, PresentFlags flags)
+        {
+            var reason = _device.DeviceRemovedReason;
+            if (reason.Failure) throw new SharpDXException(reason);
+            PresentCount++;
+            return Result.Ok;
+        }
+
+        public void ResizeBuffers(int bufferCount, int width, int height, Format newFormat, SwapChainFlags swapChainFlags)
+        {
+            ResolveSize(ref width, ref height);
+            if (bufferCount > 0) _description.BufferCount = bufferCount;
+            if (newFormat != Format.Unknown) _description.Format = newFormat;
+            _description.Width = width;
+            _description.Height = height;
+            _backBuffer.Resize(width, height, _description.Format);
+        }
+
+        public T GetBackBuffer<T>(int index) where T : ComObject
+        {
+            if (index != 0) throw new ArgumentOutOfRangeException(nameof(index), "Direct3D11 swap chains give access to buffer 0 only.");
+            return _backBuffer.QueryInterface<T>();
+        }
+
+        /// <summary>Zero width or height means the window's size (CoreWindow swap chains); without a window it is an invalid call.</summary>
+        private void ResolveSize(ref int width, ref int height)
+        {
+            if (width > 0 && height > 0) return;
+            if (!(_window is Windows.UI.Core.CoreWindow window)) throw new SharpDXException(ResultCode.InvalidCall);
+            if (width <= 0) width = (int)window.Bounds.Width;
+            if (height <= 0) height = (int)window.Bounds.Height;
+        }
+    }
+
+    public class SwapChain1 : SwapChain
+    {
+        /// <summary>A swap chain for a CoreWindow (wrapped as new ComObject(coreWindow)).</summary>
+        public SwapChain1(Factory2 factory, ComObject device, ComObject coreWindow, ref SwapChainDescription1 description, Output restrictToOutput = null)
+        {
+            Create(device, coreWindow.Wrapped, description);
+        }
+
+        /// <summary>A swap chain for composition (a SwapChainPanel).</summary>
+        public SwapChain1(Factory2 factory, ComObject device, ref SwapChainDescription1 description, Output restrictToOutput = null)
+        {
+            Create(device, null, description);
+        }
+    }
+}
