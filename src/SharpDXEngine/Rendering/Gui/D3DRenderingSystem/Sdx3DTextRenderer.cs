@@ -50,7 +50,7 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
 
             if (_images.CreateOrGetFromCache(request, out TextImage image))
             {
-                image.Create(request);
+                image.Create(request, Context.Devices);
             }
 
             var material = image.Material;
@@ -138,10 +138,10 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
 
             public TexturedMaterial Material { get; private set; }
 
-            public void Create(IRenderRequest request)
+            public void Create(IRenderRequest request, RenderDeviceManager devices)
             {
                 _resourcePath = "GUI_TEXT_" + Guid.NewGuid();
-                _package = EngineManagers.Resources.AddResource(_resourcePath, typeof(TextureResourceLoader), new Texture2DResourcePackage((RenderDeviceManager)null))
+                _package = EngineManagers.Resources.AddResource(_resourcePath, typeof(TextureResourceLoader), new Texture2DResourcePackage(devices))
                     .Read<Texture2DResourcePackage>();
 
                 Material = new TexturedMaterial
