@@ -52,12 +52,32 @@ namespace Torrarex.GameEngine.Core
             EngineManagers.Sounds = factory.NewSoundManager(soundSampleRate);
             EngineManagers.RenderManager = renderManager;
             renderManager.Initialize();
+            var devices = renderManager.DevicesManager;
+            devices.DeviceLost += (sender, args) => devices.Initialize();
+            devices.DeviceReset += (sender, args) => devices.Initialize();
+            devices.Initialized += (sender, args) => RestoreDevice(devices);
             EngineManagers.TextWriter = factory.NewTextWriterManager();
             EngineManagers.Gui = factory.NewGuiRenderManager(guiRenderingSystemType);
             EngineManagers.Gui.Initialize(scene, renderManager);
 
             IsInitialized = true;
             CreateListeners();
+        }
+
+        /// <summary>
+        /// After the device manager made a new device: the render targets re-create their views on it,
+        /// then drawing resumes.
+        /// </summary>
+        private void RestoreDevice(IRenderDeviceManager devices)
+        {
+            if (!devices.IsRestoreDeviceNeeded)
+                return;
+
+            foreach (var camera in Scene.GetCameras())
+                if (camera.Value.RenderTarget != EngineManagers.RenderManager.Target)
+                    camera.Value.RenderTarget?.Reset(devices);
+            EngineManagers.RenderManager.Target.Reset(devices);
+            devices.DeviceStatusRestored();
         }
 
         public void Pause()

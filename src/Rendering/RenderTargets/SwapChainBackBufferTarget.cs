@@ -145,6 +145,13 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
             base.UpdateDisplayState();
         }
 
+        public override void Reset(GameEngine.Rendering.IRenderDeviceManager devices)
+        {
+            base.Reset(devices);
+            SafeDispose(ref SwapChain);
+            CreateSizeDependentResources(this, EventArgs.Empty);
+        }
+
         public SwapChain1 GetSwapChain()
         {
             return SwapChain;

@@ -30,6 +30,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
             _id = id;
             _deviceManager = deviceManager;
             Bytecode = bytecodeContents;
+            deviceManager.DeviceChange += OnDeviceChange;
 
             switch (type)
             {

@@ -94,6 +94,8 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
         {
             Id = IdCounter++;
             _renderDeviceManager = renderDeviceManager;
+            if (renderDeviceManager != null)
+                renderDeviceManager.DeviceChange += OnDeviceChange;
         }
 
         public Texture2DResourcePackage(RenderDeviceManager renderDeviceManager, string extension, TextureLoadingOptions options) : this(renderDeviceManager)
@@ -111,6 +113,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
         public Texture2DResourcePackage(ResourceHandle referencedTexture, ref Rectangle baseFrame) : this(null)
         {
             BaseFrame = baseFrame;
+            ((RenderManager)EngineManagers.RenderManager).Devices.DeviceChange += OnDeviceChangeReferencedTexture;
 
             EventHandler<EventArgs> onLoadedHandler = null;
             onLoadedHandler = (s, args) =>

@@ -69,6 +69,11 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
       /// </summary>
       public event EventHandler<DeviceStatusEventArgs> DeviceRestored;
 
+      /// <summary>
+      /// Hands on a new device, before the old one is released.
+      /// </summary>
+      public event EventHandler<DeviceChangeEventArgs<Device1, DeviceContext1>> DeviceChange;
+
       #region Properties
       /// <summary>
       /// Gets a value indicating whether device restoration is needed.
@@ -181,17 +186,22 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
          // We will need to dispose in case of reconstruction.
          SafeDispose(ref _Device2D);
          SafeDispose(ref _Context2D);
-         SafeDispose(ref _Context3D);
-         SafeDispose(ref _Device3D);
 
          var flags = DeviceCreationFlags.BgraSupport;
 
          // Create the Direct3D device.
+         Device1 newDevice;
          using (var device = new Device(DriverType.Hardware, flags))
          {
-            _Device3D = ToDispose(device.QueryInterface<Device1>());
+            newDevice = device.QueryInterface<Device1>();
          }
-         _Context3D = ToDispose(Device3D.ImmediateContext.QueryInterface<DeviceContext1>());
+         var newContext = newDevice.ImmediateContext.QueryInterface<DeviceContext1>();
+         if (_Device3D != null)
+            DeviceStatusChange(newDevice, newContext);
+         SafeDispose(ref _Context3D);
+         SafeDispose(ref _Device3D);
+         _Device3D = ToDispose(newDevice);
+         _Context3D = ToDispose(newContext);
          FeatureLevel3D = Device3D.FeatureLevel;
 
          // Create the Direct2D device.
@@ -248,6 +258,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
       public void DeviceStatusChange(Device1 newDevice, DeviceContext1 newContext)
       {
          IsRestoreDeviceNeeded = true;
+         DeviceChange.SafeInvoke(this, new DeviceChangeEventArgs<Device1, DeviceContext1>(newDevice, newContext));
       }
 
       /// <summary>
