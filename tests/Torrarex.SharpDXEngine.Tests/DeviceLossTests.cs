@@ -4,6 +4,7 @@ using SharpDX.DXGI;
 using Torrarex.GameEngine.Rendering;
 using Torrarex.GameEngine.Scenes.Nodes;
 using Torrarex.SharpDXEngine.Rendering.Shaders;
+using Torrarex.SharpDXEngine.Rendering.Textures;
 using Xunit;
 
 namespace Torrarex.SharpDXEngine.Tests
@@ -29,6 +30,8 @@ namespace Torrarex.SharpDXEngine.Tests
             var oldDevice = devices.Device3D;
             var shader = EngineManagers().GetResource(TexturedVs).Read<ShaderResourcePackage>();
             var oldShader = shader.VertexShader;
+            var texture = EngineManagers().GetResource("DeviceLossTests/white.png").Read<Texture2DResourcePackage>();
+            var oldTexture = texture.Texture;
             var restored = 0;
             devices.DeviceRestored += (s, e) => restored++;
 
@@ -40,6 +43,8 @@ namespace Torrarex.SharpDXEngine.Tests
             Assert.False(devices.IsRestoreDeviceNeeded);
             Assert.NotSame(oldShader, shader.VertexShader);
             Assert.Equal(oldShader.Bytecode, shader.VertexShader.Bytecode);
+            Assert.NotSame(oldTexture, texture.Texture);
+            Assert.Equal(oldTexture.Data, texture.Texture.Data);
             var swapChain = ComObject.As<ISwapChainPanelNative>(TestHost.Page.Panel).SwapChain;
             var presents = swapChain.PresentCount;
             Assert.NotEmpty(TestHost.DrawOneFrame());
@@ -47,27 +52,25 @@ namespace Torrarex.SharpDXEngine.Tests
         }
 
         [Fact]
-        public void StatusInvalidGatesDrawingUntilRestoredAndDeepRaisesItsEvent()
+        public void LostGatesDrawingUntilRestoredAndResetRestoresTheDevice()
         {
             StartWithSprite();
             var devices = TestHost.RenderManager.Devices;
             var events = new System.Collections.Generic.List<string>();
             devices.DeviceLost += (s, e) => events.Add("lost " + e.Status);
-            devices.DeviceReset += (s, e) => events.Add("reset " + e.Status);
             devices.DeviceRestored += (s, e) => events.Add("restored");
 
-            devices.DeviceStatusInvalid(Direct3DDeviceStatus.DEVICE_RESET, false);
+            devices.DeviceStatusInvalid(Direct3DDeviceStatus.DEVICE_REMOVED);
             Assert.Empty(TestHost.DrawOneFrame());
             devices.DeviceStatusRestored();
             Assert.NotEmpty(TestHost.DrawOneFrame());
+            Assert.Equal(new[] { "lost DEVICE_REMOVED", "restored" }, events.ToArray());
 
             var oldDevice = devices.Device3D;
-            devices.DeviceStatusInvalid(Direct3DDeviceStatus.DEVICE_HUNG);
+            devices.DeviceStatusInvalid(Direct3DDeviceStatus.DEVICE_RESET);
             Assert.NotSame(oldDevice, devices.Device3D);
+            Assert.False(devices.IsRestoreDeviceNeeded);
             Assert.NotEmpty(TestHost.DrawOneFrame());
-            Assert.Contains("lost DEVICE_HUNG", events);
-            Assert.Equal(2, events.Count(e => e == "restored"));
-            Assert.DoesNotContain(events, e => e.StartsWith("reset"));
         }
 
         private static Win10.Core.Resources.ResourceRegistry EngineManagers() => GameEngine.Core.EngineManagers.Resources;

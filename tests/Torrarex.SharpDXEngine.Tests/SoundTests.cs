@@ -103,12 +103,29 @@ namespace Torrarex.SharpDXEngine.Tests
         }
 
         [Fact]
-        public void BadWaveFailsWithTheSoundStreamError()
+        public void BadWaveFailsOnTheHostContextWithTheSoundStreamErrorAndPlaysNothing()
         {
             TestHost.Start();
+            var host = new HostContext();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(host);
             var bad = Register("bad", new SoundEffectLoadingOptions(), System.Text.Encoding.ASCII.GetBytes("not a wave file at all"));
+            SynchronizationContext.SetSynchronizationContext(previous);
+
+            Assert.Equal("Invalid file format: not a RIFF file", host.Error?.Message);
             bad.Play();
             Assert.Equal(SoundState.Stopped, bad.State);
+        }
+
+        // The UI thread's context: an async void handler's exception reaches it (Application.UnhandledException in UWP).
+        private class HostContext : SynchronizationContext
+        {
+            public Exception Error;
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                try { d(state); } catch (Exception e) { Error = e; }
+            }
         }
 
         [Fact]
@@ -118,6 +135,8 @@ namespace Torrarex.SharpDXEngine.Tests
             var manager = (XAudio2SoundManager)EngineManagers.Sounds;
             var panel = TestHost.Page.Panel;
             var sound = Register("me", new SoundEffectLoadingOptions { PlayerType = SoundPlayerType.MediaElement, Volume = 0.5f });
+            var ready = typeof(MediaElementSound).GetField("Ready", BindingFlags.NonPublic | BindingFlags.Instance);
+            TestHost.FramesUntil(() => (bool)ready.GetValue(sound));
             sound.Play();
             TestHost.Frames(3);
             Assert.Empty(panel.Children);

@@ -53,7 +53,6 @@ namespace Torrarex.GameEngine.Core
             EngineManagers.RenderManager = renderManager;
             renderManager.Initialize();
             var devices = renderManager.DevicesManager;
-            devices.DeviceLost += (sender, args) => devices.Initialize();
             devices.DeviceReset += (sender, args) => devices.Initialize();
             devices.Initialized += (sender, args) => RestoreDevice(devices);
             EngineManagers.TextWriter = factory.NewTextWriterManager();

@@ -2,7 +2,6 @@ namespace Torrarex.GameEngine.Core
 {
     /// <summary>
     /// App suspension: the game calls Suspend when Application Suspending completes and Resume on Resuming.
-    /// Playing sounds pause while suspended.
     /// </summary>
     public static class Lifecycle
     {
@@ -11,13 +10,11 @@ namespace Torrarex.GameEngine.Core
         public static void Suspend()
         {
             IsSuspended = true;
-            EngineManagers.Sounds?.PauseAll();
         }
 
         public static void Resume()
         {
             IsSuspended = false;
-            EngineManagers.Sounds?.ResumeAll();
         }
     }
 }

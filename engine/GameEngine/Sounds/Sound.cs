@@ -75,14 +75,12 @@ namespace Torrarex.GameEngine.Sounds
         {
             State = SoundState.Playing;
             PlayingInstances++;
-            Manager?.AddActive(this);
         }
 
         public virtual void Stop()
         {
             State = SoundState.Stopped;
             PlayingInstances = 0;
-            RemoveFromActiveListInternal();
         }
 
         public virtual void Pause()
@@ -115,9 +113,9 @@ namespace Torrarex.GameEngine.Sounds
             }
         }
 
+        // Players call this when their last instance ends; the manager keeps no list of active sounds here.
         protected void RemoveFromActiveListInternal()
         {
-            Manager?.RemoveActive(this);
         }
 
         public void Dispose()
@@ -127,7 +125,6 @@ namespace Torrarex.GameEngine.Sounds
 
         protected virtual void DisposeManagedResources()
         {
-            RemoveFromActiveListInternal();
             Manager = null;
         }
     }

@@ -6,7 +6,7 @@ namespace Torrarex.GameEngine.Sounds
 {
     /// <summary>
     /// Registry of sounds by name (names are unique), each in a group with its own volume.
-    /// Owns the volume cascade (global x group x sound) and the list of active sounds.
+    /// Owns the volume cascade (global x group x sound).
     /// </summary>
     public abstract class SoundManager : ISoundManager
     {
@@ -15,7 +15,6 @@ namespace Torrarex.GameEngine.Sounds
         private readonly object _lock = new object();
         private readonly Dictionary<string, Sound> _sounds = new Dictionary<string, Sound>();
         private readonly Dictionary<string, float> _groupVolumes = new Dictionary<string, float>();
-        private readonly List<Sound> _active = new List<Sound>();
         private float _volume = 1.0f;
 
         protected SoundManager(int sampleRate)
@@ -139,54 +138,11 @@ namespace Torrarex.GameEngine.Sounds
             }
         }
 
-        public void PauseAll()
-        {
-            foreach (var sound in ActiveSounds().Where(s => s.State == SoundState.Playing))
-            {
-                sound.Pause();
-            }
-        }
-
-        public void ResumeAll()
-        {
-            foreach (var sound in ActiveSounds().Where(s => s.State == SoundState.Paused))
-            {
-                sound.Resume();
-            }
-        }
-
-        internal void AddActive(Sound sound)
-        {
-            lock (_lock)
-            {
-                if (!_active.Contains(sound))
-                {
-                    _active.Add(sound);
-                }
-            }
-        }
-
-        internal void RemoveActive(Sound sound)
-        {
-            lock (_lock)
-            {
-                _active.Remove(sound);
-            }
-        }
-
         private List<Sound> Sounds()
         {
             lock (_lock)
             {
                 return _sounds.Values.ToList();
-            }
-        }
-
-        private List<Sound> ActiveSounds()
-        {
-            lock (_lock)
-            {
-                return _active.ToList();
             }
         }
 

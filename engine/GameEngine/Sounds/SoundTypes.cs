@@ -47,7 +47,5 @@ namespace Torrarex.GameEngine.Sounds
         void StopSound(string name);
         float GetGroupVolume(string group);
         void SetGroupVolume(string group, float volume);
-        void PauseAll();
-        void ResumeAll();
     }
 }

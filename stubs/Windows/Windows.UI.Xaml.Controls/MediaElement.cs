@@ -1,7 +1,7 @@
 // Stand-in for the Windows Runtime (not the real one): a media player that keeps time but makes no sound.
-// Opening and the end of playback run through the dispatcher (see CoreDispatcher). The duration comes from a
-// RIFF WAVE header (byte rate at offset 28, size of the "data" chunk); it is zero when unknown, and then
-// MediaEnded is never raised.
+// Opening, the end of playback and CurrentStateChanged run through the dispatcher (see CoreDispatcher), as
+// XAML raises them after the call returns. The duration comes from a RIFF WAVE header (byte rate at offset 28,
+// size of the "data" chunk); it is zero when unknown, and then MediaEnded is never raised.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -181,7 +181,7 @@ namespace Windows.UI.Xaml.Controls
                 return;
             }
             _state = state;
-            CurrentStateChanged?.Invoke(this, new RoutedEventArgs());
+            Dispatcher.Post(() => CurrentStateChanged?.Invoke(this, new RoutedEventArgs()));
         }
 
         private static TimeSpan WaveDuration(Stream stream)

@@ -218,7 +218,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers
         {
             IShaderEffect imageEffect = GetEffectForInputLayout(material);
 
-            if (!imageEffect.IsLoaded)
+            if (imageEffect == null || !imageEffect.IsLoaded)
             {
                 return null;
             }

@@ -32,7 +32,7 @@ namespace Torrarex.SharpDXEngine.Sounds
 
                 base.Pan = pan;
 
-                if(!_ready || !_panningSupported)
+                if(!_ready || !_panningSupported || _stream.Format.Channels < 2)
                 {
                     return;
                 }

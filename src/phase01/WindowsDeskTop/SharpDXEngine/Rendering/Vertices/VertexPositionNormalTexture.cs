@@ -5,10 +5,22 @@ using Torrarex.GameEngine.Maths;
 
 namespace Torrarex.SharpDXEngine.Rendering.Vertices
 {
+    /// <summary>
+    /// Basic vertex type containing 3D position, normal and texture information.
+    /// </summary>
     public struct VertexPositionNormalTexture
     {
+        /// <summary>
+        /// Position of the vertex in 3D space.
+        /// </summary>
         public Vector4 Position; //POSITION        
+        /// <summary>
+        /// Normal vector of this vertex.
+        /// </summary>
         public Vector3 Normal; //NORMAL
+        /// <summary>
+        /// Location of this vertex on a 2D texture.
+        /// </summary>
         public Vector2 TexCoord; //TEXCOORD
 
         public Vector3 Position3
@@ -25,6 +37,17 @@ namespace Torrarex.SharpDXEngine.Rendering.Vertices
             }
         }
 
+        /// <summary>
+        /// Constructs a new instance of VertexPositionNormalTexture.
+        /// </summary>
+        /// <param name="X">X component of the vertices position.</param>
+        /// <param name="Y">Y component of the vertices position.</param>
+        /// <param name="Z">Z component of the vertices position.</param>
+        /// <param name="nx">X component of the vertices normal.</param>
+        /// <param name="ny">Y component of the vertices normal.</param>
+        /// <param name="nz">Z component of the vertices normal.</param>
+        /// <param name="u">U component of the vertices texture coordinate.</param>
+        /// <param name="v">V component of the vertices texture coordinate.</param>
         public VertexPositionNormalTexture(float X, float Y, float Z, 
             float nx, float ny, float nz, 
             float u, float v)
@@ -41,6 +64,12 @@ namespace Torrarex.SharpDXEngine.Rendering.Vertices
             TexCoord = texcoord;
         }
 
+        /// <summary>
+        /// Constructs a new instance of VertexPositionNormalTexture.
+        /// </summary>
+        /// <param name="pos">Position of the vertex.</param>
+        /// <param name="normal">Normal of the vertex.</param>
+        /// <param name="texcoord">Texture coordinate of the vertex.</param>
         public VertexPositionNormalTexture(Vector3 pos, Vector3 normal, Vector2 texcoord)
         {
             Position = new Vector4(pos, 1.0f);
