@@ -75,6 +75,7 @@ namespace Torrarex.SharpDXEngine.Tests
             Assert.Equal(SoundState.Playing, once.State);
             Thread.Sleep(300);
 
+            var v = Voices(once).Single(); Assert.True(false, $"q={v.QueuedBuffers.Length} run={v.IsRunning} eng={((XAudio2SoundManager)EngineManagers.Sounds).Device.IsEngineRunning} loop={once.Looping}");
             Assert.Equal(SoundState.Stopped, once.State);
             Assert.Empty(Voices(once));
             Assert.Equal(SoundState.Playing, loop.State);

@@ -183,9 +183,7 @@ namespace Torrarex.Win10.Core.Resources
 
             if (!_loadersByType.TryGetValue(loaderType, out loader))
             {
-                // Loaders with a parameterless constructor are created on first use.
-                loader = (ResourceLoader)Activator.CreateInstance(loaderType);
-                _loadersByType[loaderType] = loader;
+                throw new NotSupportedException("No resource loader of type " + loaderType.Name + " is registered (" + path + ").");
             }
 
             return loader;

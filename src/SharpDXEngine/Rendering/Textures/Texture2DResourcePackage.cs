@@ -160,7 +160,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
             return CollisionData == null || CollisionData.CheckCollisionBit(x, y, Width, Height);
         }
 
-        internal async void Initialize(Stream stream, Action callback)
+        internal void Initialize(Stream stream, Action callback)
         {
             bool generateCollionMap = false;
             byte[] collisionMapData = null;

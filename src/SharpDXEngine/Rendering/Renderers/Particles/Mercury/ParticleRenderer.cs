@@ -25,6 +25,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers.Particles.Mercury {
             // Render particles by default with certain settings
             CullMode = CullMode.None; // Particles are always billboarded so they face camera, hence backfaces must be rendered
             DepthBufferMode = DepthBufferUsage.On;
+            RenderMode = SortMode = DisplayDimensionMode.Mode3D; // Particles live in the 3D world
         }
 
         /// <summary>
