@@ -70,13 +70,13 @@ namespace Torrarex.SharpDXEngine.Tests
             var once = Register("once", new SoundEffectLoadingOptions { PlayerType = SoundPlayerType.XAudio });
             var loop = Register("loop", new SoundEffectLoadingOptions { Looping = true });
 
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             once.Play();
             loop.Play();
             Assert.Equal(SoundState.Playing, once.State);
-            Thread.Sleep(300);
+            TestHost.FramesUntil(() => once.State == SoundState.Stopped);
 
-            var v = Voices(once).Single(); Assert.True(false, $"q={v.QueuedBuffers.Length} run={v.IsRunning} eng={((XAudio2SoundManager)EngineManagers.Sounds).Device.IsEngineRunning} loop={once.Looping}");
-            Assert.Equal(SoundState.Stopped, once.State);
+            Assert.InRange(clock.ElapsedMilliseconds, 100, 1000);
             Assert.Empty(Voices(once));
             Assert.Equal(SoundState.Playing, loop.State);
             Assert.Equal(AudioBuffer.LoopInfinite, Voices(loop).Single().QueuedBuffers.Single().LoopCount);
@@ -153,7 +153,12 @@ namespace Torrarex.SharpDXEngine.Tests
             Assert.Equal(MediaElementState.Playing, element.CurrentState);
             sound.Volume = 0.2f;
             Assert.Equal(0.2, element.Volume, 5);
+            sound.Stop();
+            Assert.Empty(panel.Children);
+            Assert.Equal(MediaElementState.Stopped, element.CurrentState);
 
+            sound.Play();
+            TestHost.FramesUntil(() => panel.Children.Count == 1);
             TestHost.FramesUntil(() => panel.Children.Count == 0);
             Assert.Equal(SoundState.Stopped, sound.State);
         }
