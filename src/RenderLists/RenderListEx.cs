@@ -66,7 +66,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
                 {
                     currentMaskId = UpdateMask(context, visitor, technique, currentMaskId, node.Renderer.TargetMaskId);
 
-                    if (_lastCameraId != ((SceneNode)_currentCamera).Id || context.CurrentSortMode != renderer.SortMode)
+                    if (_lastCameraId != ((SceneNode)_currentCamera).Id)
                     {
                         context.SpriteBatch.Flush(context);
 
@@ -113,7 +113,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
 
         private void DrawRenderer(Renderer renderer, IMaterialImplementation material, Camera nodeCamera, int layer, ShaderTechnique technique, RenderContext context)
         {
-            if (_lastCameraId != ((SceneNode)nodeCamera).Id || context.CurrentSortMode != renderer.SortMode)
+            if (_lastCameraId != ((SceneNode)nodeCamera).Id)
             {
                 var vp = nodeCamera.ViewProjection;
                 vp.Transpose();

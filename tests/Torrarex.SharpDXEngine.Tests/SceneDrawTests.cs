@@ -23,17 +23,16 @@ namespace Torrarex.SharpDXEngine.Tests
             var camera = new Camera(DisplayDimensionMode.Mode3D) { Position = new Vector3(1, 2, -5) };
             TestHost.Scene.AddNode(camera);
             TestHost.Scene.AddNode(new Camera(DisplayDimensionMode.Mode3D) { Enabled = false });
-            TestHost.Scene.AddNode(new SceneNode());
+            TestHost.Scene.AddNode(new SceneNode()); // no renderer: skipped
             var flat = Sprite("flat");
             var deep = Sprite("deep", true, 3);
-            TestHost.Context3D.DrawRecords.Clear();
-            TestHost.FramesUntil(() => Drawn(TestHost.Context3D.DrawRecords, deep).Any() && Drawn(TestHost.Context3D.DrawRecords, flat).Any());
+            var all = TestHost.Context3D.DrawRecords;
+            all.Clear();
+            TestHost.FramesUntil(() => Drawn(all, deep).Any() && Drawn(all, flat).Any());
 
             // The first draw of each node (the 3D one after the 2D one) already carries its own camera's constants.
-            var deepData = MemoryMarshal.Cast<byte, float>(Drawn(TestHost.Context3D.DrawRecords, deep).First().VertexConstantData[0]).ToArray();
-            var flatData = MemoryMarshal.Cast<byte, float>(Drawn(TestHost.Context3D.DrawRecords, flat).First().VertexConstantData[0]).ToArray();
-            Assert.Equal(Transposed(camera.ViewProjection).Concat(new[] { 1f, 2f, -5f }), deepData.Take(19));
-            Assert.Equal(Transposed(TestHost.Scene.DefaultCamera.ViewProjection), flatData.Take(16));
+            Assert.Equal(Transposed(camera.ViewProjection).Concat(new[] { 1f, 2f, -5f }), Floats(Drawn(all, deep).First()).Take(19));
+            Assert.Equal(Transposed(TestHost.Scene.DefaultCamera.ViewProjection), Floats(Drawn(all, flat).First()).Take(16));
 
             var records = TestHost.DrawOneFrame();
             var backBuffer = ((BackBufferTarget)TestHost.RenderManager.Target).RenderTargetView;
@@ -44,7 +43,8 @@ namespace Torrarex.SharpDXEngine.Tests
         [Fact]
         public void DefaultSorterDrawsByLayerThenModeThenOpaqueFrontToBackThenBlendedBackToFront()
         {
-            // Layer 1 ends with [2D, 3D, 3D]: the last node follows the only 2D-to-3D switch and still gets its depth.
+            // The top layer (above the GUI sprite) ends with [2D, 3D, 3D]: the last node follows the last 2D-to-3D
+            // switch alone and still gets its depth.
             Assert.Equal("nearA farA farB nearB s n1 f1", Order(null));
         }
 
@@ -65,9 +65,9 @@ namespace Torrarex.SharpDXEngine.Tests
                 ["nearB"] = Sprite("nearB", true, 2, 0, true),
                 ["nearA"] = Sprite("nearA", true, 2),
                 ["farB"] = Sprite("farB", true, 10, 0, true),
-                ["s"] = Sprite("s", false, 0, 1),
-                ["n1"] = Sprite("n1", true, 2, 1),
-                ["f1"] = Sprite("f1", true, 10, 1),
+                ["s"] = Sprite("s", false, 0, int.MaxValue),
+                ["n1"] = Sprite("n1", true, 2, int.MaxValue),
+                ["f1"] = Sprite("f1", true, 10, int.MaxValue),
             };
             TestHost.FramesUntil(() => nodes.Values.All(n => n.IsLoaded));
             var records = TestHost.DrawOneFrame();
@@ -84,9 +84,11 @@ namespace Torrarex.SharpDXEngine.Tests
 
         private static IEnumerable<DrawRecord> Drawn(IEnumerable<DrawRecord> records, SpriteNode node)
         {
-            var view = ((TexturedMaterial)node.Material).ShaderResourceView;
-            return records.Where(r => view != null && r.PixelShaderResources.FirstOrDefault() == view);
+            var texture = ((TexturedMaterial)node.Material).TexturePkg?.ShaderResourceView?.Resource;
+            return records.Where(r => texture != null && r.PixelShaderResources.FirstOrDefault()?.Resource == texture);
         }
+
+        private static float[] Floats(DrawRecord record) => MemoryMarshal.Cast<byte, float>(record.VertexConstantData[0]).ToArray();
 
         private static IEnumerable<float> Transposed(Matrix m)
         {

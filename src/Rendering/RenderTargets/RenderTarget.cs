@@ -26,7 +26,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
 
         public Color4 ClearColor { get; set; }
 
-        public virtual bool Enabled { get; set; }
+        public virtual bool Enabled { get => _Enabled; set => _Enabled = value; }
 
         public bool Initialized { get; private set; }
 
