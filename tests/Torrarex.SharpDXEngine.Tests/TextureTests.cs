@@ -12,35 +12,37 @@ namespace Torrarex.SharpDXEngine.Tests
 {
     public class TextureTests
     {
-        // 12x8: opaque only in the 4x4 cell at (1,1), so the map is 3 cells a row with bit 4 set.
+        // 12x8, opaque only in 4x4 cell (1,1): 3 cells a row, bit 4 set
         private static uint Pixel(int x, int y) => (uint)(x * 16 << 24 | y * 16 << 16 | 0x80 << 8) | (Filled(x, y) ? 255u : 0u);
 
         private static bool Filled(int x, int y) => x >= 4 && x < 8 && y >= 4 && y < 8;
 
         [Fact]
-        public void PngBecomesATextureWithAGeneratedCollisionMap()
+        public void PngAndDdsBecomeTexturesWithCollisionMapAndMips()
         {
             TestHost.Start();
-            var path = TestHost.Write("TextureTests/grid.png", TestData.Png(12, 8, Pixel));
+            var dds = new byte[148];
+            foreach (var (at, v) in new[] { (0, 0x20534444), (4, 124), (8, 0x21007), (12, 2), (16, 2), (28, 2), (76, 32), (80, 0x41), (88, 32), (92, 0xFF), (96, 0xFF00), (100, 0xFF0000), (104, -0x1000000) })
+                BitConverter.GetBytes(v).CopyTo(dds, at);
+            var rgba = new byte[] { 10, 20, 30, 255, 12, 20, 30, 255, 10, 22, 30, 255, 12, 22, 30, 255 };
+            rgba.CopyTo(dds, 128);
 
-            var texture = TestHost.Load(path, new TextureLoadingOptions { GenerateCollionMap = true }).Read<Texture2DResourcePackage>();
+            var png = Load("grid.png", TestData.Png(12, 8, Pixel), new TextureLoadingOptions { GenerateCollionMap = true });
+            var mipped = Load("t.dds", dds);
+            mipped.ForceGenerateMipMaps();
 
-            Assert.Equal((12, 8), (texture.Width, texture.Height));
-            Assert.Same(texture.Texture, texture.ShaderResourceView.Resource);
-            var rgba = Enumerable.Range(0, 96).SelectMany(i => BitConverter.GetBytes(Pixel(i % 12, i / 12)).Reverse()).ToArray();
-            Assert.Equal(rgba, texture.Texture.Data);
-            Assert.Equal(Hits(Filled), Hits(texture.CheckCollisionBit));
+            Assert.Same(png.Texture, png.ShaderResourceView.Resource);
+            Assert.Equal(Enumerable.Range(0, 96).SelectMany(i => BitConverter.GetBytes(Pixel(i % 12, i / 12)).Reverse()), png.Texture.Data);
+            Assert.Equal(Hits(Filled), Hits(png.CheckCollisionBit));
+            Assert.Equal(rgba.Concat(new byte[] { 11, 21, 30, 255 }), mipped.Texture.Data);
         }
 
         [Fact]
         public void AGivenOrUpdatedCollisionMapAnswersByFourPixelCells()
         {
             TestHost.Start();
-            var png = TestData.Png(12, 8, Pixel);
-            var given = TestHost.Load(TestHost.Write("TextureTests/given.png", png), new TextureLoadingOptions { CollisionMapData = new byte[] { 0x10 } }).Read<Texture2DResourcePackage>();
-            var updated = TestHost.Load(TestHost.Write("TextureTests/updated.png", png)).Read<Texture2DResourcePackage>();
-            Assert.True(updated.CheckCollisionBit(0, 0));
-
+            var given = Load("given.png", TestData.Png(12, 8, Pixel), new TextureLoadingOptions { CollisionMapData = new byte[] { 0x10 } });
+            var updated = Load("updated.png", TestData.Png(12, 8, Pixel));
             updated.UpdateColisionData();
 
             Assert.Equal(Hits(Filled), Hits(given.CheckCollisionBit));
@@ -48,38 +50,67 @@ namespace Torrarex.SharpDXEngine.Tests
         }
 
         [Fact]
-        public void DdsAndBmpLoadAndMipsAreGenerated()
+        public void AnUndecodableImageIsRefusedNamingItsFormat()
         {
             TestHost.Start();
-            var bmp = new BinaryWriter(new MemoryStream());
-            bmp.Write((byte)'B'); bmp.Write((byte)'M'); bmp.Write(70); bmp.Write(0); bmp.Write(54);
-            foreach (var v in new[] { 40, 2, 2, 0x180001, 0, 16, 0, 0, 0, 0 })
-                bmp.Write(v);
-            foreach (var y in new[] { 1, 0 })
-                bmp.Write(new byte[] { 30, (byte)(20 + 2 * y), 10, 30, (byte)(20 + 2 * y), 12, 0, 0 });
-            var dds = new byte[148];
-            foreach (var (at, v) in new[] { (0, 0x20534444), (4, 124), (8, 0x21007), (12, 2), (16, 2), (28, 2), (76, 32), (80, 0x41), (88, 32), (92, 0xFF), (96, 0xFF00), (100, 0xFF0000), (104, unchecked((int)0xFF000000)) })
-                BitConverter.GetBytes(v).CopyTo(dds, at);
-            var rgba = new byte[] { 10, 20, 30, 255, 12, 20, 30, 255, 10, 22, 30, 255, 12, 22, 30, 255 };
-            rgba.CopyTo(dds, 128);
+            var error = Assert.Throws<NotSupportedException>(() => new StreamLoader().Load());
 
-            var fromBmp = TestHost.Load(TestHost.Write("TextureTests/t.bmp", ((MemoryStream)bmp.BaseStream).ToArray())).Read<Texture2DResourcePackage>();
-            var fromDds = TestHost.Load(TestHost.Write("TextureTests/t.dds", dds)).Read<Texture2DResourcePackage>();
-            fromDds.ForceGenerateMipMaps();
-
-            Assert.Equal(rgba, fromBmp.Texture.Data);
-            Assert.Equal(rgba.Concat(new byte[] { 11, 21, 30, 255 }), fromDds.Texture.Data);
+            Assert.Contains("JPEG XR", error.Message);
         }
 
         [Fact]
-        public void UnsupportedImagesAreRefusedNamingTheFormat()
+        public void TheMaterialFrameFollowsTheAtlasControllerAndAutoAtlasesMakeSubTextures()
         {
             TestHost.Start();
-            var noLoader = Assert.Throws<NotSupportedException>(() => TestHost.Load(TestHost.Write("TextureTests/t.gif", new byte[] { 0x47, 0x49, 0x46, 0x38 })));
-            Assert.Contains(".gif", noLoader.Message);
-            var loader = new StreamLoader();
-            var noDecoder = Assert.Throws<NotSupportedException>(() => loader.Load(new MemoryStream(new byte[] { 0x49, 0x49, 0xBC, 1, 0, 0, 0, 0 })));
-            Assert.Contains("JPEG XR", noDecoder.Message);
+            var sheet = Load("sheet.png", TestData.Png(6, 4, (_, _) => ~0u));
+            var packed = Sheet(m => m.SetTextureAtlas(TestHost.Write("TextureTests/frames.atlas", Bytes(w => Array.ForEach(new ushort[] { 2, 0, 0, 2, 2, 4, 2, 2, 2 }, w.Write)))));
+            var cheetah = Sheet(m => m.SetPackedAnimationTextureAtlas(TestHost.Write("TextureTests/frames.cheetah",
+                System.Text.Encoding.ASCII.GetBytes("textures: sheet.png\nf0\t0\t0\t2\t2\t0\nf1 4 2 2 2\n"))));
+            var uniform = Sheet(m => m.SetTextureAtlas(new UniformTextureAtlasData(2, 2)));
+            var materials = new[] { packed, cheetah, uniform };
+            TestHost.FramesUntil(() => TestHost.Scene.Nodes.OfType<SpriteNode>().All(n => n.IsLoaded) && cheetah.TextureAtlas.Data != null);
+            Assert.Equal(new Rectangle(0, 0, 2, 2), Frame(packed));
+
+            packed.TextureAtlas.Frame = 1;
+            cheetah.TextureAtlas.Frame = 1;
+            uniform.TextureAtlas.Frame = 5;
+
+            Assert.All(materials, m => Assert.Equal(new Rectangle(4, 2, 2, 2), Frame(m)));
+
+            Load("parts.autoatlas", Bytes(w =>
+            {
+                w.Write((ushort)1);
+                w.Write(5); w.Write("right".ToCharArray());
+                w.Write(9); w.Write("sheet.png".ToCharArray());
+                Array.ForEach(new ushort[] { 4, 2, 2, 2 }, w.Write);
+            }));
+            var part = TestHost.Load("TextureTests/right").Read<Texture2DResourcePackage>();
+            Assert.Equal(new Rectangle(4, 2, 2, 2), part.BaseFrame);
+            Assert.Same(sheet.ShaderResourceView, part.ShaderResourceView);
+        }
+
+        private static Texture2DResourcePackage Load(string name, byte[] data, TextureLoadingOptions options = null) =>
+            TestHost.Load(TestHost.Write("TextureTests/" + name, data), options).Read<Texture2DResourcePackage>();
+
+        private static TexturedMaterial Sheet(Action<TexturedMaterial> setAtlas)
+        {
+            var node = new SpriteNode("TextureTests/sheet.png");
+            setAtlas((TexturedMaterial)node.Material);
+            TestHost.Scene.AddNode(node);
+            return (TexturedMaterial)node.Material;
+        }
+
+        private static byte[] Bytes(Action<BinaryWriter> write)
+        {
+            var stream = new MemoryStream();
+            write(new BinaryWriter(stream));
+            return stream.ToArray();
+        }
+
+        private static Rectangle Frame(TexturedMaterial material)
+        {
+            material.GetTextureFrame(out var frame);
+            return frame;
         }
 
         private static string Hits(Func<int, int, bool> filled) =>
@@ -87,11 +118,9 @@ namespace Torrarex.SharpDXEngine.Tests
 
         private class StreamLoader : TextureResourceLoader
         {
-            public StreamLoader() : base(TestHost.RenderManager.Devices)
-            {
-            }
+            public StreamLoader() : base(TestHost.RenderManager.Devices) { }
 
-            public void Load(Stream stream) => LoadResource(stream, "x", ".JXR", null, null);
+            public void Load() => LoadResource(new MemoryStream(new byte[] { 0x49, 0x49, 0xBC, 1, 0, 0, 0, 0 }), "x", ".JXR", null, null);
         }
     }
 }

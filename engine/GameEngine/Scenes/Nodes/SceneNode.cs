@@ -185,6 +185,12 @@ namespace Torrarex.GameEngine.Scenes.Nodes
                 _renderer.UpdateTransform(ref rendererTransform);
             }
 
+            if (_material is IBaseMaterial baseMaterial)
+            {
+                // A node has no alpha of its own, so its material's alpha is the combined alpha.
+                baseMaterial.CombinedAlpha = baseMaterial.Alpha;
+            }
+
             Matrix world = SceneTransform;
             for (int i = 0; i < _children.Count; i++)
             {

@@ -71,8 +71,8 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
             var collisionMapWidth = (int)Math.Ceiling(width / (double)DownScaleFactor);
             var collisionMapHeight = (int)Math.Ceiling(height / (double)DownScaleFactor);
 
-            var collisionMapX = Math.Min((int)Math.Round(x / (double)DownScaleFactor), collisionMapWidth - 1);
-            var collisionMapY = Math.Min((int)Math.Round(y / (double)DownScaleFactor), collisionMapHeight - 1);
+            var collisionMapX = Math.Min(x / DownScaleFactor, collisionMapWidth - 1);
+            var collisionMapY = Math.Min(y / DownScaleFactor, collisionMapHeight - 1);
 
             var bit = (collisionMapY * collisionMapWidth) + collisionMapX;
             return CheckCollisionBit(bit);
