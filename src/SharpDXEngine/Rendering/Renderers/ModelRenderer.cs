@@ -437,6 +437,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers
         public Trail3DRenderer(int maxTrailPoints) : base()
         {
             MaxTrailPoints = maxTrailPoints;
+            RenderMode = SortMode = DisplayDimensionMode.Mode3D;
             DepthBufferMode = DepthBufferUsage.ReadOnly;
             CullMode = CullMode.None;
             TrailPoints = new LinkedList<GameEngine.Scenes.Nodes.TrailPoint>();
