@@ -18,7 +18,7 @@ namespace Torrarex.SharpDXEngine.Tests
             TestHost.Start();
             var sprite = new SpriteNode(TestHost.Write("DeviceLossTests/white.png", TestData.Png(2, 2, (x, y) => 0xFFFFFFFF)));
             TestHost.Scene.AddNode(sprite);
-            TestHost.FramesUntil(() => TestHost.DrawOneFrame().Length > 0);
+            TestHost.FramesUntil(() => sprite.IsLoaded);
             return sprite;
         }
 

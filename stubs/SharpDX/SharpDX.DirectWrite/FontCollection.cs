@@ -99,7 +99,8 @@ namespace SharpDX.DirectWrite
             fixed (byte* data = font)
             {
                 var info = new StbTrueType.stbtt_fontinfo();
-                if (font.Length < 12 || StbTrueType.stbtt_InitFont(info, data, StbTrueType.stbtt_GetFontOffsetForIndex(data, 0)) == 0)
+                var offset = font.Length < 12 ? -1 : StbTrueType.stbtt_GetFontOffsetForIndex(data, 0);
+                if (offset < 0 || StbTrueType.stbtt_InitFont(info, data, offset) == 0)
                 {
                     throw new InvalidDataException("Not a TrueType/OpenType font file");
                 }

@@ -6,6 +6,7 @@
 //   - Metrics.Width is the widest line, Metrics.Height is the line count x line height;
 //   - Draw places each line by TextAlignment within MaxWidth and the block by ParagraphAlignment within MaxHeight,
 //     and hands each non-empty line to the renderer as one glyph run (glyph index = UTF-16 code of the character).
+//     then the line's part of each underlined range as one underline (offset FontSize / 10, thickness FontSize / 15).
 using System;
 using System.Collections.Generic;
 using SharpDX.Direct2D1;
@@ -196,6 +197,16 @@ namespace SharpDX.DirectWrite
                 var description = new GlyphRunDescription { Text = text, TextPosition = start, LocaleName = LocaleName };
                 var x = originX + Align(MaxWidth - text.Length * Advance, TextAlignment == TextAlignment.Trailing, TextAlignment == TextAlignment.Center);
                 renderer.DrawGlyphRun(clientDrawingContext, x, top + i * LineHeight + FontSize, MeasuringMode.Natural, run, description, null);
+                foreach (var range in Underlines)
+                {
+                    var from = Math.Max(range.StartPosition, start);
+                    var to = Math.Min(range.StartPosition + range.Length, start + text.Length);
+                    if (from < to)
+                    {
+                        var underline = new Underline { Width = (to - from) * Advance, Thickness = FontSize / 15, Offset = FontSize / 10 };
+                        renderer.DrawUnderline(clientDrawingContext, x + (from - start) * Advance, top + i * LineHeight + FontSize, ref underline, null);
+                    }
+                }
             }
         }
 

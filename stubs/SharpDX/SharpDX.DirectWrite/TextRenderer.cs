@@ -10,11 +10,23 @@ namespace SharpDX.DirectWrite
     public interface TextRenderer
     {
         Result DrawGlyphRun(object clientDrawingContext, float baselineOriginX, float baselineOriginY, MeasuringMode measuringMode, GlyphRun glyphRun, GlyphRunDescription glyphRunDescription, ComObject clientDrawingEffect);
+
+        Result DrawUnderline(object clientDrawingContext, float baselineOriginX, float baselineOriginY, ref Underline underline, ComObject clientDrawingEffect);
+    }
+
+    /// <summary>An underline below the baseline: Offset is its top edge's distance down from the baseline.</summary>
+    public struct Underline
+    {
+        public float Width;
+        public float Thickness;
+        public float Offset;
     }
 
     public abstract class TextRendererBase : DisposeBase, TextRenderer
     {
         public abstract Result DrawGlyphRun(object clientDrawingContext, float baselineOriginX, float baselineOriginY, MeasuringMode measuringMode, GlyphRun glyphRun, GlyphRunDescription glyphRunDescription, ComObject clientDrawingEffect);
+
+        public abstract Result DrawUnderline(object clientDrawingContext, float baselineOriginX, float baselineOriginY, ref Underline underline, ComObject clientDrawingEffect);
 
         protected override void Dispose(bool disposing)
         {

@@ -6,7 +6,7 @@ using SharpDX.Mathematics.Interop;
 namespace Torrarex.SharpDXEngine.Gui.D2DRenderingSystem
 {
     /// <summary>
-    /// DirectWrite text renderer that turns each glyph run into a path geometry, strokes it with OutlineBrush
+    /// DirectWrite text renderer that turns each glyph run and underline into a geometry, strokes it with OutlineBrush
     /// (OutlineWeight wide) when Outline is set, and fills it with ColorBrush. The brushes belong to the caller.
     /// </summary>
     internal class Sdx2DCustomGuiTextRenderer : TextRendererBase
@@ -46,6 +46,22 @@ namespace Torrarex.SharpDXEngine.Gui.D2DRenderingSystem
 
                     _context.FillGeometry(glyphs, ColorBrush);
                 }
+            }
+
+            return Result.Ok;
+        }
+
+        public override Result DrawUnderline(object clientDrawingContext, float baselineOriginX, float baselineOriginY, ref Underline underline, ComObject clientDrawingEffect)
+        {
+            var top = baselineOriginY + underline.Offset;
+            using (var line = new RectangleGeometry(_factory, new RawRectangleF(baselineOriginX, top, baselineOriginX + underline.Width, top + underline.Thickness)))
+            {
+                if (Outline)
+                {
+                    _context.DrawGeometry(line, OutlineBrush, OutlineWeight);
+                }
+
+                _context.FillGeometry(line, ColorBrush);
             }
 
             return Result.Ok;

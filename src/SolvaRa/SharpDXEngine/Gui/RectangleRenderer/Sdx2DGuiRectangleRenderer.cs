@@ -122,7 +122,7 @@ namespace Torrarex.SharpDXEngine.Gui.D2DRenderingSystem
 
             }
 
-            if (_rect.Bottom !=_linearGradientBrushProperties.EndPoint.Y)
+            if (_rect.Bottom !=_linearGradientBrushProperties.EndPoint.Y || _rect.Top != _linearGradientBrushProperties.StartPoint.Y)
             {
                 geometryNeedsUpdate = true;
 
@@ -132,6 +132,7 @@ namespace Torrarex.SharpDXEngine.Gui.D2DRenderingSystem
                     _linearGradientBrush = null;
                 }
 
+                _linearGradientBrushProperties.StartPoint.Y = _rect.Top;
                 _linearGradientBrushProperties.EndPoint.Y = _rect.Bottom;
             }
 

@@ -1,0 +1,116 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using SharpDX.Direct2D1;
+using SharpDX.DirectWrite;
+using SharpDX.Mathematics.Interop;
+using Torrarex.GameEngine.Core;
+using Torrarex.GameEngine.Gui.Controls;
+using Torrarex.GameEngine.Gui.Render.RenderingSystems;
+using Torrarex.GameEngine.Maths;
+using Torrarex.GameEngine.Scenes.Nodes;
+using Torrarex.SharpDXEngine.Rendering.Materials;
+using Torrarex.SharpDXEngine.Rendering.Textures;
+using Windows.UI.Xaml;
+using Xunit;
+using D3D = SharpDX.Direct3D11;
+using GuiTextFormat = Torrarex.GameEngine.Gui.Text.TextFormat;
+using V3 = System.Numerics.Vector3;
+
+namespace Torrarex.SharpDXEngine.Tests
+{
+    public class GuiTests
+    {
+        private static readonly Color4 Red = new Color4(1, 0, 0, 1), Blue = new Color4(0, 0, 1, 1);
+
+        [Fact]
+        public void Direct2DGuiDrawsControlsIntoTheGuiBitmapShownByAFullScreenSpriteAndRecreatesItOnResize()
+        {
+            var icon = Start(GuiRenderingSystemTypes.Direct2D);
+            var commands = Draw(new RectangleControl { X = 5, Y = 6, Width = 100, Height = 50, Color = Red },
+                new RectangleControl { X = 5, Y = 100, Width = 10, Height = 50, Gradient = true, GradientFrom = Red, GradientTo = Blue },
+                new ImageControl(icon) { X = 10, Y = 20 }, new TextControl("Hi") { X = 30, Y = 40, Underline = true, TextFormat = new GuiTextFormat { FontScale = 2 } });
+
+            Assert.Same(Output().Texture, ((Bitmap1)Arg(commands, "Target")).Surface.Texture);
+            var fills = commands.Where(c => c.Name == "FillRectangle").ToArray();
+            Assert.Equal((new RawRectangleF(5, 6, 105, 56), new RawColor4(1, 0, 0, 1)), (fills[0].Args[0], ((SolidColorBrush)fills[0].Args[1]).Color));
+            var gradient = (LinearGradientBrush)fills[1].Args[1];
+            Assert.Equal(new[] { new RawColor4(1, 0, 0, 1), new RawColor4(0, 0, 1, 1) }, gradient.GradientStopCollection.GradientStops.Select(s => (RawColor4)s.Color));
+            Assert.Equal(new[] { 100f, 150f }, new[] { gradient.StartPoint.Y, gradient.EndPoint.Y });
+            var bitmap = ((Image)Arg(commands, "DrawImage")).QueryInterface<Effect>().Inputs[0].QueryInterface<Bitmap1>();
+            Assert.Same(Package(icon).Texture, bitmap.Surface.Texture);
+            var layout = (TextLayout)Arg(commands, "DrawTextLayout", 1);
+            Assert.Equal((new RawVector2(30, 40), "Hi", 32f, new TextRange(0, 2)), ((RawVector2)Arg(commands, "DrawTextLayout"), layout.Text, layout.FontSize, Assert.Single(layout.Underlines)));
+            Assert.Contains(TestHost.DrawOneFrame(), d => d.PixelShaderResources?[0] == Output().ShaderResourceView);
+
+            var bounds = Window.Current.CoreWindow.Bounds;
+            Window.Current.Resize(300, 200);
+            TestHost.FramesUntil(() => Output().Texture.Description.Width == 300);
+            var resized = new[] { Output().Texture.Description.Height, UiNode().X, UiNode().Y, EngineManagers.Gui.GuiRoot.Width };
+            Window.Current.Resize(bounds.Width, bounds.Height);
+            Assert.Equal(new[] { 200f, 150f, 100f, 300f }, resized);
+        }
+
+        [Fact]
+        public void Direct3DGuiDrawsControlsIntoItsTargetUnderAnOrthographicCameraWithStencilMasks()
+        {
+            var icon = Start(GuiRenderingSystemTypes.Direct3D);
+            Add(new RectangleControl { Width = 100, Height = 50, Gradient = true, GradientFrom = Red, GradientTo = Blue },
+                new ImageControl(icon) { X = 10, Y = 20, Width = 40, Height = 40, GeometryMask = true, RectangleMaskGeometry = new BoundingBox(10, 20, 0, 30, 40, 0) },
+                new TextControl("Hi") { X = 30, Y = 40 });
+
+            var target = Output().Texture;
+            var draws = TestHost.Context3D.DrawRecords.Where(d => d.RenderTargetView.Resource == target).TakeLast(4).ToArray();
+            for (var i = 0; i < 4; i++)
+                Assert.Equal(ParticleTests.Read(draws[0], i, 0).Y < 0 ? V3.UnitX : V3.UnitZ, ParticleTests.Read(draws[0], i, 16));
+            Assert.True(draws[1].DepthStencilState.Description.IsStencilEnabled);
+            Assert.Equal(D3D.ColorWriteMaskFlags.None, draws[1].BlendState.Description.RenderTarget[0].RenderTargetWriteMask);
+            Assert.NotEqual(D3D.Comparison.Always, draws[2].DepthStencilState.Description.FrontFace.Comparison);
+            Assert.Same(Package(icon).ShaderResourceView, draws[2].PixelShaderResources[0]);
+            var m = MemoryMarshal.Cast<byte, float>(draws[2].VertexConstantData[0]);
+            Assert.Equal((2f / target.Description.Width, -2f / target.Description.Height, -1f, 1f), (m[0], m[5], m[3], m[7]));
+            var text = TestHost.RenderManager.Devices.Context2D.Commands;
+            Assert.Same(((Bitmap1)text.Last(c => c.Name == "Target" && c.Args[0] != null).Args[0]).Surface.Texture, draws[3].PixelShaderResources[0].Resource);
+        }
+
+        [Fact]
+        public void OutlinedTextKeepsItsUnderlineAndABadFontFileIsRejected()
+        {
+            Start(GuiRenderingSystemTypes.Direct2D);
+            var commands = Draw(new TextControl("Ab") { X = 7, Underline = true, Outline = true, OutlineWeight = 2, OutlineColor = Blue, TextFormat = new GuiTextFormat { FontSize = 20 } });
+            var strokes = commands.Where(c => c.Name == "DrawGeometry" && (float)c.Args[2] == 2 && ((SolidColorBrush)c.Args[1]).Color.B == 1);
+            Assert.Equal(new[] { 7f, 27f }, strokes.Select(c => c.Args[0]).OfType<RectangleGeometry>().Select(g => g.Rectangle).SelectMany(r => new[] { r.Left, r.Right }));
+            Assert.Throws<InvalidDataException>(() => TestHost.Load(TestHost.Write("GuiTests/bad.ttf", new byte[64])));
+        }
+
+        private static string Start(GuiRenderingSystemTypes gui)
+        {
+            TestHost.Start(gui);
+            return TestHost.Write("GuiTests/icon.png", TestData.Png(4, 2, (x, y) => 0xFF0000FF));
+        }
+
+        private static void Add(params IControl[] controls)
+        {
+            TestHost.Scene.Controls.AddRange(controls);
+            TestHost.FramesUntil(() => controls.All(c => c.GetRenderRequests().Count > 0));
+            TestHost.Frames(4);
+        }
+
+        // The Direct2D commands of the GUI's last draw, once the controls' resources are loaded.
+        private static List<D2DCommand> Draw(params IControl[] controls)
+        {
+            Add(controls);
+            var all = TestHost.RenderManager.Devices.Context2D.Commands;
+            return all.Skip(all.FindLastIndex(c => c.Name == "Target")).ToList();
+        }
+
+        private static object Arg(List<D2DCommand> commands, string name, int index = 0) => commands.Single(c => c.Name == name).Args[index];
+
+        private static Texture2DResourcePackage Package(string path) => TestHost.Load(path).Read<Texture2DResourcePackage>();
+
+        private static SpriteNode UiNode() => TestHost.Scene.Nodes.OfType<SpriteNode>().Single(n => n.Layer == int.MaxValue - 1);
+
+        private static Texture2DResourcePackage Output() => ((ITexturedMaterialImplementation)UiNode().Material).TexturePkg;
+    }
+}
