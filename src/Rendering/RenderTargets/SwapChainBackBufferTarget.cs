@@ -86,7 +86,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
                     }
                     catch
                     {
-                        desc.BufferCount = BufferCount = 2;
+                        BufferCount = 2;
                         SwapChain = ToDispose(CreateSwapChain(factory2, DeviceManager.Device3D, desc));
                     }
 

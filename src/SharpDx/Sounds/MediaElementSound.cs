@@ -366,7 +366,7 @@ namespace Torrarex.SharpDXEngine.Sounds
 
             if ( SoundsList.Count <= 0 )
             {
-                Manager?.StopSound( Name );
+                Manager.StopSound( Name );
             }
         }
     }
