@@ -1,6 +1,4 @@
 // Stand-in for the Windows Runtime interop extensions of System.Runtime.WindowsRuntime (not the real one).
-using System.Threading.Tasks;
-using global::Windows.Storage;
 using global::Windows.Storage.Streams;
 
 namespace System.IO
@@ -9,13 +7,5 @@ namespace System.IO
     {
         // The managed stream behind the Windows Runtime one; they share position and lifetime.
         public static Stream AsStreamForRead(this IInputStream windowsRuntimeStream) => ((IManagedStream)windowsRuntimeStream).Stream;
-
-        public static IRandomAccessStream AsRandomAccessStream(this Stream stream) => new ManagedRandomAccessStream(stream, "");
-    }
-
-    public static class WindowsRuntimeStorageExtensions
-    {
-        public static Task<Stream> OpenStreamForReadAsync(this StorageFile windowsRuntimeFile) =>
-            Task.FromResult<Stream>(File.OpenRead(windowsRuntimeFile.Path));
     }
 }

@@ -1,4 +1,6 @@
-// Stand-in for the Windows Runtime (not the real one): "Files/<path>" resources are files under the install folder.
+// Stand-in for the Windows Runtime (not the real one): "Files/<path>" resources are files under the install folder,
+// which is the program's base directory.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Windows.Foundation;
@@ -21,13 +23,12 @@ namespace Windows.ApplicationModel.Resources.Core
         {
         }
 
-        // Keys are "Files/" + a path relative to the install folder, with '\' or '/'.
+        // Keys are "Files/" + a '/'-separated path relative to the install folder.
         public NamedResource this[string key]
         {
             get
             {
-                key = key.Replace('\\', '/');
-                var path = Path.Combine(Package.Current.InstalledLocation.Path, key.StartsWith(FilesPrefix) ? key.Substring(FilesPrefix.Length) : key);
+                var path = Path.Combine(AppContext.BaseDirectory, key.StartsWith(FilesPrefix) ? key.Substring(FilesPrefix.Length) : key);
                 if (!key.StartsWith(FilesPrefix) || !File.Exists(path))
                 {
                     throw new KeyNotFoundException("Resource not found: " + key);
@@ -35,8 +36,6 @@ namespace Windows.ApplicationModel.Resources.Core
                 return new NamedResource(path);
             }
         }
-
-        public ResourceCandidate GetValue(string resource) => this[resource].Resolve();
     }
 
     public sealed class NamedResource
@@ -53,13 +52,13 @@ namespace Windows.ApplicationModel.Resources.Core
 
     public sealed class ResourceCandidate
     {
+        private readonly string _path;
+
         internal ResourceCandidate(string path)
         {
-            ValueAsString = path;
+            _path = path;
         }
 
-        public string ValueAsString { get; }
-
-        public IAsyncOperation<StorageFile> GetValueAsFileAsync() => StorageFile.GetFileFromPathAsync(ValueAsString);
+        public IAsyncOperation<StorageFile> GetValueAsFileAsync() => new AsyncTask<StorageFile>(() => new StorageFile(_path));
     }
 }

@@ -40,7 +40,6 @@ namespace Windows.ApplicationModel
     public sealed class SuspendingDeferral
     {
         private readonly SuspendingOperation _operation;
-        private int _completed;
 
         internal SuspendingDeferral(SuspendingOperation operation)
         {
@@ -49,10 +48,7 @@ namespace Windows.ApplicationModel
 
         public void Complete()
         {
-            if (Interlocked.Exchange(ref _completed, 1) == 0)
-            {
-                _operation.Release();
-            }
+            _operation.Release();
         }
     }
 }

@@ -8,70 +8,44 @@ namespace Windows.Foundation
 
     public struct Rect
     {
-        public Rect(double x, double y, double width, double height)
+        internal Rect(double width, double height)
         {
-            X = x;
-            Y = y;
             Width = width;
             Height = height;
         }
 
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
+        public double Width { get; }
+        public double Height { get; }
     }
 
     public interface IAsyncAction
     {
-        void GetResults();
     }
 
     public interface IAsyncOperation<TResult>
     {
-        TResult GetResults();
     }
 
     public interface IAsyncOperationWithProgress<TResult, TProgress>
     {
-        TResult GetResults();
     }
 
-    // Every async object of this stand-in wraps a Task; AsTask/GetAwaiter hand that Task back.
-    internal sealed class AsyncTask : IAsyncAction
-    {
-        internal readonly Task Task;
-
-        internal AsyncTask(Task task)
-        {
-            Task = task;
-        }
-
-        public void GetResults() => Task.GetAwaiter().GetResult();
-
-        // Runs the work now; its result or exception completes the returned operation.
-        internal static AsyncTask<T> Of<T>(Func<T> work)
-        {
-            try
-            {
-                return new AsyncTask<T>(Task.FromResult(work()));
-            }
-            catch (Exception e)
-            {
-                return new AsyncTask<T>(Task.FromException<T>(e));
-            }
-        }
-    }
-
-    internal sealed class AsyncTask<T> : IAsyncOperation<T>, IAsyncOperationWithProgress<T, uint>
+    // Every async object of this stand-in runs its work at once and wraps the finished Task; AsTask/GetAwaiter hand it back.
+    internal sealed class AsyncTask<T> : IAsyncAction, IAsyncOperation<T>, IAsyncOperationWithProgress<T, uint>
     {
         internal readonly Task<T> Task;
 
-        internal AsyncTask(Task<T> task)
+        // The work's result or exception completes the operation.
+        internal AsyncTask(Func<T> work)
         {
-            Task = task;
+            try
+            {
+                Task = System.Threading.Tasks.Task.FromResult(work());
+            }
+            catch (Exception e)
+            {
+                Task = System.Threading.Tasks.Task.FromException<T>(e);
+            }
         }
-
-        public T GetResults() => Task.GetAwaiter().GetResult();
     }
 }

@@ -7,41 +7,16 @@ namespace Windows.Storage.Streams
 {
     public interface IBuffer
     {
-        uint Capacity { get; }
-        uint Length { get; set; }
     }
 
     public interface IInputStream : IDisposable
     {
     }
 
-    public interface IOutputStream : IDisposable
+    public interface IRandomAccessStream : IInputStream
     {
-        IAsyncOperationWithProgress<uint, uint> WriteAsync(IBuffer buffer);
-    }
-
-    public interface IRandomAccessStream : IInputStream, IOutputStream
-    {
-        ulong Size { get; }
-        ulong Position { get; }
         void Seek(ulong position);
-    }
-
-    public interface IRandomAccessStreamWithContentType : IRandomAccessStream
-    {
-        string ContentType { get; }
-    }
-
-    public sealed class InMemoryRandomAccessStream : IRandomAccessStream, IManagedStream
-    {
-        private readonly ManagedRandomAccessStream _inner = new ManagedRandomAccessStream(new MemoryStream(), "");
-
-        Stream IManagedStream.Stream => _inner.Stream;
-        public ulong Size => _inner.Size;
-        public ulong Position => _inner.Position;
-        public void Seek(ulong position) => _inner.Seek(position);
-        public IAsyncOperationWithProgress<uint, uint> WriteAsync(IBuffer buffer) => _inner.WriteAsync(buffer);
-        public void Dispose() => _inner.Dispose();
+        IAsyncOperationWithProgress<uint, uint> WriteAsync(IBuffer buffer);
     }
 
     internal interface IManagedStream
@@ -49,34 +24,39 @@ namespace Windows.Storage.Streams
         Stream Stream { get; }
     }
 
-    internal sealed class ManagedRandomAccessStream : IRandomAccessStreamWithContentType, IManagedStream
+    public sealed class InMemoryRandomAccessStream : IRandomAccessStream, IManagedStream
     {
-        internal ManagedRandomAccessStream(Stream stream, string contentType)
-        {
-            Stream = stream;
-            ContentType = contentType;
-        }
+        private readonly MemoryStream _stream = new MemoryStream();
 
-        public Stream Stream { get; }
-        public string ContentType { get; }
-        public ulong Size => (ulong)Stream.Length;
-        public ulong Position => (ulong)Stream.Position;
+        Stream IManagedStream.Stream => _stream;
 
         public void Seek(ulong position)
         {
-            Stream.Position = (long)position;
+            _stream.Position = (long)position;
         }
 
         // Writes the buffer's bytes at the current position; the operation's result is the count written.
-        public IAsyncOperationWithProgress<uint, uint> WriteAsync(IBuffer buffer)
+        public IAsyncOperationWithProgress<uint, uint> WriteAsync(IBuffer buffer) => new AsyncTask<uint>(() =>
         {
-            var array = (ArrayBuffer)buffer;
-            return AsyncTask.Of(() =>
-            {
-                Stream.Write(array.Data, 0, (int)array.Length);
-                return array.Length;
-            });
+            var data = ((ArrayBuffer)buffer).Data;
+            _stream.Write(data, 0, data.Length);
+            return (uint)data.Length;
+        });
+
+        public void Dispose()
+        {
+            _stream.Dispose();
         }
+    }
+
+    internal sealed class InputStream : IInputStream, IManagedStream
+    {
+        internal InputStream(Stream stream)
+        {
+            Stream = stream;
+        }
+
+        public Stream Stream { get; }
 
         public void Dispose()
         {
@@ -91,10 +71,6 @@ namespace Windows.Storage.Streams
         internal ArrayBuffer(byte[] data)
         {
             Data = data;
-            Length = (uint)data.Length;
         }
-
-        public uint Capacity => (uint)Data.Length;
-        public uint Length { get; set; }
     }
 }

@@ -1,22 +1,16 @@
 // Stand-in for the Windows Runtime (not the real one): the UI dispatcher.
-// RunAsync runs the callback at once on the calling thread. Work the XAML stand-ins post (media opened/ended)
-// runs after the outermost RunAsync callback returns, or at the next CompositionTarget.RaiseRendering.
+// RunAsync runs the callback at once on the calling thread; an exception it throws faults the returned action.
+// Work the XAML stand-ins post (media opened/ended) runs after the outermost RunAsync callback returns, or at the
+// next CompositionTarget.RaiseRendering.
 using System;
 using System.Collections.Concurrent;
-using System.Threading;
-using System.Threading.Tasks;
 using Windows.Foundation;
 
 namespace Windows.UI.Core
 {
-    public delegate void DispatchedHandler();
-
     public enum CoreDispatcherPriority
     {
-        Idle = -2,
-        Low = -1,
-        Normal = 0,
-        High = 1,
+        Normal,
     }
 
     public sealed class CoreDispatcher
@@ -25,35 +19,25 @@ namespace Windows.UI.Core
         private static int _depth;
 
         private readonly ConcurrentQueue<Action> _posted = new ConcurrentQueue<Action>();
-        private readonly Thread _thread = Thread.CurrentThread;
 
         internal CoreDispatcher()
         {
         }
 
-        public bool HasThreadAccess => Thread.CurrentThread == _thread;
-
-        public IAsyncAction RunAsync(CoreDispatcherPriority priority, DispatchedHandler agileCallback)
+        public IAsyncAction RunAsync(CoreDispatcherPriority priority, Action agileCallback)
         {
-            var task = Task.CompletedTask;
             _depth++;
-            try
+            var action = new AsyncTask<object>(() =>
             {
                 agileCallback();
-            }
-            catch (Exception e)
-            {
-                task = Task.FromException(e);
-            }
-            finally
-            {
-                _depth--;
-            }
+                return null;
+            });
+            _depth--;
             if (_depth == 0)
             {
                 RunPosted();
             }
-            return new AsyncTask(task);
+            return action;
         }
 
         internal void Post(Action action)

@@ -33,7 +33,7 @@ namespace Windows.UI.Core
         {
         }
 
-        public Rect Bounds { get; private set; } = new Rect(0, 0, 800, 600);
+        public Rect Bounds { get; private set; } = new Rect(800, 600);
         public CoreDispatcher Dispatcher { get; } = new CoreDispatcher();
         public CoreCursor PointerCursor { get; set; }
         public bool Visible { get; private set; }
@@ -47,7 +47,7 @@ namespace Windows.UI.Core
 
         internal void Resize(double width, double height)
         {
-            Bounds = new Rect(Bounds.X, Bounds.Y, width, height);
+            Bounds = new Rect(width, height);
             SizeChanged?.Invoke(this, new WindowSizeChangedEventArgs());
         }
     }

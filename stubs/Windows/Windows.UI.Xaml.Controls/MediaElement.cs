@@ -21,11 +21,10 @@ namespace Windows.UI.Xaml.Controls
         private TimeSpan _position;
         private long _playStarted;
         private int _playId;
+        private TimeSpan _duration;
 
         public bool AutoPlay { get; set; } = true;
         public double Volume { get; set; } = 0.5;
-        public double Balance { get; set; }
-        public Duration NaturalDuration { get; private set; }
         public MediaElementState CurrentState => _state;
 
         public bool IsLooping
@@ -44,13 +43,12 @@ namespace Windows.UI.Xaml.Controls
         {
             get
             {
-                var duration = NaturalDuration.TimeSpan;
-                if (_state != MediaElementState.Playing || duration <= TimeSpan.Zero)
+                if (_state != MediaElementState.Playing || _duration <= TimeSpan.Zero)
                 {
                     return _position;
                 }
                 var position = _position + Stopwatch.GetElapsedTime(_playStarted);
-                return _isLooping ? TimeSpan.FromTicks(position.Ticks % duration.Ticks) : (position < duration ? position : duration);
+                return _isLooping ? TimeSpan.FromTicks(position.Ticks % _duration.Ticks) : (position < _duration ? position : _duration);
             }
             set
             {
@@ -60,10 +58,10 @@ namespace Windows.UI.Xaml.Controls
             }
         }
 
-        public event RoutedEventHandler MediaOpened;
-        public event RoutedEventHandler MediaEnded;
-        public event RoutedEventHandler CurrentStateChanged;
-        public event ExceptionRoutedEventHandler MediaFailed;
+        public event EventHandler<RoutedEventArgs> MediaOpened;
+        public event EventHandler<RoutedEventArgs> MediaEnded;
+        public event EventHandler<RoutedEventArgs> CurrentStateChanged;
+        public event EventHandler<ExceptionRoutedEventArgs> MediaFailed;
 
         public void SetSource(IRandomAccessStream stream, string mimeType)
         {
@@ -71,7 +69,7 @@ namespace Windows.UI.Xaml.Controls
             _playId++;
             _playWhenOpened = false;
             _position = TimeSpan.Zero;
-            NaturalDuration = new Duration(WaveDuration(((IManagedStream)stream).Stream));
+            _duration = WaveDuration(((IManagedStream)stream).Stream);
             SetState(MediaElementState.Opening);
             Dispatcher.Post(() => Open(stream));
         }
@@ -87,7 +85,7 @@ namespace Windows.UI.Xaml.Controls
             {
                 return;
             }
-            if (NaturalDuration.TimeSpan > TimeSpan.Zero && _position >= NaturalDuration.TimeSpan)
+            if (_duration > TimeSpan.Zero && _position >= _duration)
             {
                 _position = TimeSpan.Zero;
             }
@@ -125,7 +123,7 @@ namespace Windows.UI.Xaml.Controls
             {
                 return;
             }
-            if (stream.Size == 0)
+            if (((IManagedStream)stream).Stream.Length == 0)
             {
                 SetState(MediaElementState.Closed);
                 MediaFailed?.Invoke(this, new ExceptionRoutedEventArgs("The media source is empty."));
@@ -150,8 +148,8 @@ namespace Windows.UI.Xaml.Controls
         private void ScheduleEnd()
         {
             var id = ++_playId;
-            var remaining = NaturalDuration.TimeSpan - _position;
-            if (_state != MediaElementState.Playing || _isLooping || NaturalDuration.TimeSpan <= TimeSpan.Zero)
+            var remaining = _duration - _position;
+            if (_state != MediaElementState.Playing || _isLooping || _duration <= TimeSpan.Zero)
             {
                 return;
             }
@@ -168,7 +166,7 @@ namespace Windows.UI.Xaml.Controls
         // Playback reached the end: the element is Stopped at the end of the media, then MediaEnded is raised.
         private void End()
         {
-            _position = NaturalDuration.TimeSpan;
+            _position = _duration;
             _playId++;
             SetState(MediaElementState.Stopped);
             MediaEnded?.Invoke(this, new RoutedEventArgs());

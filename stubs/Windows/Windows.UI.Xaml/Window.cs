@@ -12,7 +12,6 @@ namespace Windows.UI.Xaml
         public static Window Current { get; } = new Window();
 
         public CoreWindow CoreWindow { get; } = new CoreWindow();
-        public CoreDispatcher Dispatcher => CoreWindow.Dispatcher;
 
         // Stand-in member for the host's part: the user resizes the window (sets Bounds, raises CoreWindow.SizeChanged).
         public void Resize(double width, double height)
