@@ -1,7 +1,6 @@
 // Stand-in for SharpDX 4 (not the real library): the DXGI swap chain. Its back buffer is a Direct3D11 Texture2D
 // of the asked size (buffer 0, as in the flip model under D3D11); ResizeBuffers gives it new memory, Present counts
 // and throws SharpDXException with the device's reason once the device was marked removed.
-using System;
 using SharpDX.Mathematics.Interop;
 
 namespace SharpDX.DXGI
@@ -23,19 +22,13 @@ namespace SharpDX.DXGI
     {
         private Direct3D11.Device _device;
         private Direct3D11.Texture2D _backBuffer;
-        private SwapChainDescription1 _description;
         private object _window;
-
-        protected SwapChain()
-        {
-        }
 
         internal void Create(ComObject device, object coreWindow, SwapChainDescription1 description)
         {
             _device = device.QueryInterface<Direct3D11.Device>();
             _window = coreWindow;
             ResolveSize(ref description.Width, ref description.Height);
-            _description = description;
             _backBuffer = new Direct3D11.Texture2D(_device, new Direct3D11.Texture2DDescription
             {
                 Width = description.Width,
@@ -52,8 +45,6 @@ namespace SharpDX.DXGI
         /// <summary>Stand-in member: how many times Present succeeded.</summary>
         public int PresentCount { get; private set; }
 
-        public SwapChainDescription1 Description1 => _description;
-
         public Result Present(int syncInterval, PresentFlags flags)
         {
             var reason = _device.DeviceRemovedReason;
@@ -65,16 +56,11 @@ namespace SharpDX.DXGI
         public void ResizeBuffers(int bufferCount, int width, int height, Format newFormat, SwapChainFlags swapChainFlags)
         {
             ResolveSize(ref width, ref height);
-            if (bufferCount > 0) _description.BufferCount = bufferCount;
-            if (newFormat != Format.Unknown) _description.Format = newFormat;
-            _description.Width = width;
-            _description.Height = height;
-            _backBuffer.Resize(width, height, _description.Format);
+            _backBuffer.Resize(width, height, newFormat);
         }
 
         public T GetBackBuffer<T>(int index) where T : ComObject
         {
-            if (index != 0) throw new ArgumentOutOfRangeException(nameof(index), "Direct3D11 swap chains give access to buffer 0 only.");
             return _backBuffer.QueryInterface<T>();
         }
 
@@ -91,13 +77,13 @@ namespace SharpDX.DXGI
     public class SwapChain1 : SwapChain
     {
         /// <summary>A swap chain for a CoreWindow (wrapped as new ComObject(coreWindow)).</summary>
-        public SwapChain1(Factory2 factory, ComObject device, ComObject coreWindow, ref SwapChainDescription1 description, Output restrictToOutput = null)
+        public SwapChain1(Factory2 factory, ComObject device, ComObject coreWindow, ref SwapChainDescription1 description, Output restrictToOutput)
         {
             Create(device, coreWindow.Wrapped, description);
         }
 
         /// <summary>A swap chain for composition (a SwapChainPanel).</summary>
-        public SwapChain1(Factory2 factory, ComObject device, ref SwapChainDescription1 description, Output restrictToOutput = null)
+        public SwapChain1(Factory2 factory, ComObject device, ref SwapChainDescription1 description, Output restrictToOutput)
         {
             Create(device, null, description);
         }

@@ -4,14 +4,14 @@ namespace SharpDX.Direct2D1.Effects
 {
     public class GaussianBlur : Effect
     {
-        public GaussianBlur(DeviceContext context) : base(context)
+        public GaussianBlur(DeviceContext context)
         {
         }
     }
 
     public class Premultiply : Effect
     {
-        public Premultiply(DeviceContext context) : base(context)
+        public Premultiply(DeviceContext context)
         {
         }
     }

@@ -7,10 +7,7 @@ namespace SharpDX.Direct2D1
 {
     public enum AlphaMode
     {
-        Unknown = 0,
         Premultiplied = 1,
-        Straight = 2,
-        Ignore = 3,
     }
 
     public enum AntialiasMode
@@ -21,8 +18,6 @@ namespace SharpDX.Direct2D1
 
     public enum BitmapInterpolationMode
     {
-        NearestNeighbor = 0,
-        Linear = 1,
     }
 
     [Flags]
@@ -31,77 +26,58 @@ namespace SharpDX.Direct2D1
         None = 0,
         Target = 1,
         CannotDraw = 2,
-        CpuRead = 4,
     }
 
     public enum DebugLevel
     {
         None = 0,
-        Error = 1,
-        Warning = 2,
-        Information = 3,
     }
 
     [Flags]
     public enum DeviceContextOptions
     {
         None = 0,
-        EnableMultithreadedOptimizations = 1,
     }
 
     public enum ExtendMode
     {
         Clamp = 0,
         Wrap = 1,
-        Mirror = 2,
     }
 
     public enum FactoryType
     {
         SingleThreaded = 0,
-        MultiThreaded = 1,
     }
 
     public enum FigureBegin
     {
         Filled = 0,
-        Hollow = 1,
     }
 
     public enum FigureEnd
     {
-        Open = 0,
         Closed = 1,
     }
 
     public enum Gamma
     {
-        StandardRgb = 0,
         Linear = 1,
     }
 
     public enum InterpolationMode
     {
-        NearestNeighbor = 0,
         Linear = 1,
-        Cubic = 2,
-        MultiSampleLinear = 3,
-        Anisotropic = 4,
-        HighQualityCubic = 5,
     }
 
     public enum MeasuringMode
     {
         Natural = 0,
-        GdiClassic = 1,
-        GdiNatural = 2,
     }
 
     public enum OpacityMaskContent
     {
         Graphics = 0,
-        TextNatural = 1,
-        TextGdiCompatible = 2,
     }
 
     public struct PixelFormat
@@ -133,8 +109,6 @@ namespace SharpDX.Direct2D1
 
     public struct BrushProperties
     {
-        public float Opacity;
-        public RawMatrix3x2 Transform;
     }
 
     public struct GradientStop
@@ -151,15 +125,9 @@ namespace SharpDX.Direct2D1
 
     public struct Ellipse
     {
-        public RawVector2 Point;
-        public float RadiusX;
-        public float RadiusY;
     }
 
     public struct RoundedRectangle
     {
-        public RawRectangleF Rect;
-        public float RadiusX;
-        public float RadiusY;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for SharpDX 4 (not the real library): Direct2D images, bitmaps, brushes, geometries and effects.
-// They keep what they were made with; a Bitmap1 over a DXGI surface refers to that surface's texture.
+// They keep what the recorded commands and the code read; a Bitmap1 over a DXGI surface refers to that surface's texture.
 using System.Collections.Generic;
 using SharpDX.DXGI;
 using SharpDX.Mathematics.Interop;
@@ -8,37 +8,24 @@ namespace SharpDX.Direct2D1
 {
     public class Image : Resource
     {
-        protected Image()
-        {
-        }
     }
 
     public class Bitmap : Image
     {
-        protected Bitmap()
-        {
-        }
     }
 
     public class Bitmap1 : Bitmap
     {
         public Bitmap1(DeviceContext deviceContext, Surface surface, BitmapProperties1 bitmapProperties)
         {
-            Factory = deviceContext.Factory;
             Surface = surface;
-            Options = bitmapProperties.BitmapOptions;
             PixelFormat = bitmapProperties.PixelFormat;
-            DotsPerInch = new Size2F(bitmapProperties.DpiX, bitmapProperties.DpiY);
         }
 
         /// <summary>The surface given; its Texture is the memory this bitmap shows.</summary>
         public Surface Surface { get; }
 
-        public BitmapOptions Options { get; }
-
         public PixelFormat PixelFormat { get; }
-
-        public Size2F DotsPerInch { get; }
     }
 
     public abstract class Brush : Resource
@@ -52,13 +39,10 @@ namespace SharpDX.Direct2D1
     {
         public SolidColorBrush(RenderTarget renderTarget, RawColor4 color)
         {
-            Factory = renderTarget.Factory;
             Color = color;
         }
 
         public RawColor4 Color { get; set; }
-
-        public override string ToString() => "SolidColorBrush(" + Color + ")";
     }
 
     public class BitmapBrush : Brush
@@ -74,41 +58,27 @@ namespace SharpDX.Direct2D1
     {
         public BitmapBrush1(DeviceContext context, Bitmap1 bitmap, BitmapBrushProperties1 bitmapBrushProperties)
         {
-            Factory = context.Factory;
             Bitmap = bitmap;
             ExtendModeX = bitmapBrushProperties.ExtendModeX;
             ExtendModeY = bitmapBrushProperties.ExtendModeY;
-            InterpolationMode = bitmapBrushProperties.InterpolationMode;
         }
-
-        public InterpolationMode InterpolationMode { get; set; }
     }
 
     public class GradientStopCollection : Resource
     {
-        private readonly GradientStop[] _stops;
-
         public GradientStopCollection(RenderTarget renderTarget, GradientStop[] gradientStops, Gamma colorInterpolationGamma, ExtendMode extendMode)
         {
-            Factory = renderTarget.Factory;
-            _stops = (GradientStop[])gradientStops.Clone();
-            ColorInterpolationGamma = colorInterpolationGamma;
-            ExtendMode = extendMode;
+            GradientStops = (GradientStop[])gradientStops.Clone();
         }
 
         /// <summary>Stand-in member: a copy of the stops given.</summary>
-        public GradientStop[] GradientStops => (GradientStop[])_stops.Clone();
-
-        public Gamma ColorInterpolationGamma { get; }
-
-        public ExtendMode ExtendMode { get; }
+        public GradientStop[] GradientStops { get; }
     }
 
     public class LinearGradientBrush : Brush
     {
         public LinearGradientBrush(RenderTarget renderTarget, LinearGradientBrushProperties linearGradientBrushProperties, GradientStopCollection gradientStopCollection)
         {
-            Factory = renderTarget.Factory;
             StartPoint = linearGradientBrushProperties.StartPoint;
             EndPoint = linearGradientBrushProperties.EndPoint;
             GradientStopCollection = gradientStopCollection;
@@ -127,9 +97,8 @@ namespace SharpDX.Direct2D1
 
     public class RectangleGeometry : Geometry
     {
-        public RectangleGeometry(Factory factory, RawRectangleF rectangle)
+        public RectangleGeometry(Factory1 factory, RawRectangleF rectangle)
         {
-            Factory = factory;
             Rectangle = rectangle;
         }
 
@@ -138,9 +107,8 @@ namespace SharpDX.Direct2D1
 
     public class TransformedGeometry : Geometry
     {
-        public TransformedGeometry(Factory factory, Geometry sourceGeometry, RawMatrix3x2 transform)
+        public TransformedGeometry(Factory1 factory, Geometry sourceGeometry, RawMatrix3x2 transform)
         {
-            Factory = factory;
             SourceGeometry = sourceGeometry;
             Transform = transform;
         }
@@ -163,15 +131,13 @@ namespace SharpDX.Direct2D1
 
     public interface GeometrySink : SimplifiedGeometrySink
     {
-        void AddLine(RawVector2 point);
     }
 
     /// <summary>A geometry of figures, each the list of its points (start point first), written through Open().</summary>
     public class PathGeometry : Geometry
     {
-        public PathGeometry(Factory factory)
+        public PathGeometry(Factory1 factory)
         {
-            Factory = factory;
         }
 
         /// <summary>Stand-in member: the figures written; a closed figure ends with its start point again.</summary>
@@ -189,8 +155,6 @@ namespace SharpDX.Direct2D1
             }
 
             public void BeginFigure(RawVector2 startPoint, FigureBegin figureBegin) => _path.Figures.Add(new List<RawVector2> { startPoint });
-
-            public void AddLine(RawVector2 point) => _path.Figures[^1].Add(point);
 
             public void AddLines(RawVector2[] points) => _path.Figures[^1].AddRange(points);
 
@@ -212,14 +176,9 @@ namespace SharpDX.Direct2D1
         }
     }
 
-    /// <summary>Keeps its inputs and values; Output is an Image view of the effect (Output.QueryInterface&lt;Effect&gt;() gives it back).</summary>
+    /// <summary>Keeps its inputs; Output is an Image view of the effect (Output.QueryInterface&lt;Effect&gt;() gives it back).</summary>
     public abstract class Effect : Resource
     {
-        protected Effect(DeviceContext context)
-        {
-            Factory = context.Factory;
-        }
-
         /// <summary>Stand-in member: the inputs set, by index.</summary>
         public List<Image> Inputs { get; } = new List<Image>();
 

@@ -18,26 +18,6 @@ namespace SharpDX.Direct3D11
         public ResourceOptionFlags OptionFlags;
     }
 
-    public struct BufferDescription
-    {
-        public int SizeInBytes;
-        public ResourceUsage Usage;
-        public BindFlags BindFlags;
-        public CpuAccessFlags CpuAccessFlags;
-        public ResourceOptionFlags OptionFlags;
-        public int StructureByteStride;
-
-        public BufferDescription(int sizeInBytes, ResourceUsage usage, BindFlags bindFlags, CpuAccessFlags cpuAccessFlags, ResourceOptionFlags optionFlags, int structureByteStride)
-        {
-            SizeInBytes = sizeInBytes;
-            Usage = usage;
-            BindFlags = bindFlags;
-            CpuAccessFlags = cpuAccessFlags;
-            OptionFlags = optionFlags;
-            StructureByteStride = structureByteStride;
-        }
-    }
-
     public struct RenderTargetBlendDescription
     {
         public RawBool IsBlendEnabled;
@@ -52,8 +32,6 @@ namespace SharpDX.Direct3D11
 
     public struct BlendStateDescription
     {
-        public RawBool AlphaToCoverageEnable;
-        public RawBool IndependentBlendEnable;
         private RenderTargetBlendDescription[] _renderTarget;
 
         /// <summary>Eight render target blends, allocated on first read (as in the real library).</summary>
@@ -89,7 +67,6 @@ namespace SharpDX.Direct3D11
 
     public struct DepthStencilViewDescription
     {
-        public Format Format;
         public DepthStencilViewDimension Dimension;
     }
 
@@ -128,39 +105,28 @@ namespace SharpDX.Direct3D11
         public Format Format;
         public int AlignedByteOffset;
         public int Slot;
-        public InputClassification Classification;
-        public int InstanceDataStepRate;
 
         public InputElement(string name, int index, Format format, int offset, int slot)
-            : this(name, index, format, offset, slot, InputClassification.PerVertexData, 0)
-        {
-        }
-
-        public InputElement(string name, int index, Format format, int offset, int slot, InputClassification slotClass, int stepRate)
         {
             SemanticName = name;
             SemanticIndex = index;
             Format = format;
             AlignedByteOffset = offset;
             Slot = slot;
-            Classification = slotClass;
-            InstanceDataStepRate = stepRate;
         }
     }
 
     public struct VertexBufferBinding
     {
+        public Buffer Buffer;
+        public int Stride;
+        public int Offset;
+
         public VertexBufferBinding(Buffer buffer, int stride, int offset)
         {
             Buffer = buffer;
             Stride = stride;
             Offset = offset;
         }
-
-        public Buffer Buffer { get; set; }
-
-        public int Stride { get; set; }
-
-        public int Offset { get; set; }
     }
 }

@@ -7,18 +7,10 @@ namespace SharpDX.Direct3D11
     public class Device : ComObject
     {
         private DeviceContext _immediateContext;
-        private FeatureLevel _featureLevel;
-        private DeviceCreationFlags _creationFlags;
-        private Result _removedReason = Result.Ok;
-
-        public Device(DriverType driverType) : this(driverType, DeviceCreationFlags.None)
-        {
-        }
+        private Result _removedReason;
 
         public Device(DriverType driverType, DeviceCreationFlags flags)
         {
-            _featureLevel = FeatureLevel.Level_11_1;
-            _creationFlags = flags;
             _immediateContext = new DeviceContext(this);
         }
 
@@ -30,9 +22,7 @@ namespace SharpDX.Direct3D11
 
         public DeviceContext ImmediateContext => RootDevice._immediateContext;
 
-        public FeatureLevel FeatureLevel => RootDevice._featureLevel;
-
-        public DeviceCreationFlags CreationFlags => RootDevice._creationFlags;
+        public FeatureLevel FeatureLevel => FeatureLevel.Level_11_1;
 
         /// <summary>Result.Ok until the host's part calls <see cref="MarkRemoved"/>.</summary>
         public Result DeviceRemovedReason => RootDevice._removedReason;
@@ -47,9 +37,6 @@ namespace SharpDX.Direct3D11
 
     public class Device1 : Device
     {
-        protected Device1()
-        {
-        }
     }
 
     public class DeviceChild : ComObject
@@ -70,14 +57,12 @@ namespace SharpDX.Direct3D11
 
     public class BlendState : DeviceChild
     {
-        private readonly BlendStateDescription _description;
-
         public BlendState(Device device, BlendStateDescription description) : base(device)
         {
-            _description = description.Clone();
+            Description = description.Clone();
         }
 
-        public BlendStateDescription Description => _description.Clone();
+        public BlendStateDescription Description { get; }
     }
 
     public class DepthStencilState : DeviceChild
@@ -94,10 +79,7 @@ namespace SharpDX.Direct3D11
     {
         public RasterizerState(Device device, RasterizerStateDescription description) : base(device)
         {
-            Description = description;
         }
-
-        public RasterizerStateDescription Description { get; }
     }
 
     public class SamplerState : DeviceChild
@@ -138,14 +120,6 @@ namespace SharpDX.Direct3D11
     {
         public InputLayout(Device device, byte[] shaderBytecode, InputElement[] elements) : base(device)
         {
-            Bytecode = shaderBytecode;
-            Elements = (InputElement[])elements.Clone();
         }
-
-        /// <summary>Stand-in member: the vertex shader signature bytecode given.</summary>
-        public byte[] Bytecode { get; }
-
-        /// <summary>Stand-in member: the input elements given.</summary>
-        public InputElement[] Elements { get; }
     }
 }

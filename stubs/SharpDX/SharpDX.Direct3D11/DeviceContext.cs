@@ -12,21 +12,15 @@ namespace SharpDX.Direct3D11
 {
     public class DeviceContext : DeviceChild
     {
-        private InputAssemblerStage _inputAssembler;
-        private VertexShaderStage _vertexShader;
-        private PixelShaderStage _pixelShader;
-        private RasterizerStage _rasterizer;
-        private OutputMergerStage _outputMerger;
-        private List<DrawRecord> _drawRecords;
+        private readonly InputAssemblerStage _inputAssembler = new InputAssemblerStage();
+        private readonly VertexShaderStage _vertexShader = new VertexShaderStage();
+        private readonly PixelShaderStage _pixelShader = new PixelShaderStage();
+        private readonly RasterizerStage _rasterizer = new RasterizerStage();
+        private readonly OutputMergerStage _outputMerger = new OutputMergerStage();
+        private readonly List<DrawRecord> _drawRecords = new List<DrawRecord>();
 
         internal DeviceContext(Device device) : base(device)
         {
-            _inputAssembler = new InputAssemblerStage();
-            _vertexShader = new VertexShaderStage();
-            _pixelShader = new PixelShaderStage();
-            _rasterizer = new RasterizerStage();
-            _outputMerger = new OutputMergerStage();
-            _drawRecords = new List<DrawRecord>();
         }
 
         protected DeviceContext()
@@ -50,22 +44,12 @@ namespace SharpDX.Direct3D11
 
         public void Draw(int vertexCount, int startVertexLocation)
         {
-            Record("Draw", vertexCount, startVertexLocation, 0, 0, 0, 1, 0);
+            Record("Draw", vertexCount, startVertexLocation, 0, 0, 0);
         }
 
         public void DrawIndexed(int indexCount, int startIndexLocation, int baseVertexLocation)
         {
-            Record("DrawIndexed", 0, 0, indexCount, startIndexLocation, baseVertexLocation, 1, 0);
-        }
-
-        public void DrawInstanced(int vertexCountPerInstance, int instanceCount, int startVertexLocation, int startInstanceLocation)
-        {
-            Record("DrawInstanced", vertexCountPerInstance, startVertexLocation, 0, 0, 0, instanceCount, startInstanceLocation);
-        }
-
-        public void DrawIndexedInstanced(int indexCountPerInstance, int instanceCount, int startIndexLocation, int baseVertexLocation, int startInstanceLocation)
-        {
-            Record("DrawIndexedInstanced", 0, 0, indexCountPerInstance, startIndexLocation, baseVertexLocation, instanceCount, startInstanceLocation);
+            Record("DrawIndexed", 0, 0, indexCount, startIndexLocation, baseVertexLocation);
         }
 
         /// <summary>Commands run when issued here, so there is no queue to flush.</summary>
@@ -75,12 +59,8 @@ namespace SharpDX.Direct3D11
 
         public DataBox MapSubresource(Resource resource, int subresource, MapMode mode, MapFlags flags)
         {
-            if (resource.ResourceUsage == ResourceUsage.Default || resource.ResourceUsage == ResourceUsage.Immutable)
-            {
-                throw new SharpDXException(new Result(unchecked((int)0x80070057)));
-            }
-            resource.GetSubresource(subresource, out var offset, out var rowPitch, out var slicePitch, out _);
-            return new DataBox(resource.AddressOf(offset), rowPitch, slicePitch);
+            resource.GetSubresource(subresource, out var offset, out var rowPitch, out var size);
+            return new DataBox(resource.AddressOf(offset), rowPitch, size);
         }
 
         /// <summary>The stream covers the subresource's memory. A null resource (a constant buffer never created
@@ -89,12 +69,11 @@ namespace SharpDX.Direct3D11
         {
             if (resource == null)
             {
-                stream = new DataStream(16, true, true);
+                stream = new DataStream(16);
                 return new DataBox(stream.DataPointer, 16, 16);
             }
             var box = MapSubresource(resource, subresource, mode, flags);
-            resource.GetSubresource(subresource, out _, out _, out _, out var size);
-            stream = new DataStream(box.DataPointer, size, true, mode != MapMode.Read);
+            stream = new DataStream(box.DataPointer, box.SlicePitch);
             return box;
         }
 
@@ -108,93 +87,46 @@ namespace SharpDX.Direct3D11
         {
         }
 
-        public void UpdateSubresource<T>(T[] data, Resource resource, int subresource = 0, int rowPitch = 0, int depthPitch = 0) where T : struct
-        {
-            var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                resource.WriteSubresource(subresource, handle.AddrOfPinnedObject(), rowPitch, MemoryMarshal.AsBytes(new ReadOnlySpan<T>(data)).Length);
-            }
-            finally
-            {
-                handle.Free();
-            }
-        }
-
-        public void UpdateSubresource<T>(ref T data, Resource resource, int subresource = 0, int rowPitch = 0, int depthPitch = 0) where T : struct
-        {
-            UpdateSubresource(new[] { data }, resource, subresource, rowPitch, depthPitch);
-        }
-
-        public void UpdateSubresource(DataBox source, Resource resource, int subresource = 0)
-        {
-            var rows = resource.RowCount(subresource);
-            resource.WriteSubresource(subresource, source.DataPointer, source.RowPitch, source.RowPitch > 0 ? source.RowPitch * rows : int.MaxValue);
-        }
-
         public void CopyResource(Resource source, Resource destination)
         {
-            if (source.Memory.Length != destination.Memory.Length)
-            {
-                throw new ArgumentException($"CopyResource needs resources of one size ({source.Memory.Length} vs {destination.Memory.Length} bytes).");
-            }
             Array.Copy(source.Memory, destination.Memory, source.Memory.Length);
         }
 
-        /// <summary>Fills mip 0 of every array slice of the view's texture with the colour, encoded for its format.</summary>
         public void ClearRenderTargetView(RenderTargetView renderTargetView, RawColor4 colorRGBA)
         {
-            var texture = (Texture2D)renderTargetView.Resource;
-            FillMip0(texture, EncodeColor(texture.Description.Format, colorRGBA));
+            ((Texture2D)renderTargetView.Resource).Fill(colorRGBA);
         }
 
+        /// <summary>Clears mip 0 of every array slice of a D24_UNorm_S8_UInt texture.</summary>
         public void ClearDepthStencilView(DepthStencilView depthStencilView, DepthStencilClearFlags clearFlags, float depth, byte stencil)
         {
             var texture = (Texture2D)depthStencilView.Resource;
-            var format = texture.Description.Format;
-            var clearDepth = (clearFlags & DepthStencilClearFlags.Depth) != 0;
-            var clearStencil = (clearFlags & DepthStencilClearFlags.Stencil) != 0;
-            depth = Math.Clamp(depth, 0f, 1f);
+            var depthBits = (uint)Math.Round(Math.Clamp(depth, 0f, 1f) * 0xFFFFFF);
             for (var slice = 0; slice < texture.Description.ArraySize; slice++)
             {
-                texture.GetSubresource(slice * texture.Description.MipLevels, out var offset, out _, out _, out var size);
-                var span = texture.Data.AsSpan(offset, size);
-                switch (format)
+                texture.GetSubresource(slice * texture.Description.MipLevels, out var offset, out _, out var size);
+                var texels = MemoryMarshal.Cast<byte, uint>(texture.Data.AsSpan(offset, size));
+                for (var i = 0; i < texels.Length; i++)
                 {
-                    case Format.D24_UNorm_S8_UInt:
-                        var texels = MemoryMarshal.Cast<byte, uint>(span);
-                        var depthBits = (uint)Math.Round(depth * 0xFFFFFF);
-                        for (var i = 0; i < texels.Length; i++)
-                        {
-                            if (clearDepth) texels[i] = (texels[i] & 0xFF000000u) | depthBits;
-                            if (clearStencil) texels[i] = (texels[i] & 0x00FFFFFFu) | ((uint)stencil << 24);
-                        }
-                        break;
-                    case Format.D32_Float:
-                        if (clearDepth) MemoryMarshal.Cast<byte, float>(span).Fill(depth);
-                        break;
-                    case Format.D16_UNorm:
-                        if (clearDepth) MemoryMarshal.Cast<byte, ushort>(span).Fill((ushort)Math.Round(depth * 0xFFFF));
-                        break;
-                    default:
-                        throw new NotSupportedException("ClearDepthStencilView: the stand-in has no depth layout for " + format + ".");
+                    if ((clearFlags & DepthStencilClearFlags.Depth) != 0) texels[i] = (texels[i] & 0xFF000000u) | depthBits;
+                    if ((clearFlags & DepthStencilClearFlags.Stencil) != 0) texels[i] = (texels[i] & 0x00FFFFFFu) | ((uint)stencil << 24);
                 }
             }
         }
 
-        /// <summary>Box-filters each mip from the one above for 8-bit four-channel formats; other formats keep their mips.</summary>
+        /// <summary>Box-filters each mip from the one above for 8-bit RGBA/BGRA textures; other formats keep their mips.</summary>
         public void GenerateMips(ShaderResourceView shaderResourceView)
         {
             var texture = (Texture2D)shaderResourceView.Resource;
             var description = texture.Description;
-            if (FormatHelper.SizeOfInBytes(description.Format) != 4 || IsFloatOrDepth(description.Format)) return;
+            if (description.Format != Format.R8G8B8A8_UNorm && description.Format != Format.B8G8R8A8_UNorm) return;
             var data = texture.Data;
             for (var slice = 0; slice < description.ArraySize; slice++)
             {
                 for (var mip = 1; mip < description.MipLevels; mip++)
                 {
-                    texture.GetSubresource(slice * description.MipLevels + mip - 1, out var src, out var srcPitch, out _, out _);
-                    texture.GetSubresource(slice * description.MipLevels + mip, out var dst, out var dstPitch, out _, out _);
+                    texture.GetSubresource(slice * description.MipLevels + mip - 1, out var src, out var srcPitch, out _);
+                    texture.GetSubresource(slice * description.MipLevels + mip, out var dst, out var dstPitch, out _);
                     int srcW = texture.MipWidth(mip - 1), srcH = texture.MipHeight(mip - 1);
                     for (var y = 0; y < texture.MipHeight(mip); y++)
                     {
@@ -214,79 +146,34 @@ namespace SharpDX.Direct3D11
             }
         }
 
-        private static bool IsFloatOrDepth(Format format) => format == Format.D32_Float || format == Format.R32_Float || format == Format.R32_UInt || format == Format.D24_UNorm_S8_UInt;
-
-        private static void FillMip0(Texture2D texture, byte[] texel)
-        {
-            for (var slice = 0; slice < texture.Description.ArraySize; slice++)
-            {
-                texture.GetSubresource(slice * texture.Description.MipLevels, out var offset, out _, out _, out var size);
-                for (var i = offset; i < offset + size; i += texel.Length)
-                {
-                    Array.Copy(texel, 0, texture.Data, i, texel.Length);
-                }
-            }
-        }
-
-        private static byte[] EncodeColor(Format format, RawColor4 c)
-        {
-            byte B(float v) => (byte)Math.Round(Math.Clamp(v, 0f, 1f) * 255f);
-            switch (format)
-            {
-                case Format.R8G8B8A8_UNorm:
-                case Format.R8G8B8A8_UNorm_SRgb:
-                    return new[] { B(c.R), B(c.G), B(c.B), B(c.A) };
-                case Format.B8G8R8A8_UNorm:
-                case Format.B8G8R8A8_UNorm_SRgb:
-                case Format.B8G8R8X8_UNorm:
-                    return new[] { B(c.B), B(c.G), B(c.R), B(c.A) };
-                case Format.R32G32B32A32_Float:
-                    return MemoryMarshal.AsBytes(new[] { c.R, c.G, c.B, c.A }.AsSpan()).ToArray();
-                default:
-                    throw new NotSupportedException("ClearRenderTargetView: the stand-in has no colour encoding for " + format + ".");
-            }
-        }
-
-        private void Record(string kind, int vertexCount, int startVertex, int indexCount, int startIndex, int baseVertex, int instanceCount, int startInstance)
+        private void Record(string kind, int vertexCount, int startVertex, int indexCount, int startIndex, int baseVertex)
         {
             var ia = InputAssembler;
             var om = OutputMerger;
-            var vertexBuffers = Trim(ia.VertexBuffers, b => b.Buffer != null);
             DrawRecords.Add(new DrawRecord
             {
                 Kind = kind,
                 Topology = ia.PrimitiveTopology,
-                VertexBuffers = vertexBuffers,
                 VertexBuffer = ia.VertexBuffers[0],
-                VertexData = (byte[])ia.VertexBuffers[0].Buffer?.Data.Clone(),
-                IndexBuffer = ia.IndexBuffer,
-                IndexFormat = ia.IndexFormat,
-                IndexOffset = ia.IndexOffset,
-                IndexData = (byte[])ia.IndexBuffer?.Data.Clone(),
+                VertexData = (byte[])ia.VertexBuffers[0].Buffer?.Memory.Clone(),
+                IndexData = (byte[])ia.IndexBuffer?.Memory.Clone(),
                 InputLayout = ia.InputLayout,
                 VertexShader = VertexShader.Shader,
                 PixelShader = PixelShader.Shader,
-                VertexConstantBuffers = Trim(VertexShader.ConstantBuffers, b => b != null),
-                VertexConstantData = Array.ConvertAll(Trim(VertexShader.ConstantBuffers, b => b != null), b => (byte[])b?.Data.Clone()),
-                PixelConstantBuffers = Trim(PixelShader.ConstantBuffers, b => b != null),
-                PixelConstantData = Array.ConvertAll(Trim(PixelShader.ConstantBuffers, b => b != null), b => (byte[])b?.Data.Clone()),
+                VertexConstantData = Array.ConvertAll(Trim(VertexShader.ConstantBuffers, b => b != null), b => (byte[])b?.Memory.Clone()),
+                PixelConstantData = Array.ConvertAll(Trim(PixelShader.ConstantBuffers, b => b != null), b => (byte[])b?.Memory.Clone()),
                 PixelShaderResources = Trim(PixelShader.ShaderResources, v => v != null),
                 PixelSamplers = Trim(PixelShader.Samplers, s => s != null),
                 BlendState = om.BlendState,
-                BlendFactor = om.BlendFactor,
                 DepthStencilState = om.DepthStencilState,
-                StencilReference = om.DepthStencilReference,
                 RasterizerState = Rasterizer.State,
                 RenderTargetView = om.RenderTargetView,
-                DepthStencilView = om.DepthStencilView,
                 Viewport = Rasterizer.Viewport,
                 VertexCount = vertexCount,
                 StartVertex = startVertex,
                 IndexCount = indexCount,
                 StartIndex = startIndex,
-                BaseVertex = baseVertex,
-                InstanceCount = instanceCount,
-                StartInstance = startInstance
+                BaseVertex = baseVertex
             });
         }
 
@@ -302,9 +189,6 @@ namespace SharpDX.Direct3D11
 
     public class DeviceContext1 : DeviceContext
     {
-        protected DeviceContext1()
-        {
-        }
     }
 
     /// <summary>Stand-in type: the state bound at one draw call and the call's counts. Buffers that the draw reads
@@ -314,35 +198,24 @@ namespace SharpDX.Direct3D11
         public string Kind;
         public PrimitiveTopology Topology;
         public VertexBufferBinding VertexBuffer;
-        public VertexBufferBinding[] VertexBuffers;
         public byte[] VertexData;
-        public Buffer IndexBuffer;
-        public Format IndexFormat;
-        public int IndexOffset;
         public byte[] IndexData;
         public InputLayout InputLayout;
         public VertexShader VertexShader;
         public PixelShader PixelShader;
-        public Buffer[] VertexConstantBuffers;
         public byte[][] VertexConstantData;
-        public Buffer[] PixelConstantBuffers;
         public byte[][] PixelConstantData;
         public ShaderResourceView[] PixelShaderResources;
         public SamplerState[] PixelSamplers;
         public BlendState BlendState;
-        public RawColor4 BlendFactor;
         public DepthStencilState DepthStencilState;
-        public int StencilReference;
         public RasterizerState RasterizerState;
         public RenderTargetView RenderTargetView;
-        public DepthStencilView DepthStencilView;
         public RawViewportF Viewport;
         public int VertexCount;
         public int StartVertex;
         public int IndexCount;
         public int StartIndex;
         public int BaseVertex;
-        public int InstanceCount;
-        public int StartInstance;
     }
 }

@@ -12,43 +12,28 @@ namespace SharpDX.Direct3D11
         IndexBuffer = 2,
         ConstantBuffer = 4,
         ShaderResource = 8,
-        StreamOutput = 16,
         RenderTarget = 32,
-        DepthStencil = 64,
-        UnorderedAccess = 128
+        DepthStencil = 64
     }
 
     public enum BlendOperation
     {
         Add = 1,
-        Subtract = 2,
         ReverseSubtract = 3,
-        Minimum = 4,
         Maximum = 5
     }
 
     public enum BlendOption
     {
-        Zero = 1,
         One = 2,
-        SourceColor = 3,
-        InverseSourceColor = 4,
         SourceAlpha = 5,
-        InverseSourceAlpha = 6,
-        DestinationAlpha = 7,
-        InverseDestinationAlpha = 8,
-        DestinationColor = 9,
-        InverseDestinationColor = 10
+        InverseSourceAlpha = 6
     }
 
     [Flags]
     public enum ColorWriteMaskFlags
     {
         None = 0,
-        Red = 1,
-        Green = 2,
-        Blue = 4,
-        Alpha = 8,
         All = 15
     }
 
@@ -57,10 +42,8 @@ namespace SharpDX.Direct3D11
         Never = 1,
         Less = 2,
         Equal = 3,
-        LessEqual = 4,
         Greater = 5,
         NotEqual = 6,
-        GreaterEqual = 7,
         Always = 8
     }
 
@@ -89,11 +72,7 @@ namespace SharpDX.Direct3D11
 
     public enum DepthStencilViewDimension
     {
-        Unknown = 0,
-        Texture1D = 1,
-        Texture1DArray = 2,
-        Texture2D = 3,
-        Texture2DArray = 4
+        Texture2D = 3
     }
 
     public enum DepthWriteMask
@@ -105,15 +84,11 @@ namespace SharpDX.Direct3D11
     [Flags]
     public enum DeviceCreationFlags
     {
-        None = 0,
-        SingleThreaded = 1,
-        Debug = 2,
         BgraSupport = 32
     }
 
     public enum FillMode
     {
-        Wireframe = 2,
         Solid = 3
     }
 
@@ -125,24 +100,15 @@ namespace SharpDX.Direct3D11
         Anisotropic = 0x55
     }
 
-    public enum InputClassification
-    {
-        PerVertexData = 0,
-        PerInstanceData = 1
-    }
-
     [Flags]
     public enum MapFlags
     {
-        None = 0,
-        DoNotWait = 0x100000
+        None = 0
     }
 
     public enum MapMode
     {
         Read = 1,
-        Write = 2,
-        ReadWrite = 3,
         WriteDiscard = 4,
         WriteNoOverwrite = 5
     }
@@ -151,9 +117,7 @@ namespace SharpDX.Direct3D11
     public enum ResourceOptionFlags
     {
         None = 0,
-        GenerateMipMaps = 1,
-        Shared = 2,
-        TextureCube = 4
+        GenerateMipMaps = 1
     }
 
     public enum ResourceUsage
@@ -167,13 +131,9 @@ namespace SharpDX.Direct3D11
     public enum StencilOperation
     {
         Keep = 1,
-        Zero = 2,
-        Replace = 3,
         IncrementAndClamp = 4,
         DecrementAndClamp = 5,
-        Invert = 6,
-        Increment = 7,
-        Decrement = 8
+        Invert = 6
     }
 
     public enum TextureAddressMode
@@ -181,7 +141,6 @@ namespace SharpDX.Direct3D11
         Wrap = 1,
         Mirror = 2,
         Clamp = 3,
-        Border = 4,
-        MirrorOnce = 5
+        Border = 4
     }
 }

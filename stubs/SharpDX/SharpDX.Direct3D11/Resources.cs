@@ -4,50 +4,24 @@
 using System;
 using System.Runtime.InteropServices;
 using SharpDX.DXGI;
+using SharpDX.Mathematics.Interop;
 
 namespace SharpDX.Direct3D11
 {
     public abstract class Resource : DeviceChild
     {
-        protected Resource()
-        {
-        }
-
         protected Resource(Device device) : base(device)
         {
         }
 
         internal abstract byte[] Memory { get; }
 
-        internal abstract ResourceUsage ResourceUsage { get; }
+        /// <summary>Where subresource <paramref name="index"/> lies in <see cref="Memory"/> (size = slice pitch).</summary>
+        internal abstract void GetSubresource(int index, out int offset, out int rowPitch, out int size);
 
-        /// <summary>Where subresource <paramref name="index"/> lies in <see cref="Memory"/>.</summary>
-        internal abstract void GetSubresource(int index, out int offset, out int rowPitch, out int slicePitch, out int size);
-
-        /// <summary>Rows of subresource <paramref name="index"/> (1 for buffers).</summary>
-        internal virtual int RowCount(int index) => 1;
-
-        internal IntPtr AddressOf(int offset) => Memory.Length == 0 ? IntPtr.Zero : Marshal.UnsafeAddrOfPinnedArrayElement(Memory, offset);
+        internal IntPtr AddressOf(int offset) => Marshal.UnsafeAddrOfPinnedArrayElement(Memory, offset);
 
         internal static byte[] Allocate(int size) => GC.AllocateArray<byte>(size, pinned: true);
-
-        /// <summary>Copies rows of source memory into a subresource (each row clipped to the shorter pitch).</summary>
-        internal unsafe void WriteSubresource(int index, IntPtr source, int sourceRowPitch, int sourceSize)
-        {
-            GetSubresource(index, out var offset, out var rowPitch, out _, out var size);
-            var rows = RowCount(index);
-            if (sourceRowPitch <= 0 || rows == 1)
-            {
-                var n = Math.Min(size, sourceSize);
-                new ReadOnlySpan<byte>((void*)source, n).CopyTo(new Span<byte>(Memory, offset, n));
-                return;
-            }
-            var rowBytes = Math.Min(rowPitch, sourceRowPitch);
-            for (var y = 0; y < rows && (long)y * sourceRowPitch + rowBytes <= sourceSize; y++)
-            {
-                new ReadOnlySpan<byte>((byte*)source + (long)y * sourceRowPitch, rowBytes).CopyTo(new Span<byte>(Memory, offset + y * rowPitch, rowBytes));
-            }
-        }
 
         public static T FromSwapChain<T>(SwapChain swapChain, int index) where T : ComObject
         {
@@ -60,38 +34,27 @@ namespace SharpDX.Direct3D11
         private readonly byte[] _data;
 
         public Buffer(Device device, int sizeInBytes, ResourceUsage usage, BindFlags bindFlags, CpuAccessFlags accessFlags, ResourceOptionFlags optionFlags, int structureByteStride)
-            : this(device, new BufferDescription(sizeInBytes, usage, bindFlags, accessFlags, optionFlags, structureByteStride))
+            : base(device)
         {
+            _data = Allocate(sizeInBytes);
         }
 
-        public Buffer(Device device, BufferDescription description) : base(device)
-        {
-            Description = description;
-            _data = Allocate(description.SizeInBytes);
-        }
-
-        public static Buffer Create<T>(Device device, BindFlags bindFlags, T[] data, int sizeInBytes = 0, ResourceUsage usage = ResourceUsage.Default,
-            CpuAccessFlags accessFlags = CpuAccessFlags.None, ResourceOptionFlags optionFlags = ResourceOptionFlags.None, int structureByteStride = 0) where T : struct
+        /// <summary>A buffer of the data's size holding a copy of it (callers pass sizeInBytes 0).</summary>
+        public static Buffer Create<T>(Device device, BindFlags bindFlags, T[] data, int sizeInBytes, ResourceUsage usage,
+            CpuAccessFlags accessFlags, ResourceOptionFlags optionFlags, int structureByteStride) where T : struct
         {
             var bytes = MemoryMarshal.AsBytes(new ReadOnlySpan<T>(data));
-            var buffer = new Buffer(device, sizeInBytes == 0 ? bytes.Length : sizeInBytes, usage, bindFlags, accessFlags, optionFlags, structureByteStride);
-            bytes.Slice(0, Math.Min(bytes.Length, buffer._data.Length)).CopyTo(buffer._data);
+            var buffer = new Buffer(device, bytes.Length, usage, bindFlags, accessFlags, optionFlags, structureByteStride);
+            bytes.CopyTo(buffer._data);
             return buffer;
         }
 
-        public BufferDescription Description { get; }
-
-        /// <summary>Stand-in member: the buffer's memory.</summary>
-        public byte[] Data => _data;
-
         internal override byte[] Memory => _data;
 
-        internal override ResourceUsage ResourceUsage => Description.Usage;
-
-        internal override void GetSubresource(int index, out int offset, out int rowPitch, out int slicePitch, out int size)
+        internal override void GetSubresource(int index, out int offset, out int rowPitch, out int size)
         {
             offset = 0;
-            rowPitch = slicePitch = size = _data.Length;
+            rowPitch = size = _data.Length;
         }
     }
 
@@ -102,24 +65,21 @@ namespace SharpDX.Direct3D11
         private int[] _mipOffsets;
         private int _sliceSize;
 
-        public Texture2D(Device device, Texture2DDescription description) : this(device, description, (DataBox[])null)
-        {
-        }
-
-        public Texture2D(Device device, Texture2DDescription description, params DataBox[] data) : base(device)
+        /// <summary>Each initial data box fills its subresource row by row (each row clipped to the shorter pitch).</summary>
+        public unsafe Texture2D(Device device, Texture2DDescription description, params DataBox[] data) : base(device)
         {
             Layout(description);
-            for (var i = 0; data != null && i < Math.Min(data.Length, SubresourceCount); i++)
+            for (var i = 0; i < Math.Min(data.Length, _description.MipLevels * _description.ArraySize); i++)
             {
                 if (data[i].DataPointer == IntPtr.Zero) continue;
-                var pitch = data[i].RowPitch > 0 ? data[i].RowPitch : RowPitchOf(i);
-                WriteSubresource(i, data[i].DataPointer, pitch, pitch * RowCount(i));
+                GetSubresource(i, out var offset, out var rowPitch, out _);
+                var sourcePitch = data[i].RowPitch > 0 ? data[i].RowPitch : rowPitch;
+                var rowBytes = Math.Min(rowPitch, sourcePitch);
+                for (var y = 0; y < MipHeight(i % _description.MipLevels); y++)
+                {
+                    new ReadOnlySpan<byte>((byte*)data[i].DataPointer + (long)y * sourcePitch, rowBytes).CopyTo(Data.AsSpan(offset + y * rowPitch, rowBytes));
+                }
             }
-        }
-
-        public Texture2D(Device device, Texture2DDescription description, params DataRectangle[] data)
-            : this(device, description, Array.ConvertAll(data ?? new DataRectangle[0], r => new DataBox(r.DataPointer, r.Pitch, 0)))
-        {
         }
 
         public Texture2DDescription Description => _description;
@@ -127,25 +87,24 @@ namespace SharpDX.Direct3D11
         /// <summary>Stand-in member: the pixel memory (every subresource, mip 0 of slice 0 first). Replaced by ResizeBuffers on back buffers.</summary>
         public byte[] Data { get; private set; }
 
-        /// <summary>Stand-in member: bytes per row of mip 0 (width x bytes per pixel).</summary>
-        public int RowPitch => Description.Width * _bytesPerPixel;
-
-        internal int SubresourceCount => _description.MipLevels * _description.ArraySize;
-
         internal override byte[] Memory => Data;
 
-        internal override ResourceUsage ResourceUsage => _description.Usage;
-
-        internal override void GetSubresource(int index, out int offset, out int rowPitch, out int slicePitch, out int size)
+        internal override void GetSubresource(int index, out int offset, out int rowPitch, out int size)
         {
             var mip = index % _description.MipLevels;
-            var slice = index / _description.MipLevels;
-            offset = slice * _sliceSize + _mipOffsets[mip];
-            rowPitch = RowPitchOf(mip);
-            slicePitch = size = rowPitch * MipHeight(mip);
+            offset = index / _description.MipLevels * _sliceSize + _mipOffsets[mip];
+            rowPitch = MipWidth(mip) * _bytesPerPixel;
+            size = rowPitch * MipHeight(mip);
         }
 
-        internal override int RowCount(int index) => MipHeight(index % _description.MipLevels);
+        /// <summary>Fills mip 0 of slice 0 with one colour, in the format's byte order (B8G8R8A8: BGRA, others: RGBA).</summary>
+        internal void Fill(RawColor4 c)
+        {
+            byte B(float v) => (byte)Math.Round(Math.Clamp(v, 0f, 1f) * 255f);
+            var texel = _description.Format == Format.B8G8R8A8_UNorm ? new[] { B(c.B), B(c.G), B(c.R), B(c.A) } : new[] { B(c.R), B(c.G), B(c.B), B(c.A) };
+            GetSubresource(0, out var offset, out _, out var size);
+            MemoryMarshal.Cast<byte, uint>(Data.AsSpan(offset, size)).Fill(BitConverter.ToUInt32(texel));
+        }
 
         /// <summary>Stand-in: back buffers get new memory of the new size (ResizeBuffers).</summary>
         internal void Resize(int width, int height, Format format)
@@ -153,7 +112,7 @@ namespace SharpDX.Direct3D11
             var description = _description;
             description.Width = width;
             description.Height = height;
-            if (format != Format.Unknown) description.Format = format;
+            description.Format = format;
             Layout(description);
         }
 
@@ -161,12 +120,9 @@ namespace SharpDX.Direct3D11
 
         internal int MipHeight(int mip) => Math.Max(1, _description.Height >> mip);
 
-        private int RowPitchOf(int index) => MipWidth(index % _description.MipLevels) * _bytesPerPixel;
-
         private void Layout(Texture2DDescription description)
         {
             _bytesPerPixel = FormatHelper.SizeOfInBytes(description.Format);
-            if (_bytesPerPixel == 0) throw new NotSupportedException("The Direct3D11 stand-in has no pixel size for texture format " + description.Format + ".");
             if (description.MipLevels == 0)
             {
                 description.MipLevels = 1;
@@ -212,15 +168,8 @@ namespace SharpDX.Direct3D11
 
     public class DepthStencilView : ResourceView
     {
-        public DepthStencilView(Device device, Resource resource) : this(device, resource, new DepthStencilViewDescription { Dimension = DepthStencilViewDimension.Texture2D })
-        {
-        }
-
         public DepthStencilView(Device device, Resource resource, DepthStencilViewDescription description) : base(device, resource)
         {
-            Description = description;
         }
-
-        public DepthStencilViewDescription Description { get; }
     }
 }

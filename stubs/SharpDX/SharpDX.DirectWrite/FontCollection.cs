@@ -40,6 +40,7 @@ namespace SharpDX.DirectWrite
     public class FontFile : ComObject
     {
         private readonly byte[] _key;
+        private readonly FontFileLoader _loader;
 
         /// <summary>The key is copied, as DirectWrite does.</summary>
         public FontFile(Factory factory, IntPtr fontFileReferenceKey, int fontFileReferenceKeySize, FontFileLoader fontFileLoader)
@@ -47,15 +48,13 @@ namespace SharpDX.DirectWrite
             factory.CheckRegistered(fontFileLoader);
             _key = GC.AllocateArray<byte>(fontFileReferenceKeySize, pinned: true);
             Marshal.Copy(fontFileReferenceKey, _key, 0, fontFileReferenceKeySize);
-            Loader = fontFileLoader;
+            _loader = fontFileLoader;
         }
-
-        public FontFileLoader Loader { get; }
 
         internal byte[] ReadAll()
         {
             var key = new DataPointer(_key.Length == 0 ? IntPtr.Zero : Marshal.UnsafeAddrOfPinnedArrayElement(_key, 0), _key.Length);
-            var stream = Loader.CreateStreamFromKey(key);
+            var stream = _loader.CreateStreamFromKey(key);
             var size = stream.GetFileSize();
             stream.ReadFileFragment(out var start, 0, size, out var context);
             var bytes = new byte[size];
@@ -83,9 +82,6 @@ namespace SharpDX.DirectWrite
                 }
             }
         }
-
-        /// <summary>Stand-in member: the family names of the collection's fonts, in file order.</summary>
-        public IReadOnlyList<string> FamilyNames => _familyNames;
 
         /// <summary>Case-insensitive, as DirectWrite; index is -1 when not found.</summary>
         public bool FindFamilyName(string familyName, out int index)

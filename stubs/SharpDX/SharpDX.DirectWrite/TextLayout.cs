@@ -42,7 +42,6 @@ namespace SharpDX.DirectWrite
     {
         public float Width;
         public float Height;
-        public int LineCount;
     }
 
     public struct TextRange
@@ -67,7 +66,6 @@ namespace SharpDX.DirectWrite
         public TextFormat(Factory factory, string fontFamilyName, FontCollection fontCollection, FontWeight fontWeight, FontStyle fontStyle, FontStretch fontStretch, float fontSize)
         {
             FontFamilyName = fontFamilyName;
-            FontCollection = fontCollection;
             FontWeight = fontWeight;
             FontStyle = fontStyle;
             FontStretch = fontStretch;
@@ -79,7 +77,6 @@ namespace SharpDX.DirectWrite
         protected TextFormat(TextFormat format)
         {
             FontFamilyName = format.FontFamilyName;
-            FontCollection = format.FontCollection;
             FontWeight = format.FontWeight;
             FontStyle = format.FontStyle;
             FontStretch = format.FontStretch;
@@ -93,9 +90,6 @@ namespace SharpDX.DirectWrite
         }
 
         public string FontFamilyName { get; }
-
-        /// <summary>The custom collection given, or null for the system collection.</summary>
-        public FontCollection FontCollection { get; }
 
         public FontWeight FontWeight { get; }
 
@@ -149,13 +143,11 @@ namespace SharpDX.DirectWrite
                 {
                     widest = Math.Max(widest, line.Text.Length);
                 }
-                return new TextMetrics { Width = widest * Advance, Height = lines.Count * LineHeight, LineCount = lines.Count };
+                return new TextMetrics { Width = widest * Advance, Height = lines.Count * LineHeight };
             }
         }
 
         private float Advance => FontSize / 2;
-
-        public override string ToString() => "TextLayout(\"" + Text + "\")";
 
         private float LineHeight => 1.2f * FontSize;
 
@@ -194,9 +186,8 @@ namespace SharpDX.DirectWrite
                     run.Indices[c] = (short)text[c];
                     run.Advances[c] = Advance;
                 }
-                var description = new GlyphRunDescription { Text = text, TextPosition = start, LocaleName = LocaleName };
                 var x = originX + Align(MaxWidth - text.Length * Advance, TextAlignment == TextAlignment.Trailing, TextAlignment == TextAlignment.Center);
-                renderer.DrawGlyphRun(clientDrawingContext, x, top + i * LineHeight + FontSize, MeasuringMode.Natural, run, description, null);
+                renderer.DrawGlyphRun(clientDrawingContext, x, top + i * LineHeight + FontSize, MeasuringMode.Natural, run, new GlyphRunDescription(), null);
                 foreach (var range in Underlines)
                 {
                     var from = Math.Max(range.StartPosition, start);

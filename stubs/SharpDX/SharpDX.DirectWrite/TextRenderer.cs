@@ -27,10 +27,6 @@ namespace SharpDX.DirectWrite
         public abstract Result DrawGlyphRun(object clientDrawingContext, float baselineOriginX, float baselineOriginY, MeasuringMode measuringMode, GlyphRun glyphRun, GlyphRunDescription glyphRunDescription, ComObject clientDrawingEffect);
 
         public abstract Result DrawUnderline(object clientDrawingContext, float baselineOriginX, float baselineOriginY, ref Underline underline, ComObject clientDrawingEffect);
-
-        protected override void Dispose(bool disposing)
-        {
-        }
     }
 
     public struct GlyphOffset
@@ -52,9 +48,6 @@ namespace SharpDX.DirectWrite
 
     public class GlyphRunDescription
     {
-        public string LocaleName;
-        public string Text;
-        public int TextPosition;
     }
 
     public class FontFace : ComObject

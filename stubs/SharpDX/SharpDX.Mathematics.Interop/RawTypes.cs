@@ -8,16 +8,9 @@ namespace SharpDX.Mathematics.Interop
     {
         private int _value;
 
-        public RawBool(bool value)
-        {
-            _value = value ? 1 : 0;
-        }
-
         public static implicit operator bool(RawBool value) => value._value != 0;
 
-        public static implicit operator RawBool(bool value) => new RawBool(value);
-
-        public override string ToString() => ((bool)this).ToString();
+        public static implicit operator RawBool(bool value) => new RawBool { _value = value ? 1 : 0 };
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -35,8 +28,6 @@ namespace SharpDX.Mathematics.Interop
             B = b;
             A = a;
         }
-
-        public override string ToString() => $"R:{R} G:{G} B:{B} A:{A}";
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -50,8 +41,6 @@ namespace SharpDX.Mathematics.Interop
             X = x;
             Y = y;
         }
-
-        public override string ToString() => $"X:{X} Y:{Y}";
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -63,25 +52,6 @@ namespace SharpDX.Mathematics.Interop
         public float Bottom;
 
         public RawRectangleF(float left, float top, float right, float bottom)
-        {
-            Left = left;
-            Top = top;
-            Right = right;
-            Bottom = bottom;
-        }
-
-        public override string ToString() => $"Left:{Left} Top:{Top} Right:{Right} Bottom:{Bottom}";
-    }
-
-    [StructLayout(LayoutKind.Sequential)]
-    public struct RawRectangle
-    {
-        public int Left;
-        public int Top;
-        public int Right;
-        public int Bottom;
-
-        public RawRectangle(int left, int top, int right, int bottom)
         {
             Left = left;
             Top = top;

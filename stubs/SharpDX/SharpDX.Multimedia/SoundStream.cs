@@ -1,56 +1,28 @@
 // Stand-in for SharpDX 4 (not the real library): SharpDX.Multimedia. SoundStream reads a RIFF WAVE file
-// for real (fmt and data chunks; other chunks are skipped) and serves the sample data.
+// for real (fmt and data chunks; other chunks are skipped) and keeps the sample data.
 using System;
 using System.IO;
 using System.Text;
 
 namespace SharpDX.Multimedia
 {
-    public enum WaveFormatEncoding : short
-    {
-        Pcm = 1,
-        Adpcm = 2,
-        IeeeFloat = 3,
-        Extensible = unchecked((short)0xFFFE),
-    }
-
     public class WaveFormat
     {
-        public WaveFormat(int sampleRate, int bits, int channels)
-            : this(WaveFormatEncoding.Pcm, sampleRate, bits, channels, sampleRate * channels * bits / 8, channels * bits / 8)
+        internal WaveFormat(int channels, int averageBytesPerSecond)
         {
-        }
-
-        internal WaveFormat(WaveFormatEncoding encoding, int sampleRate, int bits, int channels, int averageBytesPerSecond, int blockAlign)
-        {
-            Encoding = encoding;
-            SampleRate = sampleRate;
-            BitsPerSample = bits;
             Channels = channels;
             AverageBytesPerSecond = averageBytesPerSecond;
-            BlockAlign = blockAlign;
         }
-
-        public WaveFormatEncoding Encoding { get; }
-
-        public int SampleRate { get; }
-
-        public int BitsPerSample { get; }
 
         public int Channels { get; }
 
         public int AverageBytesPerSecond { get; }
-
-        public int BlockAlign { get; }
-
-        public override string ToString() => $"{Encoding}, {SampleRate} Hz, {BitsPerSample} bit, {Channels} channel(s)";
     }
 
-    /// <summary>The sample data of a RIFF WAVE file as a read-only stream; Length is the data chunk's size.</summary>
-    public class SoundStream : Stream
+    /// <summary>The format and sample data of a RIFF WAVE file.</summary>
+    public class SoundStream : DisposeBase
     {
         private readonly byte[] _data;
-        private long _position;
 
         public SoundStream(Stream stream)
         {
@@ -72,13 +44,10 @@ namespace SharpDX.Multimedia
                 var next = stream.Position + size + (size & 1);
                 if (id == "fmt ")
                 {
-                    var encoding = (WaveFormatEncoding)reader.ReadInt16();
+                    reader.ReadInt16();
                     int channels = reader.ReadInt16();
-                    var sampleRate = reader.ReadInt32();
-                    var averageBytesPerSecond = reader.ReadInt32();
-                    int blockAlign = reader.ReadInt16();
-                    int bits = reader.ReadInt16();
-                    Format = new WaveFormat(encoding, sampleRate, bits, channels, averageBytesPerSecond, blockAlign);
+                    reader.ReadInt32();
+                    Format = new WaveFormat(channels, reader.ReadInt32());
                 }
                 else if (id == "data")
                 {
@@ -99,47 +68,17 @@ namespace SharpDX.Multimedia
 
         public WaveFormat Format { get; }
 
+        /// <summary>The data chunk's size in bytes.</summary>
+        public long Length => _data.Length;
+
         /// <summary>Copies the sample data into a new DataStream.</summary>
         public DataStream ToDataStream()
         {
-            return DataStream.Create((byte[])_data.Clone(), true, true);
+            var stream = new DataStream(_data.Length);
+            stream.WriteRange(_data, 0, _data.Length);
+            stream.Position = 0;
+            return stream;
         }
-
-        public override bool CanRead => true;
-
-        public override bool CanSeek => true;
-
-        public override bool CanWrite => false;
-
-        public override long Length => _data.Length;
-
-        public override long Position
-        {
-            get => _position;
-            set => _position = Math.Clamp(value, 0, _data.Length);
-        }
-
-        public override int Read(byte[] buffer, int offset, int count)
-        {
-            var n = (int)Math.Min(count, _data.Length - _position);
-            Array.Copy(_data, _position, buffer, offset, n);
-            _position += n;
-            return n;
-        }
-
-        public override long Seek(long offset, SeekOrigin origin)
-        {
-            Position = offset + (origin == SeekOrigin.Current ? _position : origin == SeekOrigin.End ? _data.Length : 0);
-            return _position;
-        }
-
-        public override void Flush()
-        {
-        }
-
-        public override void SetLength(long value) => throw new NotSupportedException("A SoundStream is read-only");
-
-        public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException("A SoundStream is read-only");
 
         private static string ReadId(BinaryReader reader) => Encoding.ASCII.GetString(reader.ReadBytes(4));
     }

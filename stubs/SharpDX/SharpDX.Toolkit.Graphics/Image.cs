@@ -14,10 +14,7 @@ namespace SharpDX.Toolkit.Graphics
 {
     public enum TextureDimension
     {
-        Texture1D,
-        Texture2D,
-        Texture3D,
-        TextureCube,
+        Texture2D = 1,
     }
 
     public struct ImageDescription
@@ -61,16 +58,14 @@ namespace SharpDX.Toolkit.Graphics
 
     public class PixelBufferArray
     {
-        private readonly PixelBuffer[] _buffers;
-        private readonly int _mipLevels;
+        private readonly Image _image;
 
-        internal PixelBufferArray(PixelBuffer[] buffers, int mipLevels)
+        internal PixelBufferArray(Image image)
         {
-            _buffers = buffers;
-            _mipLevels = mipLevels;
+            _image = image;
         }
 
-        public PixelBuffer this[int arrayIndex, int mipmap] => _buffers[arrayIndex * _mipLevels + mipmap];
+        public PixelBuffer this[int arrayIndex, int mipmap] => _image.GetPixelBuffer(arrayIndex, 0, mipmap);
     }
 
     public sealed class Image : IDisposable
@@ -81,16 +76,7 @@ namespace SharpDX.Toolkit.Graphics
 
         private Image(ImageDescription description)
         {
-            if (description.Dimension != TextureDimension.Texture2D || description.Depth > 1)
-            {
-                throw new NotSupportedException($"Image of dimension {description.Dimension} with depth {description.Depth}: only 2D images");
-            }
             var pixelSize = FormatHelper.SizeOfInBytes(description.Format);
-            if (pixelSize == 0)
-            {
-                throw new NotSupportedException($"Image format {description.Format}");
-            }
-
             Description = description;
             _mips = new MipMapDescription[description.MipLevels];
             var sliceSize = 0;
@@ -112,7 +98,7 @@ namespace SharpDX.Toolkit.Graphics
                 _buffers[i] = new PixelBuffer(address + offset, size);
                 offset += size;
             }
-            PixelBuffer = new PixelBufferArray(_buffers, _mips.Length);
+            PixelBuffer = new PixelBufferArray(this);
         }
 
         public ImageDescription Description { get; }

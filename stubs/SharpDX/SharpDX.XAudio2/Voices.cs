@@ -24,12 +24,12 @@ namespace SharpDX.XAudio2
         /// <summary>Stand-in member: the last level matrix set (sourceChannels x destinationChannels values), or null.</summary>
         public float[] OutputMatrix { get; private set; }
 
-        public void SetVolume(float volume, int operationSet = 0)
+        public void SetVolume(float volume)
         {
             Volume = volume;
         }
 
-        public void SetOutputMatrix(int sourceChannels, int destinationChannels, float[] levelMatrix, int operationSet = 0)
+        public void SetOutputMatrix(int sourceChannels, int destinationChannels, float[] levelMatrix)
         {
             OutputMatrix = levelMatrix[..(sourceChannels * destinationChannels)];
         }
@@ -48,7 +48,7 @@ namespace SharpDX.XAudio2
     /// <summary>The stand-in's audio device has stereo speakers (front left and right).</summary>
     public class MasteringVoice : Voice
     {
-        public MasteringVoice(XAudio2 device, int inputChannels = 2, int inputSampleRate = 44100) : base(device)
+        public MasteringVoice(XAudio2 device, int inputChannels, int inputSampleRate) : base(device)
         {
         }
 
@@ -66,7 +66,6 @@ namespace SharpDX.XAudio2
         private bool _clockRunning;
         private long _resumedAt;
         private TimeSpan _played;
-        private bool _destroyed;
 
         public SourceVoice(XAudio2 device, WaveFormat sourceFormat, VoiceFlags flags, bool enableCallbackEvents) : base(device)
         {
@@ -154,7 +153,6 @@ namespace SharpDX.XAudio2
         {
             lock (_lock)
             {
-                _destroyed = true;
                 _queue.Clear();
                 Update();
             }
@@ -172,7 +170,7 @@ namespace SharpDX.XAudio2
         // Runs the clock exactly while the voice is started, the engine runs and a buffer is queued. Call under _lock.
         private void Update()
         {
-            var shouldRun = IsRunning && Device.IsEngineRunning && _queue.Count > 0 && !_destroyed;
+            var shouldRun = IsRunning && Device.IsEngineRunning && _queue.Count > 0;
             if (_clockRunning && !shouldRun)
             {
                 _played += Stopwatch.GetElapsedTime(_resumedAt);

@@ -8,38 +8,27 @@ namespace SharpDX.XAudio2
     public enum XAudio2Flags
     {
         None = 0,
-        DebugEngine = 1,
     }
 
     public enum ProcessorSpecifier
     {
         AnyProcessor = -1,
-        DefaultProcessor = 1,
     }
 
     [Flags]
     public enum VoiceFlags
     {
-        None = 0,
         NoPitch = 2,
-        NoSampleRateConversion = 4,
     }
 
     [Flags]
     public enum BufferFlags
     {
-        None = 0,
         EndOfStream = 0x40,
     }
 
     public class ErrorEventArgs : EventArgs
     {
-        public ErrorEventArgs(Result errorCode)
-        {
-            ErrorCode = errorCode;
-        }
-
-        public Result ErrorCode { get; }
     }
 
     public struct PerformanceData
@@ -59,10 +48,6 @@ namespace SharpDX.XAudio2
 
         public BufferFlags Flags;
         public int AudioBytes;
-        public int PlayBegin;
-        public int PlayLength;
-        public int LoopBegin;
-        public int LoopLength;
         public int LoopCount;
         public IntPtr Context;
 
@@ -80,31 +65,15 @@ namespace SharpDX.XAudio2
 
         public event EventHandler<ErrorEventArgs> CriticalError;
 
-        /// <summary>Stand-in member: true between StartEngine and StopEngine (the engine starts running when created).</summary>
-        public bool IsEngineRunning { get; private set; }
+        /// <summary>True between StartEngine and StopEngine (the engine starts running when created).</summary>
+        internal bool IsEngineRunning { get; private set; }
 
         /// <summary>The stand-in never misses a deadline: no glitches.</summary>
         public PerformanceData PerformanceData => new PerformanceData();
 
-        public void StartEngine()
-        {
-            IsEngineRunning = true;
-            ForEachVoice(v => v.EngineStateChanged());
-        }
+        public void StartEngine() => SetRunning(true);
 
-        public void StopEngine()
-        {
-            IsEngineRunning = false;
-            ForEachVoice(v => v.EngineStateChanged());
-        }
-
-        /// <summary>Stand-in member for what the audio device does when it fails (for example, is unplugged):
-        /// the engine stops and CriticalError is raised with the given code.</summary>
-        public void RaiseCriticalError(Result errorCode)
-        {
-            StopEngine();
-            CriticalError?.Invoke(this, new ErrorEventArgs(errorCode));
-        }
+        public void StopEngine() => SetRunning(false);
 
         internal void Add(SourceVoice voice)
         {
@@ -122,8 +91,9 @@ namespace SharpDX.XAudio2
             }
         }
 
-        private void ForEachVoice(Action<SourceVoice> action)
+        private void SetRunning(bool running)
         {
+            IsEngineRunning = running;
             SourceVoice[] voices;
             lock (_voices)
             {
@@ -131,7 +101,7 @@ namespace SharpDX.XAudio2
             }
             foreach (var voice in voices)
             {
-                action(voice);
+                voice.EngineStateChanged();
             }
         }
 

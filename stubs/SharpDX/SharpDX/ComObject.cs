@@ -1,7 +1,7 @@
 // Stand-in for SharpDX 4 (not the real library): the COM object base. There is no COM here, so
 // "identity" is a table of views shared by every object reached from one another through
 // QueryInterface<T> or ComObject.As<T>: each view is a managed object of the asked type whose
-// Root is the first object of that identity. NativePointer stays zero.
+// Root is the first object of that identity.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -19,17 +19,12 @@ namespace SharpDX
             IsDisposed = true;
         }
 
-        protected abstract void Dispose(bool disposing);
+        protected virtual void Dispose(bool disposing)
+        {
+        }
     }
 
-    public class CppObject : DisposeBase
-    {
-        public IntPtr NativePointer => IntPtr.Zero;
-
-        protected override void Dispose(bool disposing) { }
-    }
-
-    public class ComObject : CppObject
+    public class ComObject : DisposeBase
     {
         private static readonly ConditionalWeakTable<object, ComObject> Foreign = new ConditionalWeakTable<object, ComObject>();
         private Dictionary<Type, ComObject> _views;
@@ -46,11 +41,11 @@ namespace SharpDX
             Wrapped = iunknown;
         }
 
-        /// <summary>Stand-in member: the first object of this identity; views read their state from it.</summary>
-        public ComObject Root { get; private set; }
+        /// <summary>The first object of this identity; views read their state from it.</summary>
+        internal ComObject Root { get; private set; }
 
-        /// <summary>Stand-in member: the foreign object this identity wraps, if any.</summary>
-        public object Wrapped { get; private set; }
+        /// <summary>The foreign object this identity wraps, if any.</summary>
+        internal object Wrapped { get; private set; }
 
         public T QueryInterface<T>() where T : ComObject
         {
@@ -82,10 +77,6 @@ namespace SharpDX
             _views[GetType()] = this;
             Root = other.Root;
             Wrapped = other.Wrapped;
-            OnJoined();
         }
-
-        /// <summary>Stand-in hook: called when this object becomes a view of an existing identity.</summary>
-        protected virtual void OnJoined() { }
     }
 }

@@ -6,174 +6,66 @@ using System.Runtime.InteropServices;
 
 namespace SharpDX
 {
-    /// <summary>A stream over unmanaged (or pinned managed) memory.</summary>
-    public unsafe class DataStream : Stream
+    /// <summary>Reads and writes values over raw memory: memory of a resource, or zeroed memory of its own.</summary>
+    public unsafe class DataStream : DisposeBase
     {
         private byte* _buffer;
-        private readonly long _size;
-        private long _position;
-        private readonly bool _canRead;
-        private readonly bool _canWrite;
-        private GCHandle _handle;
-        private IntPtr _owned;
+        private byte[] _owned;
 
-        public DataStream(IntPtr userBuffer, long sizeInBytes, bool canRead, bool canWrite)
+        internal DataStream(IntPtr buffer, long sizeInBytes)
         {
-            _buffer = (byte*)userBuffer;
-            _size = sizeInBytes;
-            _canRead = canRead;
-            _canWrite = canWrite;
+            _buffer = (byte*)buffer;
+            Length = sizeInBytes;
         }
 
-        public DataStream(DataPointer dataPointer) : this(dataPointer.Pointer, dataPointer.Size, true, true)
+        internal DataStream(int sizeInBytes)
         {
-        }
-
-        public DataStream(int sizeInBytes, bool canRead, bool canWrite)
-            : this(Marshal.AllocHGlobal(Math.Max(sizeInBytes, 1)), sizeInBytes, canRead, canWrite)
-        {
-            _owned = (IntPtr)_buffer;
-            new Span<byte>(_buffer, sizeInBytes).Clear();
-        }
-
-        private DataStream(GCHandle handle, long offset, long sizeInBytes, bool canRead, bool canWrite)
-            : this(handle.AddrOfPinnedObject() + (nint)offset, sizeInBytes, canRead, canWrite)
-        {
-            _handle = handle;
-        }
-
-        /// <summary>A stream over the array itself (pinned until Dispose): writes land in the array.</summary>
-        public static DataStream Create<T>(T[] userBuffer, bool canRead, bool canWrite, int index = 0, bool pinBuffer = true) where T : struct
-        {
-            var size = Unsafe.SizeOf<T>();
-            var handle = GCHandle.Alloc(userBuffer, GCHandleType.Pinned);
-            return new DataStream(handle, (long)index * size, (long)(userBuffer.Length - index) * size, canRead, canWrite);
+            _owned = GC.AllocateArray<byte>(Math.Max(sizeInBytes, 1), pinned: true);
+            _buffer = (byte*)Marshal.UnsafeAddrOfPinnedArrayElement(_owned, 0);
+            Length = sizeInBytes;
         }
 
         public IntPtr DataPointer => (IntPtr)_buffer;
 
-        public IntPtr PositionPointer => (IntPtr)(_buffer + _position);
+        public long Length { get; }
 
-        public long RemainingLength => _size - _position;
-
-        public override bool CanRead => _canRead;
-
-        public override bool CanSeek => true;
-
-        public override bool CanWrite => _canWrite;
-
-        public override long Length => _size;
-
-        public override long Position
-        {
-            get => _position;
-            set => Seek(value, SeekOrigin.Begin);
-        }
+        public long Position { get; set; }
 
         public T Read<T>() where T : struct
         {
             var size = Unsafe.SizeOf<T>();
-            CheckRange(size, _canRead);
-            var value = Unsafe.ReadUnaligned<T>(_buffer + _position);
-            _position += size;
+            CheckRange(size);
+            var value = Unsafe.ReadUnaligned<T>(_buffer + Position);
+            Position += size;
             return value;
-        }
-
-        public T[] ReadRange<T>(int count) where T : struct
-        {
-            var result = new T[count];
-            ReadRange(result, 0, count);
-            return result;
-        }
-
-        public int ReadRange<T>(T[] buffer, int offset, int count) where T : struct
-        {
-            var bytes = MemoryMarshal.AsBytes(new Span<T>(buffer, offset, count));
-            CheckRange(bytes.Length, _canRead);
-            new ReadOnlySpan<byte>(_buffer + _position, bytes.Length).CopyTo(bytes);
-            _position += bytes.Length;
-            return count;
         }
 
         public void Write<T>(T value) where T : struct
         {
             var size = Unsafe.SizeOf<T>();
-            CheckRange(size, _canWrite);
-            Unsafe.WriteUnaligned(_buffer + _position, value);
-            _position += size;
-        }
-
-        public void WriteRange<T>(T[] data) where T : struct
-        {
-            WriteRange(data, 0, data.Length);
+            CheckRange(size);
+            Unsafe.WriteUnaligned(_buffer + Position, value);
+            Position += size;
         }
 
         public void WriteRange<T>(T[] data, int offset, int count) where T : struct
         {
             var bytes = MemoryMarshal.AsBytes(new ReadOnlySpan<T>(data, offset, count));
-            CheckRange(bytes.Length, _canWrite);
-            bytes.CopyTo(new Span<byte>(_buffer + _position, bytes.Length));
-            _position += bytes.Length;
-        }
-
-        public void WriteRange(IntPtr source, long count)
-        {
-            CheckRange(count, _canWrite);
-            System.Buffer.MemoryCopy((void*)source, _buffer + _position, count, count);
-            _position += count;
-        }
-
-        public override int Read(byte[] buffer, int offset, int count)
-        {
-            if (!_canRead) throw new NotSupportedException("Stream is not readable.");
-            var n = (int)Math.Min(count, _size - _position);
-            if (n <= 0) return 0;
-            new ReadOnlySpan<byte>(_buffer + _position, n).CopyTo(new Span<byte>(buffer, offset, n));
-            _position += n;
-            return n;
-        }
-
-        public override void Write(byte[] buffer, int offset, int count)
-        {
-            CheckRange(count, _canWrite);
-            new ReadOnlySpan<byte>(buffer, offset, count).CopyTo(new Span<byte>(_buffer + _position, count));
-            _position += count;
-        }
-
-        public override long Seek(long offset, SeekOrigin origin)
-        {
-            var target = origin == SeekOrigin.Begin ? offset : origin == SeekOrigin.Current ? _position + offset : _size + offset;
-            if (target < 0 || target > _size) throw new InvalidOperationException("Cannot seek outside the stream (position " + target + ", length " + _size + ").");
-            _position = target;
-            return _position;
-        }
-
-        public override void SetLength(long value)
-        {
-            throw new NotSupportedException("A DataStream has a fixed length.");
-        }
-
-        public override void Flush()
-        {
+            CheckRange(bytes.Length);
+            bytes.CopyTo(new Span<byte>(_buffer + Position, bytes.Length));
+            Position += bytes.Length;
         }
 
         protected override void Dispose(bool disposing)
         {
-            if (_handle.IsAllocated) _handle.Free();
-            if (_owned != IntPtr.Zero)
-            {
-                Marshal.FreeHGlobal(_owned);
-                _owned = IntPtr.Zero;
-            }
             _buffer = null;
-            base.Dispose(disposing);
+            _owned = null;
         }
 
-        private void CheckRange(long count, bool allowed)
+        private void CheckRange(long count)
         {
-            if (!allowed) throw new NotSupportedException("Stream does not support this access.");
             if (_buffer == null) throw new ObjectDisposedException(nameof(DataStream));
-            if (_position + count > _size) throw new EndOfStreamException("DataStream: " + count + " bytes at position " + _position + " exceed length " + _size + ".");
+            if (Position + count > Length) throw new EndOfStreamException("DataStream: " + count + " bytes at position " + Position + " exceed length " + Length + ".");
         }
     }
 
@@ -190,12 +82,6 @@ namespace SharpDX
             RowPitch = rowPitch;
             SlicePitch = slicePitch;
         }
-
-        public DataBox(IntPtr dataPointer) : this(dataPointer, 0, 0)
-        {
-        }
-
-        public bool IsEmpty => DataPointer == IntPtr.Zero && RowPitch == 0 && SlicePitch == 0;
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -227,8 +113,6 @@ namespace SharpDX
     public static unsafe class Utilities
     {
         public static int SizeOf<T>() where T : struct => Unsafe.SizeOf<T>();
-
-        public static int SizeOf<T>(T[] array) where T : struct => array == null ? 0 : array.Length * Unsafe.SizeOf<T>();
 
         public static void CopyMemory(IntPtr dest, IntPtr src, int sizeInBytesToCopy)
         {
