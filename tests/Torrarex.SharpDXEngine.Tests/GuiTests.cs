@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text;
 using SharpDX.Direct2D1;
 using SharpDX.DirectWrite;
 using SharpDX.Mathematics.Interop;
@@ -11,6 +12,7 @@ using Torrarex.GameEngine.Gui.Render.RenderingSystems;
 using Torrarex.GameEngine.Maths;
 using Torrarex.GameEngine.Scenes.Nodes;
 using Torrarex.SharpDXEngine.Rendering.Materials;
+using Torrarex.SharpDXEngine.Rendering.Text.Fonts;
 using Torrarex.SharpDXEngine.Rendering.Textures;
 using Windows.UI.Xaml;
 using Xunit;
@@ -83,6 +85,40 @@ namespace Torrarex.SharpDXEngine.Tests
             Assert.Equal(new[] { 7f, 27f }, strokes.Select(c => c.Args[0]).OfType<RectangleGeometry>().Select(g => g.Rectangle).SelectMany(r => new[] { r.Left, r.Right }));
             Assert.Throws<InvalidDataException>(() => TestHost.Load(TestHost.Write("GuiTests/bad.ttf", new byte[64])));
         }
+
+        [Fact]
+        public void TextInACustomFontIsLaidOutWithTheFamilyFromTheTtfResourceAndReportsItsSize()
+        {
+            var path = TestHost.Write("GuiTests/font.ttf", Font("Torrarex Test"));
+            Start(GuiRenderingSystemTypes.Direct2D);
+            var text = new TextControl("Hi") { TextFormat = new GuiTextFormat { FontSize = 20, FontFamily = "Torrarex Test", CustomFontResourcePath = path } };
+            var layout = (TextLayout)Arg(Draw(text), "DrawTextLayout", 1);
+            Assert.Same(TestHost.Load(path).Read<FontResourcePackage>().FontCollection, layout.FontCollection);
+            Assert.True(layout.FontCollection.FindFamilyName(layout.FontFamilyName, out _) && layout.FontFamilyName == "Torrarex Test");
+            Assert.Equal((20f, 24f), (text.Width, text.Height));
+        }
+
+        // A minimal TrueType file: the tables stbtt_InitFont needs, one empty glyph, and name ID 1 = family.
+        private static byte[] Font(string family)
+        {
+            var name = Encoding.BigEndianUnicode.GetBytes(family);
+            var tables = new (string Tag, byte[] Data)[]
+            {
+                ("cmap", Be(0, 1, 3, 1, 0, 12, 4, 24, 0, 2, 2, 0, 0, 0xFFFF, 0, 0xFFFF, 1, 0)), ("head", new byte[54]),
+                ("hhea", Be(new int[17].Append(1).ToArray())), ("hmtx", Be(500, 0)), ("maxp", Be(0, 0x5000, 1)), ("loca", Be(0, 0)),
+                ("glyf", new byte[0]), ("name", Be(0, 1, 18, 3, 1, 0x409, 1, name.Length, 0).Concat(name).ToArray()),
+            };
+            var font = new List<byte>(Be(1, 0, tables.Length, 0, 0, 0));
+            var offset = 12 + 16 * tables.Length;
+            foreach (var (tag, data) in tables)
+            {
+                font.AddRange(Encoding.ASCII.GetBytes(tag).Concat(Be(0, 0, offset >> 16, offset, 0, data.Length)));
+                offset += data.Length;
+            }
+            return font.Concat(tables.SelectMany(t => t.Data)).ToArray();
+        }
+
+        private static byte[] Be(params int[] words) => words.SelectMany(w => new[] { (byte)(w >> 8), (byte)w }).ToArray();
 
         private static string Start(GuiRenderingSystemTypes gui)
         {

@@ -66,6 +66,7 @@ namespace SharpDX.DirectWrite
         public TextFormat(Factory factory, string fontFamilyName, FontCollection fontCollection, FontWeight fontWeight, FontStyle fontStyle, FontStretch fontStretch, float fontSize)
         {
             FontFamilyName = fontFamilyName;
+            FontCollection = fontCollection;
             FontWeight = fontWeight;
             FontStyle = fontStyle;
             FontStretch = fontStretch;
@@ -77,6 +78,7 @@ namespace SharpDX.DirectWrite
         protected TextFormat(TextFormat format)
         {
             FontFamilyName = format.FontFamilyName;
+            FontCollection = format.FontCollection;
             FontWeight = format.FontWeight;
             FontStyle = format.FontStyle;
             FontStretch = format.FontStretch;
@@ -90,6 +92,9 @@ namespace SharpDX.DirectWrite
         }
 
         public string FontFamilyName { get; }
+
+        /// <summary>The custom collection the format was made with; null for the system collection.</summary>
+        public FontCollection FontCollection { get; }
 
         public FontWeight FontWeight { get; }
 
