@@ -9,10 +9,11 @@ using Torrarex.GameEngine.Scenes.Nodes;
 namespace Torrarex.GameEngine.Cameras
 {
     /// <summary>
-    /// A camera is a node: its world transform places it, View is the inverse of that transform.
+    /// A camera is a node: its world transform places it, the view is the inverse of that transform.
     /// A Mode2D camera draws the 2D nodes (renderer RenderMode 2D) through a screen projection: x right, y down,
     /// one unit per pixel of its target, origin at the top-left. A Mode3D camera draws the 3D nodes through a
-    /// left-handed perspective projection looking along +Z. Both follow the size of their render target.
+    /// left-handed perspective projection looking along +Z (vertical field of view 45 degrees, depth 0.1 .. 1000).
+    /// Both follow the size of their render target.
     /// </summary>
     public class Camera : SceneNode
     {
@@ -21,30 +22,9 @@ namespace Torrarex.GameEngine.Cameras
         public Camera(DisplayDimensionMode mode)
         {
             Mode = mode;
-            if (mode == DisplayDimensionMode.Mode3D)
-            {
-                NearPlane = 0.1f;
-                FarPlane = 1000f;
-            }
-            else
-            {
-                NearPlane = 0f;
-                FarPlane = 1f;
-            }
         }
 
         public DisplayDimensionMode Mode { get; }
-
-        // Vertical field of view in radians (3D only).
-        public float FieldOfView { get; set; } = (float)Math.PI / 4f;
-
-        public float NearPlane { get; set; }
-
-        public float FarPlane { get; set; }
-
-        public Matrix View { get; private set; } = Matrix.Identity;
-
-        public Matrix Projection { get; private set; } = Matrix.Identity;
 
         public Matrix ViewProjection { get; private set; } = Matrix.Identity;
 
@@ -75,16 +55,14 @@ namespace Torrarex.GameEngine.Cameras
             Matrix projection;
             if (Mode == DisplayDimensionMode.Mode3D)
             {
-                projection = Matrix.PerspectiveFovLH(FieldOfView, width / height, NearPlane, FarPlane);
+                projection = Matrix.PerspectiveFovLH((float)Math.PI / 4f, width / height, 0.1f, 1000f);
             }
             else
             {
-                Matrix.OrthoOffCenterLH(0f, width, height, 0f, NearPlane, FarPlane, out projection);
+                Matrix.OrthoOffCenterLH(0f, width, height, 0f, 0f, 1f, out projection);
             }
 
-            View = Matrix.Invert(SceneTransform);
-            Projection = projection;
-            ViewProjection = View * projection;
+            ViewProjection = Matrix.Invert(SceneTransform) * projection;
         }
 
         private void GetTargetSize(out float width, out float height)

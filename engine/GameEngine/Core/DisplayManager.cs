@@ -5,7 +5,7 @@ using Torrarex.Win10.Core.Utils;
 namespace Torrarex.GameEngine.Core
 {
     /// <summary>
-    /// The size, DPI and view state of the display, set by the back buffer target.
+    /// The size and DPI of the display, set by the back buffer target (the view state is not kept).
     /// </summary>
     public class DisplayManager
     {
@@ -17,15 +17,12 @@ namespace Torrarex.GameEngine.Core
 
         public float Dpi { get; private set; } = 96;
 
-        public DisplayViewState ViewState { get; private set; }
-
         public void SetState(float dpi, int width, int height, DisplayViewState viewState)
         {
             var changed = dpi != Dpi || width != Width || height != Height;
             Dpi = dpi;
             Width = width;
             Height = height;
-            ViewState = viewState;
 
             if (changed)
             {

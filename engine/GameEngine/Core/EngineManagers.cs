@@ -1,7 +1,6 @@
 using System;
 using Torrarex.GameEngine.Gui.Render;
 using Torrarex.GameEngine.Rendering;
-using Torrarex.GameEngine.Rendering.Text;
 using Torrarex.GameEngine.Scenes;
 using Torrarex.GameEngine.Sounds;
 using Torrarex.Win10.Core.Resources;
@@ -22,8 +21,6 @@ namespace Torrarex.GameEngine.Core
         public static ISoundManager Sounds { get; internal set; }
 
         public static IGuiRenderManager Gui { get; internal set; }
-
-        public static ITextWriterManager TextWriter { get; internal set; }
 
         public static Provider<object> GeometryProvider { get; internal set; }
 

@@ -1,11 +1,9 @@
 using System;
-using System.Threading;
 using System.Threading.Tasks;
 using Torrarex.GameEngine.Gui.Render.RenderingSystems;
 using Torrarex.GameEngine.Rendering;
 using Torrarex.GameEngine.Scenes;
 using Torrarex.Win10.Core.Resources;
-using Torrarex.Win10.Core.Threading;
 using Torrarex.Win10.Core.Utils;
 using Windows.UI.Xaml.Media;
 
@@ -17,12 +15,7 @@ namespace Torrarex.GameEngine.Core
     /// </summary>
     public abstract class Game : DisposableComponent
     {
-        private const int BackgroundFrameMilliseconds = 16;
-
         private readonly GameTime _time = new GameTime();
-        private EngineThreadLocation _threadLocation;
-        private Thread _loopThread;
-        private volatile bool _loopRunning;
 
         /// <summary>
         /// Listeners that run when the app suspends; the game pauses after all their tasks complete.
@@ -41,7 +34,6 @@ namespace Torrarex.GameEngine.Core
             Scene scene, EngineThreadLocation threadLocation, int soundSampleRate)
         {
             Scene = scene;
-            _threadLocation = threadLocation;
 
             EngineManagers.ImplementationFactory = factory;
             EngineManagers.Resources = new ResourceRegistry();
@@ -55,7 +47,6 @@ namespace Torrarex.GameEngine.Core
             var devices = renderManager.DevicesManager;
             devices.DeviceReset += (sender, args) => devices.Initialize();
             devices.Initialized += (sender, args) => RestoreDevice(devices);
-            EngineManagers.TextWriter = factory.NewTextWriterManager();
             EngineManagers.Gui = factory.NewGuiRenderManager(guiRenderingSystemType);
             EngineManagers.Gui.Initialize(scene, renderManager);
 
@@ -91,20 +82,11 @@ namespace Torrarex.GameEngine.Core
         }
 
         /// <summary>
-        /// Starts the game loop.
+        /// Starts the game loop: one frame per CompositionTarget.Rendering (the only thread location, MainThread).
         /// </summary>
         protected virtual void CreateListeners()
         {
-            if (_threadLocation == EngineThreadLocation.MainThread)
-            {
-                CompositionTarget.Rendering += OnRendering;
-                return;
-            }
-
-            ActionQueue.Instance.SetEnabled(true);
-            _loopRunning = true;
-            _loopThread = new Thread(RunLoop) { IsBackground = true, Name = "Engine loop" };
-            _loopThread.Start();
+            CompositionTarget.Rendering += OnRendering;
         }
 
         /// <summary>
@@ -113,17 +95,6 @@ namespace Torrarex.GameEngine.Core
         protected virtual void RemoveListeners()
         {
             CompositionTarget.Rendering -= OnRendering;
-            if (_loopThread != null)
-            {
-                _loopRunning = false;
-                if (_loopThread != Thread.CurrentThread)
-                {
-                    _loopThread.Join();
-                }
-
-                _loopThread = null;
-                ActionQueue.Instance.SetEnabled(false);
-            }
         }
 
         protected bool SuspendingHasListeners()
@@ -177,23 +148,9 @@ namespace Torrarex.GameEngine.Core
             }
         }
 
-        private void RunLoop()
-        {
-            while (_loopRunning)
-            {
-                if (!IsPaused)
-                {
-                    RunFrame();
-                }
-
-                Thread.Sleep(BackgroundFrameMilliseconds);
-            }
-        }
-
         private void RunFrame()
         {
             _time.Update();
-            ActionQueue.Instance.Execute();
             Scene.Update(_time);
             EngineManagers.RenderManager.Draw(_time, Scene);
             EngineManagers.Gui.Draw(Scene.Controls);

@@ -4,36 +4,27 @@ using System.Collections.Generic;
 namespace Torrarex.GameEngine.Core
 {
     /// <summary>
-    /// Creates objects by type with Activator; with cacheInstances each type has one shared instance.
-    /// onCreate runs once per created object, onRelease when Clear drops it (after which it is disposed).
+    /// Creates one shared instance per type with Activator; onCreate runs once on each. Clear drops and disposes them.
+    /// Every caller caches and passes no release action, so cacheInstances and onRelease are not read.
     /// </summary>
     public class Provider<T>
     {
-        private readonly bool _cacheInstances;
         private readonly Action<T> _onCreate;
-        private readonly Action<T> _onRelease;
         private readonly Dictionary<Type, T> _instances = new Dictionary<Type, T>();
 
         public Provider(bool cacheInstances, Action<T> onCreate, Action<T> onRelease = null)
         {
-            _cacheInstances = cacheInstances;
             _onCreate = onCreate;
-            _onRelease = onRelease;
         }
 
         public T GetObject(Type type)
         {
             lock (_instances)
             {
-                if (_cacheInstances && _instances.TryGetValue(type, out var cached))
+                if (!_instances.TryGetValue(type, out var obj))
                 {
-                    return cached;
-                }
-
-                var obj = (T)Activator.CreateInstance(type);
-                _onCreate?.Invoke(obj);
-                if (_cacheInstances)
-                {
+                    obj = (T)Activator.CreateInstance(type);
+                    _onCreate?.Invoke(obj);
                     _instances[type] = obj;
                 }
 
@@ -53,7 +44,6 @@ namespace Torrarex.GameEngine.Core
 
             foreach (var obj in instances)
             {
-                _onRelease?.Invoke(obj);
                 (obj as IDisposable)?.Dispose();
             }
         }

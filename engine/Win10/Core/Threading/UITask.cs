@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace Torrarex.Win10.Core.Threading
@@ -22,53 +21,21 @@ namespace Torrarex.Win10.Core.Threading
     }
 
     /// <summary>
-    /// Defers work to the engine thread while the game loop runs on its own thread.
+    /// Defers work to the engine thread when the game loop runs on a thread of its own. The loop runs on the
+    /// UI thread here (EngineThreadLocation.MainThread), so nothing is deferred: work runs at once.
     /// </summary>
     public class ActionQueue
     {
-        private readonly Queue<Action> _actions = new Queue<Action>();
-        private bool _enabled;
-
         public static ActionQueue Instance { get; } = new ActionQueue();
 
         public bool IsEnabled()
         {
-            return _enabled;
-        }
-
-        public void SetEnabled(bool enabled)
-        {
-            _enabled = enabled;
+            return false;
         }
 
         public void Enqueue(Action action)
         {
-            lock (_actions)
-            {
-                _actions.Enqueue(action);
-            }
-        }
-
-        /// <summary>
-        /// Runs the queued actions; the engine thread calls it once per frame.
-        /// </summary>
-        public void Execute()
-        {
-            while (true)
-            {
-                Action action;
-                lock (_actions)
-                {
-                    if (_actions.Count == 0)
-                    {
-                        return;
-                    }
-
-                    action = _actions.Dequeue();
-                }
-
-                action();
-            }
+            action();
         }
     }
 }
