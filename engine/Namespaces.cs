@@ -19,16 +19,6 @@ namespace Torrarex.GameEngine.Scenes.Resources
     internal static class NamespaceMarker { }
 }
 
-namespace Torrarex.Win10.Core
-{
-    internal static class NamespaceMarker { }
-}
-
-namespace Torrarex.Win10.Core.Storage
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Torrarex.Win10.Core.Performance
 {
     internal static class NamespaceMarker { }

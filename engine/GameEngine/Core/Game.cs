@@ -130,8 +130,8 @@ namespace Torrarex.GameEngine.Core
             if (IsInitialized)
             {
                 IsInitialized = false;
-                EngineManagers.Gui?.Dispose();
-                EngineManagers.Sounds?.Dispose();
+                EngineManagers.Gui.Dispose();
+                EngineManagers.Sounds.Dispose();
                 EngineManagers.ShaderProvider.Clear();
                 EngineManagers.GeometryProvider.Clear();
                 EngineManagers.RenderManager.Dispose();

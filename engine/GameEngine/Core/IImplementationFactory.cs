@@ -3,7 +3,6 @@ using Torrarex.GameEngine.Gui.Render.RenderingSystems;
 using Torrarex.GameEngine.Rendering;
 using Torrarex.GameEngine.Rendering.RenderTargets;
 using Torrarex.GameEngine.Rendering.RenderTargets.Settings;
-using Torrarex.GameEngine.Rendering.Text;
 using Torrarex.GameEngine.Resources;
 using Torrarex.GameEngine.Scenes.Nodes;
 using Torrarex.GameEngine.Sounds;
@@ -15,11 +14,7 @@ namespace Torrarex.GameEngine.Core
     /// </summary>
     public interface IImplementationFactory
     {
-        ISoundManager NewSoundManager();
-
         ISoundManager NewSoundManager(int sampleRate);
-
-        ITextWriterManager NewTextWriterManager();
 
         Provider<object> NewGeometryProvider();
 

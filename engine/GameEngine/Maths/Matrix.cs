@@ -17,9 +17,6 @@ namespace Torrarex.GameEngine.Maths
         public Vector4 Column1 => new Vector4(M11, M21, M31, M41);
         public Vector4 Column2 => new Vector4(M12, M22, M32, M42);
         public Vector4 Column3 => new Vector4(M13, M23, M33, M43);
-        public Vector4 Column4 => new Vector4(M14, M24, M34, M44);
-
-        public Vector3 TranslationVector => new Vector3(M41, M42, M43);
 
         // Row-major: 0 = M11, 1 = M12, ... 15 = M44.
         public unsafe float this[int index]
@@ -187,12 +184,6 @@ namespace Torrarex.GameEngine.Maths
             };
         }
 
-        // Roll about Z, then pitch about X, then yaw about Y.
-        public static Matrix RotationYawPitchRoll(float yaw, float pitch, float roll)
-        {
-            return RotationQuaternion(Quaternion.RotationYawPitchRoll(yaw, pitch, roll));
-        }
-
         public static void OrthoOffCenterLH(float left, float right, float bottom, float top, float znear, float zfar, out Matrix result)
         {
             float zRange = 1f / (zfar - znear);
@@ -317,18 +308,6 @@ namespace Torrarex.GameEngine.Maths
 
         public static readonly Quaternion Zero = new Quaternion();
         public static readonly Quaternion Identity = new Quaternion(0f, 0f, 0f, 1f);
-
-        public static Quaternion RotationYawPitchRoll(float yaw, float pitch, float roll)
-        {
-            float sr = (float)Math.Sin(roll * 0.5f), cr = (float)Math.Cos(roll * 0.5f);
-            float sp = (float)Math.Sin(pitch * 0.5f), cp = (float)Math.Cos(pitch * 0.5f);
-            float sy = (float)Math.Sin(yaw * 0.5f), cy = (float)Math.Cos(yaw * 0.5f);
-            return new Quaternion(
-                cy * sp * cr + sy * cp * sr,
-                sy * cp * cr - cy * sp * sr,
-                cy * cp * sr - sy * sp * cr,
-                cy * cp * cr + sy * sp * sr);
-        }
 
         public static Quaternion RotationMatrix(Matrix m)
         {

@@ -44,7 +44,6 @@ namespace Torrarex.GameEngine.Maths
         }
 
         public static readonly Vector3 Zero = new Vector3(0f);
-        public static readonly Vector3 One = new Vector3(1f);
         public static readonly Vector3 UnitX = new Vector3(1f, 0f, 0f);
         public static readonly Vector3 UnitY = new Vector3(0f, 1f, 0f);
         public static readonly Vector3 UnitZ = new Vector3(0f, 0f, 1f);
@@ -150,11 +149,6 @@ namespace Torrarex.GameEngine.Maths
         public static Vector3 operator *(Vector3 value, float scale)
         {
             return new Vector3(value.X * scale, value.Y * scale, value.Z * scale);
-        }
-
-        public override string ToString()
-        {
-            return $"({X}, {Y}, {Z})";
         }
     }
 

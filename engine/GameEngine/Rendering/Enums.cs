@@ -81,7 +81,6 @@ namespace Torrarex.GameEngine.Rendering
     public enum TextureSamplerAddressMode
     {
         Wrap = 0,
-        Clamp = 1,
         Mirror = 2,
         Border = 3
     }
@@ -97,7 +96,6 @@ namespace Torrarex.GameEngine.Rendering
     [Flags]
     public enum SpriteFlip
     {
-        None = 0,
         Horizontal = 1,
         Vertical = 2
     }

@@ -11,15 +11,8 @@ namespace Torrarex.GameEngine.Rendering
     public interface IMaterial
     {
         bool RequiresBlending { get; }
-        bool IsVisible { get; }
-        bool Enabled { get; set; }
-
-        event EventHandler<EventArgs> MaterialChanged;
 
         void Load(MaterialCallback.Load callback);
-
-        // Re-reads device resources after the device was lost.
-        void Reset();
     }
 
     public interface IEffect
@@ -38,7 +31,7 @@ namespace Torrarex.GameEngine.Rendering
     public interface IBaseMaterial : IMaterial, IBaseMaterialProperties
     {
         new Color3 DiffuseColor { get; set; }
-        BlendMode BlendMode { get; set; }
+        BlendMode BlendMode { get; }
         float Brightness { get; set; }
         float Alpha { get; set; }
         float CombinedAlpha { get; set; }
@@ -60,15 +53,14 @@ namespace Torrarex.GameEngine.Rendering
         int TextureHeight { get; }
 
         void SetTexture(string textureResPath);
-        string GetTexture();
     }
 
     public interface ILightedMaterial : ITexturedMaterial
     {
-        Color3 EmissiveColor { get; set; }
-        Color3 SpecularColor { get; set; }
-        float SpecularPower { get; set; }
-        bool LightingEnabled { get; set; }
+        Color3 EmissiveColor { get; }
+        Color3 SpecularColor { get; }
+        float SpecularPower { get; }
+        bool LightingEnabled { get; }
         LightMask LightMask { get; }
         LightingMethod LightingType { get; set; }
     }
@@ -87,10 +79,5 @@ namespace Torrarex.GameEngine.Rendering
 
     public interface ITexture2DResourcePackage
     {
-        int Id { get; }
-        bool UpdateFrame { get; }
-        int Width { get; }
-        int Height { get; }
-        Vector2 Frame { get; }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using Torrarex.GameEngine.Core;
-using Torrarex.GameEngine.Maths;
 using Torrarex.GameEngine.Rendering.RenderTargets;
 using Torrarex.GameEngine.Scenes;
 
@@ -13,8 +12,6 @@ namespace Torrarex.GameEngine.Rendering
 
         // Creates the devices, the back buffer target, the providers, the loaders and the built-in shaders.
         void Initialize();
-        void ChangeDrawingSurface(object drawingSurface);
-        void SetAmbientLight(Color3 ambientColor, float ambientPower);
         void Draw(GameTime time, Scene scene);
         byte[] GetBackBufferImageData();
     }
@@ -22,15 +19,11 @@ namespace Torrarex.GameEngine.Rendering
     public interface IRenderDeviceManager
     {
         event EventHandler<EventArgs> Initialized;
-        event EventHandler<DeviceStatusEventArgs> DeviceLost;
         event EventHandler<DeviceStatusEventArgs> DeviceReset;
-        event EventHandler<DeviceStatusEventArgs> DeviceRestored;
 
         bool IsRestoreDeviceNeeded { get; }
-        Direct3DDeviceStatus DeviceStatus { get; }
 
         void Initialize();
-        void DeviceStatusInvalid(Direct3DDeviceStatus status, bool deep = true);
         void DeviceStatusRestored();
     }
 

@@ -1,21 +1,15 @@
-using System.Collections.Generic;
 using Torrarex.GameEngine.Maths;
 
 namespace Torrarex.GameEngine.Rendering
 {
     public interface ILightCollection
     {
-        Color3 AmbientColor { get; set; }
-        float AmbientPower { get; set; }
-        List<ILight> SceneLights { get; }
-        ILight[] ActiveLights { get; }
     }
 
     public interface ILight
     {
         // Bit index in a LightMask (0..63).
         int LightId { get; }
-        bool Enabled { get; }
     }
 
     public interface IDirectionalLight : ILight
@@ -38,11 +32,6 @@ namespace Torrarex.GameEngine.Rendering
             _mask = ulong.MaxValue;
         }
 
-        public void Enable(int lightId)
-        {
-            _mask |= 1UL << lightId;
-        }
-
         public void Disable(int lightId)
         {
             _mask &= ~(1UL << lightId);
@@ -57,7 +46,6 @@ namespace Torrarex.GameEngine.Rendering
     public abstract class Light : ILight
     {
         public int LightId { get; set; }
-        public bool Enabled { get; set; } = true;
     }
 
     // The scene's ambient term: Color scaled by Power.
@@ -69,11 +57,11 @@ namespace Torrarex.GameEngine.Rendering
 
     public class DirectionalLight : Light, IDirectionalLight
     {
-        public Color3 DiffuseColor { get; set; } = Color3.White;
+        public Color3 DiffuseColor => Color3.White;
         public float DiffusePower { get; set; } = 1f;
         public Vector3 Direction { get; set; } = new Vector3(0f, 0f, 1f);
-        public Matrix SceneTransform { get; set; } = Matrix.Identity;
-        public Color3 SpecularColor { get; set; } = Color3.White;
+        public Matrix SceneTransform => Matrix.Identity;
+        public Color3 SpecularColor => Color3.White;
         public float SpecularPower { get; set; }
     }
 }

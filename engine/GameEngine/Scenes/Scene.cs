@@ -27,7 +27,7 @@ namespace Torrarex.GameEngine.Scenes
         }
 
         // Divides the add order of 2D nodes into their sprite depth.
-        public static float DepthLatency { get; set; } = 100000f;
+        public const float DepthLatency = 100000f;
 
         public SceneNode Root { get; }
 
@@ -35,8 +35,6 @@ namespace Torrarex.GameEngine.Scenes
 
         // The GUI controls the game draws each frame.
         public List<IControl> Controls { get; } = new List<IControl>();
-
-        public IReadOnlyList<ILight> Lights => _lights;
 
         // Every node under Root, parents before children.
         public IEnumerable<SceneNode> Nodes => Descendants(Root);
@@ -50,12 +48,6 @@ namespace Torrarex.GameEngine.Scenes
         public void AddNode(ISceneNode node)
         {
             Root.AddChild((SceneNode)node);
-        }
-
-        public void RemoveNode(ISceneNode node)
-        {
-            var sceneNode = (SceneNode)node;
-            sceneNode.Parent?.RemoveChild(sceneNode);
         }
 
         // Ambient lights add up to the ambient term; the other lights reach lighted materials by their LightId.
@@ -76,7 +68,7 @@ namespace Torrarex.GameEngine.Scenes
             Root.UpdateTree(time);
         }
 
-        // Updates the transforms, then hands the visitor the lights and, for its cameras, every loaded visible node.
+        // Updates the transforms, then hands the visitor the lights and, for its cameras, every loaded node.
         public void PreDraw(GameTime time, DefaultSceneGraphVisitor visitor)
         {
             var identity = Matrix.Identity;
@@ -85,11 +77,6 @@ namespace Torrarex.GameEngine.Scenes
             var ambient = Color3.Black;
             foreach (var light in _lights)
             {
-                if (!light.Enabled)
-                {
-                    continue;
-                }
-
                 if (light is AmbientLight ambientLight)
                 {
                     ambient = new Color3(
@@ -103,7 +90,6 @@ namespace Torrarex.GameEngine.Scenes
                 }
             }
             visitor.AmbientLightColor = ambient;
-            visitor.AmbientLightPower = 1f;
 
             Visit(Root, visitor);
         }
@@ -132,11 +118,6 @@ namespace Torrarex.GameEngine.Scenes
 
         private static void Visit(SceneNode node, DefaultSceneGraphVisitor visitor)
         {
-            if (!node.Visible)
-            {
-                return;
-            }
-
             if (node.IsLoaded)
             {
                 visitor.Visit(node);

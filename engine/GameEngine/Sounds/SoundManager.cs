@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -15,7 +14,6 @@ namespace Torrarex.GameEngine.Sounds
         private readonly object _lock = new object();
         private readonly Dictionary<string, Sound> _sounds = new Dictionary<string, Sound>();
         private readonly Dictionary<string, float> _groupVolumes = new Dictionary<string, float>();
-        private float _volume = 1.0f;
 
         protected SoundManager(int sampleRate)
         {
@@ -29,18 +27,8 @@ namespace Torrarex.GameEngine.Sounds
 
         public bool IsReady { get; protected set; }
 
-        public float Volume
-        {
-            get { return _volume; }
-            set
-            {
-                _volume = value;
-                foreach (var sound in Sounds())
-                {
-                    sound.UpdateFinalVolume();
-                }
-            }
-        }
+        // The global volume; no caller changes it.
+        public float Volume => 1.0f;
 
         protected abstract void InitializeDevices();
 

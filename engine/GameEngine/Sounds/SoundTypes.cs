@@ -19,7 +19,6 @@ namespace Torrarex.GameEngine.Sounds
 
     public interface ISound : IDisposable
     {
-        string Name { get; }
         string Group { get; }
         SoundState State { get; }
         float Volume { get; set; }
@@ -35,17 +34,11 @@ namespace Torrarex.GameEngine.Sounds
 
     public interface ISoundManager : IDisposable
     {
-        int SampleRate { get; }
-        float Volume { get; set; }
-        void StartEngine();
-        void StopEngine();
         void RegisterSound(string name, string group, string resPath, SoundPlayerType playerType);
         void RegisterSoundInDefaultGroup(string name, string resPath, SoundPlayerType playerType);
         ISound GetSound(string name);
         ISound GetSound(string name, string group);
         void UnregisterSound(string name);
-        void StopSound(string name);
-        float GetGroupVolume(string group);
         void SetGroupVolume(string group, float volume);
     }
 }

@@ -9,8 +9,6 @@ namespace Torrarex.GameEngine.Gui.Render
 {
     public interface IGuiRenderManager : IDisposable
     {
-        GuiRenderingSystemTypes RenderingSystemType { get; }
-
         // Sized to the display by the rendering system.
         Control GuiRoot { get; }
 

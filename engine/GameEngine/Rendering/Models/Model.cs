@@ -8,15 +8,15 @@ namespace Torrarex.GameEngine.Rendering.Models
 
     public interface IModelLoader
     {
-        void Load(string filename, ModelLoadingOptions options, ModelLoaderCallback callback);
         void LoadStream(Stream fileStream, ModelLoadingOptions options, ModelLoaderCallback callback);
     }
 
+    // No caller sets model options: models load as written.
     public class ModelLoadingOptions
     {
-        public float Scale { get; set; } = 1f;
-        public bool InvertWinding { get; set; }
-        public bool GenerateNormals { get; set; }
+        public float Scale => 1f;
+        public bool InvertWinding => false;
+        public bool GenerateNormals => false;
     }
 
     // An indexed triangle model; subclasses hold the vertices.

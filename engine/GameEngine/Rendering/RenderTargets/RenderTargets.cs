@@ -1,6 +1,3 @@
-using System;
-using Torrarex.GameEngine.Maths;
-
 namespace Torrarex.GameEngine.Rendering.RenderTargets
 {
     public enum RenderTargetTypes
@@ -12,14 +9,10 @@ namespace Torrarex.GameEngine.Rendering.RenderTargets
 
     public interface IRenderTarget
     {
-        event EventHandler<EventArgs> SizeChanged;
-
         int Width { get; }
         int Height { get; }
-        Color4 ClearColor { get; set; }
-        bool Enabled { get; set; }
+        bool Enabled { get; }
         bool Dirty { get; set; }
-        string ResourcePath { get; }
         uint RenderPriority { get; set; }
 
         void Reset(IRenderDeviceManager devices);
@@ -27,9 +20,5 @@ namespace Torrarex.GameEngine.Rendering.RenderTargets
 
     public interface IBackBufferRenderTarget : IRenderTarget
     {
-        event EventHandler<EventArgs> DpiChanged;
-
-        float Dpi { get; }
-        DisplayViewState ViewState { get; }
     }
 }

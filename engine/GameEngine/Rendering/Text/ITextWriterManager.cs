@@ -1,6 +1,6 @@
 namespace Torrarex.GameEngine.Rendering.Text
 {
-    // The text writer service the factory creates (DirectWriteTextWriterManager on SharpDX).
+    // A backend's text writer service (DirectWriteTextWriterManager on SharpDX); the engine calls none of it.
     public interface ITextWriterManager
     {
     }

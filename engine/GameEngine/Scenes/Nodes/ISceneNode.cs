@@ -5,11 +5,7 @@ namespace Torrarex.GameEngine.Scenes.Nodes
 {
     public interface ISceneNode
     {
-        uint Id { get; }
-
         IRenderer Renderer { get; }
-
-        IMaterial Material { get; }
 
         int Layer { get; }
 

@@ -8,9 +8,8 @@ using Torrarex.GameEngine.Tween;
 namespace Torrarex.GameEngine.Scenes.Nodes
 {
     /// <summary>
-    /// A node of the scene graph: a local transform (Scale, then Rotation as yaw Y / pitch X / roll Z in radians,
-    /// then Position) under its parent, and optionally a renderer and a material that are loaded once the node
-    /// is in a scene and drawn from then on by every camera that sees it.
+    /// A node of the scene graph: a Position under its parent, and optionally a renderer and a material that are
+    /// loaded once the node is in a scene and drawn from then on by every camera that sees it.
     /// </summary>
     public class SceneNode : ISceneNode, ITweenable
     {
@@ -22,8 +21,6 @@ namespace Torrarex.GameEngine.Scenes.Nodes
         private volatile bool _rendererLoaded;
         private volatile bool _materialLoaded;
         private Vector3 _position;
-        private Vector3 _rotation;
-        private Vector3 _scale = Vector3.One;
         private int _layer;
 
         public SceneNode()
@@ -45,9 +42,6 @@ namespace Torrarex.GameEngine.Scenes.Nodes
         // Disabled nodes and their children are not updated.
         public bool Enabled { get; set; } = true;
 
-        // Invisible nodes and their children are not drawn.
-        public bool Visible { get; set; } = true;
-
         public bool InputEnabled { get; set; } = true;
 
         public bool IsDirty { get; set; }
@@ -64,18 +58,6 @@ namespace Torrarex.GameEngine.Scenes.Nodes
         {
             get => _position;
             set { _position = value; IsDirty = true; }
-        }
-
-        public Vector3 Rotation
-        {
-            get => _rotation;
-            set { _rotation = value; IsDirty = true; }
-        }
-
-        public Vector3 Scale
-        {
-            get => _scale;
-            set { _scale = value; IsDirty = true; }
         }
 
         public float X
@@ -175,8 +157,7 @@ namespace Torrarex.GameEngine.Scenes.Nodes
 
         internal void UpdateTransforms(ref Matrix parentTransform)
         {
-            SceneTransform = Matrix.Scaling(_scale) * Matrix.RotationYawPitchRoll(_rotation.Y, _rotation.X, _rotation.Z)
-                * Matrix.Translation(_position) * parentTransform;
+            SceneTransform = Matrix.Translation(_position) * parentTransform;
             OnTransformUpdated();
 
             if (_renderer != null)

@@ -6,7 +6,7 @@ namespace Torrarex.GameEngine.Scenes.Nodes
 {
     /// <summary>
     /// A textured quad: a sprite renderer (batched 2D, or Sprite3D) and a textured material, both from the
-    /// factory. The quad is as large as the texture frame in world units, times Scale.
+    /// factory. The quad is as large as the texture frame in world units.
     /// </summary>
     public class SpriteNode : SceneNode
     {

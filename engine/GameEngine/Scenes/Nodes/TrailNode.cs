@@ -13,7 +13,7 @@ namespace Torrarex.GameEngine.Scenes.Nodes
         // Seconds a point lives.
         public float TrailLifetime { get; set; } = 1f;
 
-        public Vector3 TrailUp { get; set; } = Vector3.UnitZ;
+        public Vector3 TrailUp => Vector3.UnitZ;
 
         public override void Update(GameTime time)
         {

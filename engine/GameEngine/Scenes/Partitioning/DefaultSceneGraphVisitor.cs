@@ -51,9 +51,10 @@ namespace Torrarex.GameEngine.Scenes.Partitioning
         private readonly List<ILight> _lights = new List<ILight>();
         private int _usedHolders;
 
+        // The scene's ambient term with the lights' powers folded in, so its power is 1.
         public Color3 AmbientLightColor { get; set; }
 
-        public float AmbientLightPower { get; set; }
+        public float AmbientLightPower => 1f;
 
         public IEnumerable<ILight> Lights => _lights;
 
@@ -105,7 +106,7 @@ namespace Torrarex.GameEngine.Scenes.Partitioning
             for (int i = 0; i < _cameras.Count; i++)
             {
                 var camera = _cameras[i];
-                if (node.Renderer.RenderMode != camera.Mode || (_ignoredLayers[i] != null && _ignoredLayers[i].Contains(node.Layer)))
+                if (node.Renderer.RenderMode != camera.Mode || _ignoredLayers[i].Contains(node.Layer))
                 {
                     continue;
                 }

@@ -45,15 +45,11 @@ namespace Torrarex.GameEngine.Gui.Render.RenderingSystems
             GuiGraphDirty = true;
         }
 
+        // Systems that cache per-request resources, or draw into a target of their own, override these.
         public virtual void ClearCache()
         {
-            foreach (var renderer in _renderers.Values)
-            {
-                renderer.ClearCache();
-            }
         }
 
-        // Systems that draw into a target of their own clear it here.
         public virtual void ClearRenderTarget()
         {
         }

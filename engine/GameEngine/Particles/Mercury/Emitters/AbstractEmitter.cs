@@ -30,8 +30,9 @@ namespace Torrarex.GameEngine.Particles.Mercury.Emitters
         public string ForceAssetPrefix { get; set; }
 
         public BillboardStyle BillboardStyle { get; set; }
-        public Vector3 BillboardRotationalAxis { get; set; } = Vector3.UnitY;
-        public bool UseVelocityAsBillboardAxis { get; set; }
+        // Cylindrical particles turn around the Y axis.
+        public Vector3 BillboardRotationalAxis => Vector3.UnitY;
+        public bool UseVelocityAsBillboardAxis => false;
 
         public IMaterial Material { get; private set; }
 
@@ -89,7 +90,7 @@ namespace Torrarex.GameEngine.Particles.Mercury.Emitters
         }
 
         // Releases ReleaseQuantity particles at the position while the budget has room.
-        public void Trigger(Vector3 position, int effectProxyIndex = 0)
+        public void Trigger(Vector3 position)
         {
             if (!Initialised)
             {
@@ -108,8 +109,7 @@ namespace Torrarex.GameEngine.Particles.Mercury.Emitters
                     Velocity = direction * ReleaseSpeed,
                     Scale = 1.0f,
                     BaseScale = ReleaseScale,
-                    Colour = colour,
-                    EffectProxyIndex = effectProxyIndex
+                    Colour = colour
                 };
                 ActiveParticlesCount++;
             }
