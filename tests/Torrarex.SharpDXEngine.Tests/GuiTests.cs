@@ -17,6 +17,7 @@ using Torrarex.SharpDXEngine.Rendering.Textures;
 using Windows.UI.Xaml;
 using Xunit;
 using D3D = SharpDX.Direct3D11;
+using G = Torrarex.GameEngine.Gui.Text;
 using GuiTextFormat = Torrarex.GameEngine.Gui.Text.TextFormat;
 using V3 = System.Numerics.Vector3;
 
@@ -84,6 +85,24 @@ namespace Torrarex.SharpDXEngine.Tests
             var strokes = commands.Where(c => c.Name == "DrawGeometry" && (float)c.Args[2] == 2 && ((SolidColorBrush)c.Args[1]).Color.B == 1);
             Assert.Equal(new[] { 7f, 27f }, strokes.Select(c => c.Args[0]).OfType<RectangleGeometry>().Select(g => g.Rectangle).SelectMany(r => new[] { r.Left, r.Right }));
             Assert.Throws<InvalidDataException>(() => TestHost.Load(TestHost.Write("GuiTests/bad.ttf", new byte[64])));
+        }
+
+        [Fact]
+        public void TextFormatColourAndANewTextReachTheLayout()
+        {
+            Start(GuiRenderingSystemTypes.Direct2D);
+            var format = new GuiTextFormat { FontWeight = G.FontWeight.Bold, FontStyle = G.FontStyle.Italic, TextAlignment = G.TextAlignment.Center,
+                ParagraphAlignment = G.ParagraphAlignment.Far, WordWrapping = G.WordWrapping.NoWrap, ReadingDirection = G.ReadingDirection.RightToLeft };
+            var text = new TextControl("Score 1") { Color = Red, TextFormat = format };
+            var commands = Draw(text);
+            var layout = (TextLayout)Arg(commands, "DrawTextLayout", 1);
+            Assert.Equal((700, 2, 2, 1, 1, 1), ((int)layout.FontWeight, (int)layout.FontStyle, (int)layout.TextAlignment, (int)layout.ParagraphAlignment, (int)layout.WordWrapping, (int)layout.ReadingDirection));
+            Assert.Equal(new RawColor4(1, 0, 0, 1), ((SolidColorBrush)Arg(commands, "DrawTextLayout", 2)).Color);
+
+            text.Text = "Score 2";
+            TestHost.Frames(4);
+            var all = TestHost.RenderManager.Devices.Context2D.Commands;
+            Assert.Equal("Score 2", ((TextLayout)all.Last(c => c.Name == "DrawTextLayout").Args[1]).Text);
         }
 
         [Fact]

@@ -9,6 +9,7 @@ using Torrarex.GameEngine.Core;
 using Torrarex.GameEngine.Maths;
 using Torrarex.GameEngine.Particles.Mercury;
 using Torrarex.GameEngine.Particles.Mercury.Emitters;
+using Torrarex.GameEngine.Particles.Mercury.Proxies;
 using Torrarex.GameEngine.Rendering;
 using Torrarex.GameEngine.Scenes.Nodes;
 using Torrarex.SharpDXEngine.Rendering.Renderers.Particles.Mercury;
@@ -41,6 +42,23 @@ namespace Torrarex.SharpDXEngine.Tests
                     Assert.True(V3.Distance(new V3(1, 2, 3), centre) < 1e-4f);
                     Assert.True(V3.Cross(V3.Normalize(V3.Cross(v[1] - v[0], v[2] - v[0])), V3.Normalize(new V3(0, 0, -5) - centre)).Length() < 1e-4f);
                 }
+        }
+
+        [Fact]
+        public void ParticlesTriggeredThroughAProxyAreDrawnAtItsWorldInTheirColour()
+        {
+            var texture = Start("ParticleTests/spark.png");
+            var effect = new ParticleEffect();
+            effect.Emitters.Add(new PointEmitter { ParticleTexture = texture, Budget = 2, Term = 100, ReleaseColour = new Color4(1, 0.6f, 0.2f, 1) });
+            var node = AddNode(r => r.SetParticleEffect(effect));
+            node.Emitting = false;
+            TestHost.FramesUntil(() => node.IsLoaded);
+            effect.Trigger(new ParticleEffectProxy { World = Matrix.Translation(new Vector3(4, 0, 0)) });
+
+            var draw = Assert.Single(Draws(texture));
+            var corners = Enumerable.Range(0, 4).Select(i => Read(draw, i, 0)).ToArray();
+            Assert.True(V3.Distance(new V3(4, 0, 0), (corners[0] + corners[1] + corners[2] + corners[3]) / 4) < 1e-4f);
+            Assert.Equal(new[] { 1f, 0.6f, 0.2f, 1 }, MemoryMarshal.Cast<byte, float>(draw.VertexData.AsSpan(16, 16)).ToArray());
         }
 
         [Fact]

@@ -65,6 +65,12 @@ namespace Torrarex.GameEngine.Maths
         {
         }
 
+        // Packed as ToAbgr packs: red in the low byte, alpha in the high byte.
+        public Color4(uint abgr)
+            : this((abgr & 255) / 255f, ((abgr >> 8) & 255) / 255f, ((abgr >> 16) & 255) / 255f, ((abgr >> 24) & 255) / 255f)
+        {
+        }
+
         // A << 24 | B << 16 | G << 8 | R, channels clamped to 0..255.
         public int ToAbgr()
         {

@@ -184,6 +184,12 @@ namespace Torrarex.GameEngine.Maths
             };
         }
 
+        // Roll about Z, then pitch about X, then yaw about Y.
+        public static Matrix RotationYawPitchRoll(float yaw, float pitch, float roll)
+        {
+            return RotationQuaternion(Quaternion.RotationYawPitchRoll(yaw, pitch, roll));
+        }
+
         public static void OrthoOffCenterLH(float left, float right, float bottom, float top, float znear, float zfar, out Matrix result)
         {
             float zRange = 1f / (zfar - znear);
@@ -308,6 +314,18 @@ namespace Torrarex.GameEngine.Maths
 
         public static readonly Quaternion Zero = new Quaternion();
         public static readonly Quaternion Identity = new Quaternion(0f, 0f, 0f, 1f);
+
+        public static Quaternion RotationYawPitchRoll(float yaw, float pitch, float roll)
+        {
+            float sr = (float)Math.Sin(roll * 0.5f), cr = (float)Math.Cos(roll * 0.5f);
+            float sp = (float)Math.Sin(pitch * 0.5f), cp = (float)Math.Cos(pitch * 0.5f);
+            float sy = (float)Math.Sin(yaw * 0.5f), cy = (float)Math.Cos(yaw * 0.5f);
+            return new Quaternion(
+                cy * sp * cr + sy * cp * sr,
+                sy * cp * cr - cy * sp * sr,
+                cy * cp * sr - sy * sp * cr,
+                cy * cp * cr + sy * sp * sr);
+        }
 
         public static Quaternion RotationMatrix(Matrix m)
         {

@@ -81,6 +81,7 @@ namespace Torrarex.GameEngine.Rendering
     public enum TextureSamplerAddressMode
     {
         Wrap = 0,
+        Clamp = 1,
         Mirror = 2,
         Border = 3
     }

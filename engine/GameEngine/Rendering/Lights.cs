@@ -57,11 +57,11 @@ namespace Torrarex.GameEngine.Rendering
 
     public class DirectionalLight : Light, IDirectionalLight
     {
-        public Color3 DiffuseColor => Color3.White;
+        public Color3 DiffuseColor { get; set; } = Color3.White;
         public float DiffusePower { get; set; } = 1f;
         public Vector3 Direction { get; set; } = new Vector3(0f, 0f, 1f);
         public Matrix SceneTransform => Matrix.Identity;
-        public Color3 SpecularColor => Color3.White;
+        public Color3 SpecularColor { get; set; } = Color3.White;
         public float SpecularPower { get; set; }
     }
 }

@@ -16,7 +16,9 @@ namespace Torrarex.GameEngine.Gui.Controls
         private static int _lastId;
         private static readonly List<IRenderRequest> NoRequests = new List<IRenderRequest>();
 
-        private float _x, _y, _width, _height;
+        private float _x, _y, _width, _height, _alpha = 1.0f, _disabledBrightness = -0.5f;
+        private bool _disabled;
+        private Rendering.BlendMode _blendMode = Rendering.BlendMode.AlphaBlend;
         private int _pendingResources;
         private List<IRenderRequest> _requests = NoRequests;
 
@@ -34,12 +36,10 @@ namespace Torrarex.GameEngine.Gui.Controls
         public float Y { get { return _y; } set { Set(ref _y, value); } }
         public float Width { get { return _width; } set { Set(ref _width, value); } }
         public float Height { get { return _height; } set { Set(ref _height, value); } }
-
-        // No caller changes these: controls are drawn enabled, fully opaque, alpha-blended.
-        public float Alpha => 1.0f;
-        public bool Disabled => false;
-        public float DisabledBrightness => -0.5f;
-        public Rendering.BlendMode BlendMode => Rendering.BlendMode.AlphaBlend;
+        public float Alpha { get { return _alpha; } set { Set(ref _alpha, value); } }
+        public bool Disabled { get { return _disabled; } set { Set(ref _disabled, value); } }
+        public float DisabledBrightness { get { return _disabledBrightness; } set { Set(ref _disabledBrightness, value); } }
+        public Rendering.BlendMode BlendMode { get { return _blendMode; } set { Set(ref _blendMode, value); } }
 
         public BoundingBox BoundingBox
         {

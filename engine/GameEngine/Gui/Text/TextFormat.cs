@@ -4,41 +4,69 @@ namespace Torrarex.GameEngine.Gui.Text
 
     public enum ReadingDirection
     {
-        LeftToRight = 0
+        LeftToRight = 0,
+        RightToLeft = 1
     }
 
     public enum FontWeight
     {
-        Normal = 400
+        Thin = 100,
+        ExtraLight = 200,
+        Light = 300,
+        Normal = 400,
+        Medium = 500,
+        SemiBold = 600,
+        Bold = 700,
+        ExtraBold = 800,
+        Black = 900
     }
 
     public enum FontStyle
     {
-        Normal = 0
+        Normal = 0,
+        Oblique = 1,
+        Italic = 2
     }
 
     public enum FontStretch
     {
-        Normal = 5
+        Undefined = 0,
+        UltraCondensed = 1,
+        ExtraCondensed = 2,
+        Condensed = 3,
+        SemiCondensed = 4,
+        Normal = 5,
+        SemiExpanded = 6,
+        Expanded = 7,
+        ExtraExpanded = 8,
+        UltraExpanded = 9
     }
 
     public enum TextAlignment
     {
-        Leading = 0
+        Leading = 0,
+        Trailing = 1,
+        Center = 2,
+        Justified = 3
     }
 
     public enum ParagraphAlignment
     {
-        Near = 0
+        Near = 0,
+        Far = 1,
+        Center = 2
     }
 
     public enum WordWrapping
     {
-        Wrap = 0
+        Wrap = 0,
+        NoWrap = 1
     }
 
     public class TextFormat
     {
+        private float? _incrementalTabStop;
+
         public string FontFamily { get; set; } = "Segoe UI";
         public float FontSize { get; set; } = 16.0f;
         public float FontScale { get; set; } = 1.0f;
@@ -46,15 +74,20 @@ namespace Torrarex.GameEngine.Gui.Text
         // Resource id of a loaded .ttf/.otf font; null means a system font.
         public string CustomFontResourcePath { get; set; }
 
-        // No caller changes these: DirectWrite's defaults (the tab stop is four times the font size).
-        public FontWeight FontWeight => FontWeight.Normal;
-        public FontStyle FontStyle => FontStyle.Normal;
-        public FontStretch FontStretch => FontStretch.Normal;
-        public TextAlignment TextAlignment => TextAlignment.Leading;
-        public WordWrapping WordWrapping => WordWrapping.Wrap;
-        public ParagraphAlignment ParagraphAlignment => ParagraphAlignment.Near;
-        public ReadingDirection ReadingDirection => ReadingDirection.LeftToRight;
-        public string LocaleName => "";
-        public float IncrementalTabStop => FontSize * FontScale * 4.0f;
+        public FontWeight FontWeight { get; set; } = FontWeight.Normal;
+        public FontStyle FontStyle { get; set; } = FontStyle.Normal;
+        public FontStretch FontStretch { get; set; } = FontStretch.Normal;
+        public TextAlignment TextAlignment { get; set; } = TextAlignment.Leading;
+        public WordWrapping WordWrapping { get; set; } = WordWrapping.Wrap;
+        public ParagraphAlignment ParagraphAlignment { get; set; } = ParagraphAlignment.Near;
+        public ReadingDirection ReadingDirection { get; set; } = ReadingDirection.LeftToRight;
+        public string LocaleName { get; set; } = "";
+
+        // DirectWrite's default: four times the font size.
+        public float IncrementalTabStop
+        {
+            get { return _incrementalTabStop ?? FontSize * FontScale * 4.0f; }
+            set { _incrementalTabStop = value; }
+        }
     }
 }

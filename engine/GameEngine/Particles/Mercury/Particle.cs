@@ -21,7 +21,7 @@ namespace Torrarex.GameEngine.Particles.Mercury
         public uint Colour;
         // Seconds since release.
         public float Age;
-        // Index into ParticleEffectProxy.Proxies; 0 = no proxy (always, nothing emits through one).
+        // Index into ParticleEffectProxy.Proxies; 0 = no proxy.
         public int EffectProxyIndex;
     }
 

@@ -6,21 +6,35 @@ using Torrarex.GameEngine.Particles.Mercury.Proxies;
 namespace Torrarex.GameEngine.Particles.Mercury
 {
     /// <summary>
-    /// A set of emitters triggered and updated together. A game triggers it at a position
+    /// A set of emitters triggered and updated together. A game triggers it (at a position or through a proxy)
     /// and calls Update with the elapsed seconds each frame; a particle renderer draws the live particles.
     /// </summary>
     public class ParticleEffect
     {
         public List<AbstractEmitter> Emitters { get; } = new List<AbstractEmitter>();
 
-        // The proxies this effect has emitted through: none here (null), so the renderer skips SetFinalWorld.
-        public List<ParticleEffectProxy> Proxies { get; }
+        // The proxies this effect has emitted through; null until the first one.
+        public List<ParticleEffectProxy> Proxies { get; private set; }
 
         public void Trigger(Vector3 position)
         {
             foreach (var emitter in Emitters)
             {
                 emitter.Trigger(position);
+            }
+        }
+
+        // Emits at the proxy's origin; the particles follow the proxy's World.
+        public void Trigger(ParticleEffectProxy proxy)
+        {
+            Proxies = Proxies ?? new List<ParticleEffectProxy>();
+            if (!Proxies.Contains(proxy))
+            {
+                Proxies.Add(proxy);
+            }
+            foreach (var emitter in Emitters)
+            {
+                emitter.Trigger(Vector3.Zero, proxy.Index);
             }
         }
 

@@ -11,12 +11,11 @@ namespace Torrarex.GameEngine.Rendering.Models
         void LoadStream(Stream fileStream, ModelLoadingOptions options, ModelLoaderCallback callback);
     }
 
-    // No caller sets model options: models load as written.
     public class ModelLoadingOptions
     {
-        public float Scale => 1f;
-        public bool InvertWinding => false;
-        public bool GenerateNormals => false;
+        public float Scale { get; set; } = 1f;
+        public bool InvertWinding { get; set; }
+        public bool GenerateNormals { get; set; }
     }
 
     // An indexed triangle model; subclasses hold the vertices.

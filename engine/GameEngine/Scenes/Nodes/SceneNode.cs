@@ -8,8 +8,9 @@ using Torrarex.GameEngine.Tween;
 namespace Torrarex.GameEngine.Scenes.Nodes
 {
     /// <summary>
-    /// A node of the scene graph: a Position under its parent, and optionally a renderer and a material that are
-    /// loaded once the node is in a scene and drawn from then on by every camera that sees it.
+    /// A node of the scene graph: a local transform (Scale, then Rotation as yaw Y / pitch X / roll Z in radians,
+    /// then Position) under its parent, and optionally a renderer and a material that are loaded once the node
+    /// is in a scene and drawn from then on by every camera that sees it.
     /// </summary>
     public class SceneNode : ISceneNode, ITweenable
     {
@@ -21,6 +22,8 @@ namespace Torrarex.GameEngine.Scenes.Nodes
         private volatile bool _rendererLoaded;
         private volatile bool _materialLoaded;
         private Vector3 _position;
+        private Vector3 _rotation;
+        private Vector3 _scale = Vector3.One;
         private int _layer;
 
         public SceneNode()
@@ -58,6 +61,18 @@ namespace Torrarex.GameEngine.Scenes.Nodes
         {
             get => _position;
             set { _position = value; IsDirty = true; }
+        }
+
+        public Vector3 Rotation
+        {
+            get => _rotation;
+            set { _rotation = value; IsDirty = true; }
+        }
+
+        public Vector3 Scale
+        {
+            get => _scale;
+            set { _scale = value; IsDirty = true; }
         }
 
         public float X
@@ -157,7 +172,8 @@ namespace Torrarex.GameEngine.Scenes.Nodes
 
         internal void UpdateTransforms(ref Matrix parentTransform)
         {
-            SceneTransform = Matrix.Translation(_position) * parentTransform;
+            SceneTransform = Matrix.Scaling(_scale) * Matrix.RotationYawPitchRoll(_rotation.Y, _rotation.X, _rotation.Z)
+                * Matrix.Translation(_position) * parentTransform;
             OnTransformUpdated();
 
             if (_renderer != null)

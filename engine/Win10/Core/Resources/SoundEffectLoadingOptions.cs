@@ -2,10 +2,10 @@ using Torrarex.GameEngine.Sounds;
 
 namespace Torrarex.Win10.Core.Resources
 {
-    // Options for a sound resource: loading it registers a sound under Name in Group (null = default group).
+    // Options for a sound resource: with Register, loading it registers a sound under Name in Group (null = default group).
     public class SoundEffectLoadingOptions
     {
-        public bool Register => true;
+        public bool Register { get; set; } = true;
         public string Name { get; set; }
         public string Group { get; set; }
         public SoundPlayerType PlayerType { get; set; } = SoundPlayerType.XAudio2;

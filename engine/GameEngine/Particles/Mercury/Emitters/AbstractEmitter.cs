@@ -30,9 +30,8 @@ namespace Torrarex.GameEngine.Particles.Mercury.Emitters
         public string ForceAssetPrefix { get; set; }
 
         public BillboardStyle BillboardStyle { get; set; }
-        // Cylindrical particles turn around the Y axis.
-        public Vector3 BillboardRotationalAxis => Vector3.UnitY;
-        public bool UseVelocityAsBillboardAxis => false;
+        public Vector3 BillboardRotationalAxis { get; set; } = Vector3.UnitY;
+        public bool UseVelocityAsBillboardAxis { get; set; }
 
         public IMaterial Material { get; private set; }
 
@@ -90,7 +89,7 @@ namespace Torrarex.GameEngine.Particles.Mercury.Emitters
         }
 
         // Releases ReleaseQuantity particles at the position while the budget has room.
-        public void Trigger(Vector3 position)
+        public void Trigger(Vector3 position, int effectProxyIndex = 0)
         {
             if (!Initialised)
             {
@@ -109,7 +108,8 @@ namespace Torrarex.GameEngine.Particles.Mercury.Emitters
                     Velocity = direction * ReleaseSpeed,
                     Scale = 1.0f,
                     BaseScale = ReleaseScale,
-                    Colour = colour
+                    Colour = colour,
+                    EffectProxyIndex = effectProxyIndex
                 };
                 ActiveParticlesCount++;
             }
