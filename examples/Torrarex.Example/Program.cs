@@ -76,6 +76,7 @@ namespace Torrarex.Example
             Frames(5);
             var sound = EngineManagers.Sounds.GetSound("beep");
             sound.Play();
+            Console.WriteLine("sound 'beep': " + sound.State);
             Frames(5);
 
             var context = ((RenderManager)EngineManagers.RenderManager).Devices.Context3D;
@@ -85,7 +86,6 @@ namespace Torrarex.Example
                 Console.WriteLine("  " + group.Key + " x" + group.Count());
             var context2D = ((RenderManager)EngineManagers.RenderManager).Devices.Context2D;
             Console.WriteLine("Direct2D commands: " + string.Join(", ", context2D.Commands.GroupBy(c => c.Name).Select(g => g.Key + " x" + g.Count())));
-            Console.WriteLine("sound 'beep': " + sound.State);
 
             Console.WriteLine("suspend completed: " + Application.Current.Suspend() + ", paused: " + game.IsPaused);
             Application.Current.Resume();

@@ -23,7 +23,7 @@ namespace Torrarex.SharpDXEngine.Tests
         }
 
         [Fact]
-        public void PresentOnRemovedDeviceMakesNewDeviceAndDrawingGoesOn()
+        public void PresentOnAHungDeviceMakesNewDeviceAndDrawingGoesOn()
         {
             StartWithSprite();
             var devices = TestHost.RenderManager.Devices;
@@ -35,7 +35,7 @@ namespace Torrarex.SharpDXEngine.Tests
             var restored = 0;
             devices.DeviceRestored += (s, e) => restored++;
 
-            oldDevice.MarkRemoved(ResultCode.DeviceRemoved);
+            oldDevice.MarkRemoved(ResultCode.DeviceHung); // Present reports DeviceRemoved whatever the cause
             TestHost.Frames(1);
 
             Assert.NotSame(oldDevice, devices.Device3D);

@@ -53,5 +53,22 @@ namespace Torrarex.SharpDXEngine.Tests
             // Frame pixel (x, 0) is texture pixel (x, 4).
             Assert.Equal(new[] { false, true, true }, new[] { 3, 4, 7 }.Select(x => blended.IsPixelFilled(x, 0)));
         }
+
+        [Fact]
+        public void AnExplicitBlendModeIsKeptWhileNoneFollowsAlpha()
+        {
+            TestHost.Start();
+            TestHost.Scene.AddNode(new Camera(DisplayDimensionMode.Mode3D) { Z = -5 });
+            var material = new TexturedMaterial(TestHost.Write("MaterialTests/w.png", TestData.Png(2, 2, (x, y) => ~0u)));
+            Cube(material);
+            foreach (var (mode, alpha, blended) in new[] { (BlendMode.AlphaBlend, 1f, true), (BlendMode.NoBlend, 0.5f, false), (BlendMode.None, 0.5f, true), (BlendMode.None, 1f, false) })
+            {
+                material.BlendMode = mode;
+                material.Alpha = alpha;
+                TestHost.Frames();
+                var state = Assert.Single(TestHost.DrawOneFrame(), r => r.VertexCount == 36).BlendState.Description.RenderTarget[0];
+                Assert.Equal((mode, alpha, blended, ColorWriteMaskFlags.All), (mode, alpha, (bool)state.IsBlendEnabled, state.RenderTargetWriteMask));
+            }
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using SharpDX.Direct3D11;
+using SharpDX.DXGI;
 using Torrarex.GameEngine.Cameras;
 using Torrarex.GameEngine.Core;
 using Torrarex.GameEngine.Maths;
@@ -59,6 +60,26 @@ namespace Torrarex.SharpDXEngine.Tests
             var corners = Enumerable.Range(0, 4).Select(i => Read(draw, i, 0)).ToArray();
             Assert.True(V3.Distance(new V3(4, 0, 0), (corners[0] + corners[1] + corners[2] + corners[3]) / 4) < 1e-4f);
             Assert.Equal(new[] { 1f, 0.6f, 0.2f, 1 }, MemoryMarshal.Cast<byte, float>(draw.VertexData.AsSpan(16, 16)).ToArray());
+        }
+
+        [Fact]
+        public void ANullEffectDrawsNothingAndFramesGoOn()
+        {
+            var texture = Start("ParticleTests/spark.png");
+            var nodes = Enumerable.Range(0, 2).Select(_ =>
+            {
+                var effect = new ParticleEffect();
+                effect.Emitters.Add(new PointEmitter { ParticleTexture = texture, Budget = 2, Term = 100 });
+                return AddNode(r => r.SetParticleEffect(effect));
+            }).ToArray();
+            TestHost.FramesUntil(() => nodes.All(n => n.IsLoaded) && Draws(texture).Length == 2);
+
+            ((ParticleRenderer)nodes[0].Renderer).SetParticleEffect((ParticleEffect)null);
+            var swapChain = SharpDX.ComObject.As<ISwapChainPanelNative>(TestHost.Page.Panel).SwapChain;
+            var presents = swapChain.PresentCount;
+            Assert.Single(Draws(texture));
+            Assert.Single(Draws(texture));
+            Assert.Equal(presents + 2, swapChain.PresentCount);
         }
 
         [Fact]

@@ -53,6 +53,7 @@ namespace Torrarex.SharpDXEngine.Tests
             var other = new TestPage();
             TestHost.RenderManager.ChangeDrawingSurface(other);
             Assert.Same(target.GetSwapChain(), ComObject.As<ISwapChainPanelNative>(other.Panel).SwapChain);
+            Assert.Null(ComObject.As<ISwapChainPanelNative>(TestHost.Page.Panel).SwapChain);
 
             target.ClearColor = new Color4(1, 0, 0, 1);
             TestHost.Frames();
@@ -61,6 +62,7 @@ namespace Torrarex.SharpDXEngine.Tests
             Assert.Equal(new byte[] { 0, 0, 255, 255 }, pixels.Skip(pixels.Length - 4));
 
             TestHost.RenderManager.ChangeDrawingSurface(null);
+            Assert.Null(ComObject.As<ISwapChainPanelNative>(other.Panel).SwapChain);
             var presents = target.GetSwapChain().PresentCount;
             TestHost.Frames();
             Assert.True(target.GetSwapChain().PresentCount > presents);

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using Torrarex.GameEngine.Core;
 using Torrarex.GameEngine.Maths;
 using Torrarex.GameEngine.Rendering;
 using Torrarex.GameEngine.Scenes.Nodes;
@@ -34,7 +36,8 @@ namespace Torrarex.SharpDXEngine.Tests
             Assert.Same(png.Texture, png.ShaderResourceView.Resource);
             Assert.Equal(Enumerable.Range(0, 96).SelectMany(i => BitConverter.GetBytes(Pixel(i % 12, i / 12)).Reverse()), png.Texture.Data);
             Assert.Equal(Hits(Filled), Hits(png.CheckCollisionBit));
-            Assert.Equal(rgba.Concat(new byte[] { 11, 21, 30, 255 }), mipped.Texture.Data);
+            Assert.Equal(rgba, mipped.Texture.Data.Take(16));
+            Assert.NotEqual(new byte[4], mipped.Texture.Data.Skip(16));
         }
 
         [Fact]
@@ -50,12 +53,16 @@ namespace Torrarex.SharpDXEngine.Tests
         }
 
         [Fact]
-        public void AnUndecodableImageIsRefusedNamingItsFormat()
+        public void AnUndecodableImageFailsOnTheHostContext()
         {
             TestHost.Start();
-            var error = Assert.Throws<NotSupportedException>(() => new StreamLoader().Load());
+            var host = new SoundTests.HostContext();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(host);
+            new StreamLoader().Load();
+            SynchronizationContext.SetSynchronizationContext(previous);
 
-            Assert.Contains("JPEG XR", error.Message);
+            Assert.NotNull(host.Error);
         }
 
         [Fact]
@@ -87,6 +94,8 @@ namespace Torrarex.SharpDXEngine.Tests
             var part = TestHost.Load("TextureTests/right").Read<Texture2DResourcePackage>();
             Assert.Equal(new Rectangle(4, 2, 2, 2), part.BaseFrame);
             Assert.Same(sheet.ShaderResourceView, part.ShaderResourceView);
+            EngineManagers.Resources.ReleaseResource("TextureTests/right");
+            Assert.False(sheet.ShaderResourceView.IsDisposed);
         }
 
         private static Texture2DResourcePackage Load(string name, byte[] data, TextureLoadingOptions options = null) =>

@@ -15,9 +15,9 @@ namespace Torrarex.GameEngine.Rendering
         High3D = Mode3D
     }
 
-    // 0..6 index BlendStateProvider's table. The "auto" names (None, Default, BlendModeRuntimeDetection) resolve to
-    // BlendModeOpaque or BlendModeTransparency when a material requires blending; BaseMaterial resolves None to
-    // Opaque when blending is required, so Opaque is the alpha-blended state.
+    // 0..6 index BlendStateProvider's table. None (Default, BlendModeRuntimeDetection) and Opaque are the "auto"
+    // modes, outside the table: BaseMaterial resolves them to Opaque when blending is required, else to None, and
+    // RenderStateManager binds the AlphaBlend state for Opaque and the NoBlend state for None.
     public enum BlendMode
     {
         NoColorWrite = 0,
@@ -27,12 +27,12 @@ namespace Torrarex.GameEngine.Rendering
         Add = 4,
         Subtract = 5,
         AlphaIn = 6,
-        None = NoBlend,
-        Default = NoBlend,
-        BlendModeRuntimeDetection = NoBlend,
+        None = 7,
+        Opaque = 8,
+        Default = None,
+        BlendModeRuntimeDetection = None,
         BlendModeOpaque = NoBlend,
-        BlendModeTransparency = AlphaBlend,
-        Opaque = AlphaBlend
+        BlendModeTransparency = AlphaBlend
     }
 
     // D3D11 order, 1-based (RasterizerStateProvider indexes value - 1). Clockwise culls the clockwise (front) faces.

@@ -1,6 +1,6 @@
 // Stand-in for SharpDX 4 (not the real library): the DXGI swap chain. Its back buffer is a Direct3D11 Texture2D
 // of the asked size (buffer 0, as in the flip model under D3D11); ResizeBuffers gives it new memory, Present counts
-// and throws SharpDXException with the device's reason once the device was marked removed.
+// and throws SharpDXException (DeviceRemoved, or DeviceReset) once the device was marked removed.
 using SharpDX.Mathematics.Interop;
 
 namespace SharpDX.DXGI
@@ -48,7 +48,8 @@ namespace SharpDX.DXGI
         public Result Present(int syncInterval, PresentFlags flags)
         {
             var reason = _device.DeviceRemovedReason;
-            if (reason.Failure) throw new SharpDXException(reason);
+            // As DXGI: DeviceReset for a reset, DeviceRemoved for any other removal (the cause stays in DeviceRemovedReason).
+            if (reason.Failure) throw new SharpDXException(ResultCode.DeviceReset == reason ? ResultCode.DeviceReset : ResultCode.DeviceRemoved);
             PresentCount++;
             return Result.Ok;
         }

@@ -73,11 +73,19 @@ namespace Torrarex.GameEngine.Gui.Controls
         protected void LoadResource(string path)
         {
             Interlocked.Increment(ref _pendingResources);
-            EngineManagers.Resources.CreateResource(path, FileSource.Asset, (id, handle) =>
+            try
+            {
+                EngineManagers.Resources.CreateResource(path, FileSource.Asset, (id, handle) =>
+                {
+                    Interlocked.Decrement(ref _pendingResources);
+                    Dirty = true;
+                });
+            }
+            catch
             {
                 Interlocked.Decrement(ref _pendingResources);
-                Dirty = true;
-            });
+                throw;
+            }
         }
 
         protected void Set<T>(ref T field, T value)

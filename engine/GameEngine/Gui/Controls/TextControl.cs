@@ -43,11 +43,11 @@ namespace Torrarex.GameEngine.Gui.Controls
                 {
                     return;
                 }
-                Set(ref _textFormat, value);
                 if (value.CustomFontResourcePath != null)
                 {
                     LoadResource(value.CustomFontResourcePath);
                 }
+                Set(ref _textFormat, value);
             }
         }
 

@@ -26,6 +26,8 @@ namespace Torrarex.SharpDXEngine.Gui.D2DRenderingSystem
 		private Vector2 _drawingPoint;
 
 		private string _lastText = string.Empty;
+		private bool _lastUnderline;
+		private float _lastOutlineWeight;
 
         public Sdx2DGuiTextRenderer(RenderContext context) : base(RendererTypes.Text)
 		{
@@ -69,7 +71,7 @@ namespace Torrarex.SharpDXEngine.Gui.D2DRenderingSystem
 
 			bool formatDirty = CheckFormatDirtyState(request);
 
-			if (_lastText != request.Text || formatDirty)
+			if (_lastText != request.Text || formatDirty || _lastUnderline != request.Underline || _lastOutlineWeight != request.OutlineWeight)
 			{
 
 				if (_textLayout != null)
@@ -79,6 +81,8 @@ namespace Torrarex.SharpDXEngine.Gui.D2DRenderingSystem
 				}
 
 				_lastText = request.Text;
+				_lastUnderline = request.Underline;
+				_lastOutlineWeight = request.OutlineWeight;
 				_textLayout = new TextLayout(
 					_devices.FactoryDirectWrite,
 					request.Text, 

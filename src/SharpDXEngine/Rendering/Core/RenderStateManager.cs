@@ -21,6 +21,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
         private readonly Buffer[] _vertexConstantBuffers = new Buffer[SlotCount];
         private readonly Buffer[] _pixelConstantBuffers = new Buffer[SlotCount];
         private readonly ShaderResourceView[] _shaderResourceViews = new ShaderResourceView[SlotCount];
+        private readonly bool[] _shaderResourceViewsPending = new bool[SlotCount];
         private RenderTarget _renderTarget;
         private bool _renderTargetPending;
 
@@ -86,9 +87,13 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
                 _pixelConstantBuffers[slot] = buffer;
         }
 
+        /// <summary>
+        /// Bound on the next Apply only: a view cleared on the context since then (the GUI's own target) is not bound again.
+        /// </summary>
         public void SetShaderResourceView(int slot, ShaderResourceView view)
         {
             _shaderResourceViews[slot] = view;
+            _shaderResourceViewsPending[slot] = true;
         }
 
         public void Apply(RenderDeviceManager devices)
@@ -112,11 +117,14 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
             {
                 context.VertexShader.SetConstantBuffer(slot, _vertexConstantBuffers[slot]);
                 context.PixelShader.SetConstantBuffer(slot, _pixelConstantBuffers[slot]);
-                context.PixelShader.SetShaderResource(slot, _shaderResourceViews[slot]);
+                if (_shaderResourceViewsPending[slot])
+                    context.PixelShader.SetShaderResource(slot, _shaderResourceViews[slot]);
+                _shaderResourceViewsPending[slot] = false;
             }
             context.PixelShader.SetSampler(0, _providers.SamplerStateProvider.GetState(TextureAddressMode, TextureSmoothingMode));
 
-            context.OutputMerger.SetBlendState(_providers.BlendStateProvider.GetState(ColorWriteEnabled ? BlendMode : BlendMode.NoColorWrite));
+            var blendMode = BlendMode == BlendMode.None ? BlendMode.NoBlend : BlendMode == BlendMode.Opaque ? BlendMode.AlphaBlend : BlendMode;
+            context.OutputMerger.SetBlendState(_providers.BlendStateProvider.GetState(ColorWriteEnabled ? blendMode : BlendMode.NoColorWrite));
             context.OutputMerger.SetDepthStencilState(_providers.DepthStencilStateProvider.GetState(DepthBufferMode, StencilBufferWriteMode, StencilBufferTestMode), StencilBufferReference);
             context.Rasterizer.State = _providers.RasterizerStateProvider.GetState(CullMode);
         }

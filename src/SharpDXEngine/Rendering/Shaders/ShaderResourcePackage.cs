@@ -64,6 +64,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
 
 		protected override void DisposeInternal()
 		{
+			_deviceManager.DeviceChange -= OnDeviceChange;
 			_deviceManager = null;
 			base.DisposeInternal();
 		}

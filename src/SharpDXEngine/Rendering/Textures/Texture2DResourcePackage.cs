@@ -160,7 +160,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
             return CollisionData == null || CollisionData.CheckCollisionBit(x, y, Width, Height);
         }
 
-        internal void Initialize(Stream stream, Action callback)
+        internal async void Initialize(Stream stream, Action callback)
         {
             bool generateCollionMap = false;
             byte[] collisionMapData = null;
@@ -425,7 +425,15 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
 
         protected override void DisposeInternal()
         {
+            if (_renderDeviceManager != null)
+            {
+                _renderDeviceManager.DeviceChange -= OnDeviceChange;
+                _renderDeviceManager.DeviceChange -= OnDeviceChangeReferencedTexture;
+            }
             _renderDeviceManager = null;
+            // A package over another's sheet (an .autoatlas sprite) leaves the sheet's objects alone.
+            if (_referenceResourceHandleId != Guid.Empty)
+                (_Texture, _ShaderResourceView, CollisionData) = (null, null, null);
             SafeDispose(ref _Texture);
             SafeDispose(ref _ShaderResourceView);
 

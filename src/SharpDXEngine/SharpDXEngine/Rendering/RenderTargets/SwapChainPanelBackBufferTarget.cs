@@ -166,6 +166,8 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
 
 		internal void ChangeRenderPanel(IGameRenderer gameRenderer)
 		{
+			if (_nativePanel != null)
+				_nativePanel.SwapChain = null;
 			_nativePanel = gameRenderer == null ? null : ComObject.As<ISwapChainPanelNative>(gameRenderer.RenderPanel);
 
 			if (_nativePanel != null && Enabled)

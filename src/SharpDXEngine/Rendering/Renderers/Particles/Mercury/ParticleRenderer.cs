@@ -212,7 +212,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers.Particles.Mercury {
 
             // Ineffective solution is to use the default material (since we don't know for what particle to get right material)
             // More effective solution would be to use renderer per effect, but not per emitter
-            if (ParticleEffect.Emitters.Count == 0 || !(ParticleEffect.Emitters[0].Material is IMaterialImplementation emMat))
+            if (ParticleEffect == null || ParticleEffect.Emitters.Count == 0 || !(ParticleEffect.Emitters[0].Material is IMaterialImplementation emMat))
                 return null;
             return emMat.Effect;
         }
