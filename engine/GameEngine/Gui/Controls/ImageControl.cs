@@ -14,13 +14,9 @@ namespace Torrarex.GameEngine.Gui.Controls
         private bool _geometryMask, _flipHorizontal, _flipVertical;
         private BoundingBox _rectangleMaskGeometry;
 
-        public ImageControl()
+        public ImageControl(string image)
         {
             SetRequest(this);
-        }
-
-        public ImageControl(string image) : this()
-        {
             Image = image;
         }
 

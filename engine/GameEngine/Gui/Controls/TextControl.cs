@@ -19,14 +19,10 @@ namespace Torrarex.GameEngine.Gui.Controls
         private float _outlineWeight;
         private Rectangle _staticBlockSize;
 
-        public TextControl()
+        public TextControl(string text)
         {
             SetRequest(this);
             TextFormat = new TextFormat();
-        }
-
-        public TextControl(string text) : this()
-        {
             Text = text;
         }
 
