@@ -28,11 +28,12 @@ namespace Torrarex.SharpDXEngine.Tests
             material.SetTextureFrame(new Rectangle(2, 0, 2, 2));
             Add("SpriteTests/a.png", 10, 10).TexturedMaterial.Alpha = 0.5f;
             var third = Add(Png("b", 2), 10, 10);
+            ((TexturedMaterial)third.Material).BlendMode = BlendMode.Opaque;
             TestHost.FramesUntil(() => TestHost.Scene.Nodes.OfType<SpriteNode>().All(n => n.IsLoaded));
 
             var batches = TestHost.DrawOneFrame().Where(r => r.VertexBuffer.Stride == 48).ToArray();
 
-            Assert.Equal(new[] { (12, Srv(first)), (6, Srv(third)) }, batches.Take(2).Select(r => (r.IndexCount, r.PixelShaderResources[0])));
+            Assert.Equal(new[] { (12, Srv(first), true), (6, Srv(third), false) }, batches.Take(2).Select(r => (r.IndexCount, r.PixelShaderResources[0], (bool)r.BlendState.Description.RenderTarget[0].IsBlendEnabled)));
             var at = (batches[0].BaseVertex + BitConverter.ToUInt16(batches[0].IndexData, batches[0].StartIndex * 2)) * 48;
             // corner (-.5,-.5) of the 2x2 frame at (100,50), colour, alpha, u flipped in frame x 2..4 of 4, brightness, threshold
             Assert.Equal(new[] { 99f, 49f, 1f, 0.5f, 0.25f, 0.5f, 1f, 0f, 0.5f, 0.25f }, new[] { 0, 1, 4, 5, 6, 7, 8, 9, 10, 11 }.Select(i => BitConverter.ToSingle(batches[0].VertexData, at + i * 4)));

@@ -16,8 +16,8 @@ namespace Torrarex.GameEngine.Rendering
     }
 
     // 0..6 index BlendStateProvider's table. None (Default, BlendModeRuntimeDetection) and Opaque are the "auto"
-    // modes, outside the table: BaseMaterial resolves them to Opaque when blending is required, else to None, and
-    // RenderStateManager binds the AlphaBlend state for Opaque and the NoBlend state for None.
+    // modes, outside the table: BaseMaterial resolves them to AlphaBlend when blending is required, else to None, and
+    // RenderStateManager binds the NoBlend state for None and Opaque.
     public enum BlendMode
     {
         NoColorWrite = 0,

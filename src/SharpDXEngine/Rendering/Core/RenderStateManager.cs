@@ -123,7 +123,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
             }
             context.PixelShader.SetSampler(0, _providers.SamplerStateProvider.GetState(TextureAddressMode, TextureSmoothingMode));
 
-            var blendMode = BlendMode == BlendMode.None ? BlendMode.NoBlend : BlendMode == BlendMode.Opaque ? BlendMode.AlphaBlend : BlendMode;
+            var blendMode = BlendMode == BlendMode.None || BlendMode == BlendMode.Opaque ? BlendMode.NoBlend : BlendMode;
             context.OutputMerger.SetBlendState(_providers.BlendStateProvider.GetState(ColorWriteEnabled ? blendMode : BlendMode.NoColorWrite));
             context.OutputMerger.SetDepthStencilState(_providers.DepthStencilStateProvider.GetState(DepthBufferMode, StencilBufferWriteMode, StencilBufferTestMode), StencilBufferReference);
             context.Rasterizer.State = _providers.RasterizerStateProvider.GetState(CullMode);

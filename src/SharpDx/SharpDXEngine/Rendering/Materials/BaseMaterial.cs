@@ -209,13 +209,14 @@ namespace Torrarex.SharpDXEngine.Rendering.Materials
         /// <inheritdoc/>
         public override bool PrepareDraw(IRenderer renderer, ShaderTechnique technique, RenderContext context)
         {
+            var blendMode = BlendMode;
             if (BlendMode == BlendMode.None || BlendMode == BlendMode.Opaque)
             {
                 // "Auto" blend mode
-                BlendMode = RequiresBlending ? BlendMode.Opaque : BlendMode.None;
+                blendMode = RequiresBlending ? BlendMode.AlphaBlend : BlendMode.None;
             }
 
-            context.State.BlendMode = BlendMode;
+            context.State.BlendMode = blendMode;
             
             return true;
         }
