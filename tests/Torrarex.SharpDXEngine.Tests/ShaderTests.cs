@@ -24,6 +24,11 @@ namespace Torrarex.SharpDXEngine.Tests
             var (vertex, pixel) = (loaded["ShaderTests/a.vso"], loaded["ShaderTests/a.pso"]);
             Assert.Equal(("1,2", true, false), (string.Join(",", vertex.Bytecode), vertex.VertexShader != null, vertex.PixelShader != null));
             Assert.Equal(("3", false, true), (string.Join(",", pixel.Bytecode), pixel.VertexShader != null, pixel.PixelShader != null));
+
+            // Releasing them releases the device shaders.
+            EngineManagers.Resources.ReleaseResource("ShaderTests/a.vso");
+            EngineManagers.Resources.ReleaseResource("ShaderTests/a.pso");
+            Assert.Equal((true, true), (vertex.VertexShader.IsDisposed, pixel.PixelShader.IsDisposed));
         }
 
         [Fact]

@@ -51,6 +51,14 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers
         {
             return ModelPkg.Geometry;
         }
+
+
+        public override void Dispose()
+        {
+            // The geometry belongs to the model's resource package, shared by every renderer of the model.
+            Geometry = null;
+            base.Dispose();
+        }
     }
 
 
@@ -237,8 +245,9 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers
                 inputLayout = new InputLayout(deviceManager.Device3D, imageEffect.GetVertexShader(technique).Bytecode, Geometry.VertexDesc.InputElements);
                 CachedInputLayouts[key] = inputLayout;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new InvalidOperationException("The input layout " + key + " could not be created: " + ex.Message, ex);
             }
 
             return inputLayout;

@@ -125,8 +125,8 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
 
 		protected async Task InitializeTechniqueAsync(ShaderTechnique technique, string vertexShaderFilename, string pixelShaderFilename)
 		{
+            using (var mre = new ManualResetEvent(false))
             {
-                var mre = new ManualResetEvent(false);
                 bool complete = false;
 
                 EngineManagers.Resources.CreateResource(vertexShaderFilename, vertexShaderFilename, typeof(VertexShaderResourceLoader), FileSource.Installation, (vId, vRes) =>
@@ -134,8 +134,8 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
                     EngineManagers.Resources.CreateResource(pixelShaderFilename, pixelShaderFilename, typeof(PixelShaderResourceLoader), FileSource.Installation, (pId, pRes) =>
                     {
                         InitializeTechnique(technique, vRes, pRes);
-                        complete = true;
                         mre.Set();
+                        complete = true;   //after Set: once complete is seen, the event may be disposed
                     });
                 });
 

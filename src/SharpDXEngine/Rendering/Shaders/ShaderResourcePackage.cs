@@ -66,6 +66,8 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
 		{
 			_deviceManager.DeviceChange -= OnDeviceChange;
 			_deviceManager = null;
+			PixelShader?.Dispose();
+			VertexShader?.Dispose();
 			base.DisposeInternal();
 		}
 	}

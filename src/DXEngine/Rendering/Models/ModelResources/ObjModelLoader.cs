@@ -231,7 +231,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Models
                 existingIndex = IndexMap[compoundIndex];
             else
             {
-                existingIndex = IndexMap[compoundIndex] = (ushort)VertexPositions.Count;
+                existingIndex = IndexMap[compoundIndex] = checked((ushort)VertexPositions.Count);   //indices are 16-bit: more vertices fail rather than wrap
 
                 var segments = compoundIndex.Split("/".ToCharArray());
                 var vertex = Vector3.Zero;

@@ -89,6 +89,8 @@ namespace Torrarex.SharpDXEngine.Rendering.Models
                         }
                     };
                     verts[i] = vert;
+                    if (options.GenerateNormals)
+                        verts[i].Normal = Vector3.Zero;   //generated normals replace the stored ones
                 }
 
                 //Read indicies
@@ -109,9 +111,9 @@ namespace Torrarex.SharpDXEngine.Rendering.Models
 
                     if (options.GenerateNormals)
                     {
-                        var p0 = verts[i1].Position3;
+                        var p0 = verts[indices[newOff]].Position3;   //the winding kept in indices (inverted or not), as for .obj
                         var p1 = verts[i2].Position3;
-                        var p2 = verts[i3].Position3;
+                        var p2 = verts[indices[newOff + 2]].Position3;
                         var n = Vector3.Normalize(Vector3.Cross(p1 - p0, p2 - p0));
 
                         verts[i1].Normal += n;
