@@ -1,5 +1,6 @@
 using System.Linq;
 using SharpDX;
+using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using Torrarex.GameEngine.Rendering;
 using Torrarex.GameEngine.Scenes.Nodes;
@@ -32,6 +33,10 @@ namespace Torrarex.SharpDXEngine.Tests
             var oldShader = shader.VertexShader;
             var texture = EngineManagers().GetResource("DeviceLossTests/white.png").Read<Texture2DResourcePackage>();
             var oldTexture = texture.Texture;
+            var array = new Texture2DResourcePackage(devices);
+            array.UpdateTexture(new Texture2D(oldDevice, new Texture2DDescription { Width = 2, Height = 2, MipLevels = 1, ArraySize = 2, Format = Format.R8G8B8A8_UNorm, SampleDescription = new SampleDescription(1, 0), BindFlags = BindFlags.ShaderResource }), null, false);
+            var slices = Enumerable.Range(1, 32).Select(i => (byte)i).ToArray();
+            slices.CopyTo(array.Texture.Data, 0);
             var restored = 0;
             devices.DeviceRestored += (s, e) => restored++;
 
@@ -45,6 +50,7 @@ namespace Torrarex.SharpDXEngine.Tests
             Assert.Equal(oldShader.Bytecode, shader.VertexShader.Bytecode);
             Assert.NotSame(oldTexture, texture.Texture);
             Assert.Equal(oldTexture.Data, texture.Texture.Data);
+            Assert.Equal(slices, array.Texture.Data);
             var swapChain = ComObject.As<ISwapChainPanelNative>(TestHost.Page.Panel).SwapChain;
             var presents = swapChain.PresentCount;
             Assert.NotEmpty(TestHost.DrawOneFrame());

@@ -47,6 +47,14 @@ namespace Torrarex.SharpDXEngine.Tests
             var given = Load("given.png", TestData.Png(12, 8, Pixel), new TextureLoadingOptions { CollisionMapData = new byte[] { 0x10 } });
             var updated = Load("updated.png", TestData.Png(12, 8, Pixel));
             updated.UpdateColisionData();
+            Load("given.autoatlas", Bytes(w =>
+            {
+                w.Write((ushort)1);
+                w.Write(4); w.Write("cell".ToCharArray());
+                w.Write(9); w.Write("given.png".ToCharArray());
+                Array.ForEach(new ushort[] { 4, 4, 4, 4 }, w.Write);
+            }));
+            TestHost.Load("TextureTests/cell").Read<Texture2DResourcePackage>().UpdateColisionData();
 
             Assert.Equal(Hits(Filled), Hits(given.CheckCollisionBit));
             Assert.Equal(Hits(Filled), Hits(updated.CheckCollisionBit));
@@ -63,6 +71,15 @@ namespace Torrarex.SharpDXEngine.Tests
             SynchronizationContext.SetSynchronizationContext(previous);
 
             Assert.NotNull(host.Error);
+        }
+
+        [Fact]
+        public void AFileInUseLoadsNoTexture()
+        {
+            TestHost.Start();
+            var path = TestHost.Write("TextureTests/busy.png", TestData.Png(2, 2, (_, _) => ~0u));
+            using (File.Open(Path.Combine(AppContext.BaseDirectory, path), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                Assert.Null(TestHost.Load(path).Read<Texture2DResourcePackage>());
         }
 
         [Fact]
@@ -83,6 +100,10 @@ namespace Torrarex.SharpDXEngine.Tests
             uniform.TextureAtlas.Frame = 5;
 
             Assert.All(materials, m => Assert.Equal(new Rectangle(4, 2, 2, 2), Frame(m)));
+            Array.ForEach(materials, m => m.TextureAtlas.Frame = -2);
+            Assert.Equal(new[] { new Rectangle(0, 0, 2, 2), new Rectangle(0, 0, 2, 2), new Rectangle(2, 2, 2, 2) }, materials.Select(Frame));
+            cheetah.SetPackedAnimationTextureAtlas(null);
+            Assert.Null(cheetah.TextureAtlas);
 
             Load("parts.autoatlas", Bytes(w =>
             {

@@ -113,7 +113,8 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
         public Texture2DResourcePackage(ResourceHandle referencedTexture, ref Rectangle baseFrame) : this(null)
         {
             BaseFrame = baseFrame;
-            ((RenderManager)EngineManagers.RenderManager).Devices.DeviceChange += OnDeviceChangeReferencedTexture;
+            _renderDeviceManager = ((RenderManager)EngineManagers.RenderManager).Devices;
+            _renderDeviceManager.DeviceChange += OnDeviceChangeReferencedTexture;
 
             EventHandler<EventArgs> onLoadedHandler = null;
             onLoadedHandler = (s, args) =>
@@ -172,7 +173,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
             }
 
             // Create the texture.
-            var img = Image.Load(stream);
+            using var img = Image.Load(stream);
             var imageDescription = img.Description;
 
             var textureDesc = new Texture2DDescription()
@@ -236,13 +237,13 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
                 stagingTexture = new Texture2D(oldDevice, description);
                 oldContext.CopyResource(Texture, stagingTexture);
 
-                var data = new DataBox[mipSlices];
+                var data = new DataBox[arraySize * mipSlices];
                 for (var arraySlice = 0; arraySlice < arraySize; arraySlice++)
                 {
                     for (var mipSlice = 0; mipSlice < mipSlices; mipSlice++)
                     {
                         var resourceIndex = (arraySlice * mipSlices) + mipSlice;
-                        data[mipSlice] = oldContext.MapSubresource(stagingTexture, resourceIndex, MapMode.Read, MapFlags.None);
+                        data[resourceIndex] = oldContext.MapSubresource(stagingTexture, resourceIndex, MapMode.Read, MapFlags.None);
                     }
                 }
 
@@ -295,9 +296,13 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
         public void UpdateColisionData()
         {
             var im = ToImage();
+            if (im == null)
+                return;
             if (CollisionData != null)
             {
-                CollisionData.Dispose();
+                // A package over another's sheet (an .autoatlas sprite) shares the sheet's data.
+                if (_referenceResourceHandleId == Guid.Empty)
+                    CollisionData.Dispose();
                 CollisionData = null;
             }
 
@@ -319,7 +324,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
 
         private Image ToImage()
         {
-            var context = ((Device1)RenderDeviceManager.Device3D).ImmediateContext.QueryInterface<DeviceContext1>();
+            using var context = ((Device1)RenderDeviceManager.Device3D).ImmediateContext.QueryInterface<DeviceContext1>();
 
             try
             {

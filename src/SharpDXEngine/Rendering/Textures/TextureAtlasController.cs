@@ -51,7 +51,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
         {
             if (Data == null || Data.FrameCount == 0)
                 return;
-            rect = Data.GetFrame(_frame % Data.FrameCount);
+            rect = Data.GetFrame((_frame % Data.FrameCount + Data.FrameCount) % Data.FrameCount);
         }
     }
 }

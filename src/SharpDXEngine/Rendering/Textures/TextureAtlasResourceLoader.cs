@@ -17,17 +17,17 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
 
         protected override async void LoadResource(string resourceFile, string id, string extension, object options, FileSource fileSource, Action<string,object> callback)
         {
-            var resourceContent = await LoadResourceAsync(resourceFile, id, extension, options);
+            var resourceContent = await LoadResourceAsync(resourceFile, id, extension, options, fileSource);
 
             if (callback != null)
                 callback(id, resourceContent);
         }
 
-        protected async Task<TextureAtlasResourcePackage> LoadResourceAsync(string resourceFile, string id, string extension, object options)
+        protected async Task<TextureAtlasResourcePackage> LoadResourceAsync(string resourceFile, string id, string extension, object options, FileSource fileSource)
         {
             var packedTextureAtlasData = new PackedTextureAtlasData();
             
-            using (var stream = await FileManager.OpenStreamAsync(resourceFile, FileSource.Auto, OpenMode.Read))
+            using (var stream = await FileManager.OpenStreamAsync(resourceFile, fileSource, OpenMode.Read))
                 packedTextureAtlasData.DeserializeBinary(stream);
 
             var resource = new TextureAtlasResourcePackage(packedTextureAtlasData);

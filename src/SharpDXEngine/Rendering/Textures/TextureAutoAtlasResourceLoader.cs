@@ -15,7 +15,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
 
         protected override void LoadResource(string resourceFile, string id, string extension, object options, FileSource fileSource, Action<string, object> callback)
         {
-            FileManager.OpenStream(resourceFile, FileSource.Auto, OpenMode.Read, (fn, stream) => { LoadResource(stream, id, extension, options, callback); });
+            FileManager.OpenStream(resourceFile, fileSource, OpenMode.Read, (fn, stream) => { LoadResource(stream, id, extension, options, callback); });
         }
 
         protected override void LoadResource(Stream stream, string id, string extension, object options, Action<string, object> callback)

@@ -41,8 +41,18 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
 
 			uri.GetValueAsFileAsync().AsTask().ContinueWith((fileTask, o) =>
 			{
+				if (fileTask.IsFaulted)
+				{
+					if (callback != null) callback(id, null);
+					return;
+				}
 				fileTask.Result.OpenSequentialReadAsync().AsTask().ContinueWith((streamTask, o1) =>
 				{
+					if (streamTask.IsFaulted)
+					{
+						if (callback != null) callback(id, null);
+						return;
+					}
 					var managedStream = streamTask.Result.AsStreamForRead();
 					LoadResource(managedStream, id, extension, options, callback);
 					return;

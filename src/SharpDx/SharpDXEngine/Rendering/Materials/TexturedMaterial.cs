@@ -574,6 +574,14 @@ namespace Torrarex.SharpDXEngine.Rendering.Materials
         /// <param name="textureAtlasPath"></param>
         private void LoadPackedTextureAtlas(string textureAtlasPath)
         {
+            if (textureAtlasPath == null)
+            {
+                return;
+            }
+
+            // The atlas this load is for; a later Set...TextureAtlas replaces TextureAtlas.
+            var textureAtlas = TextureAtlas;
+
             // Meshes can get quite complex on disk and in memory - load from asset pipeline bundle
             EngineManagers.Resources.CreateResource(
                 textureAtlasPath,
@@ -582,7 +590,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Materials
                 {
                     var texAtlasPkg = res.Read<TextureAtlasResourcePackage>();
 
-                    TextureAtlas.Initialize(texAtlasPkg.Data);
+                    textureAtlas.Initialize(texAtlasPkg.Data);
                     UpdateEffect();
                 }
             );
