@@ -43,6 +43,17 @@ namespace Torrarex.SharpDXEngine.Tests
                     Assert.True(V3.Distance(new V3(1, 2, 3), centre) < 1e-4f);
                     Assert.True(V3.Cross(V3.Normalize(V3.Cross(v[1] - v[0], v[2] - v[0])), V3.Normalize(new V3(0, 0, -5) - centre)).Length() < 1e-4f);
                 }
+            var world = Matrix.Translation(new Vector3(1, 0, 0));
+            effect.SetFinalWorld(ref world); // triggered at a position only: no proxies
+        }
+
+        [Fact]
+        public void AnEmitterAddedToARendererWithoutAnEffectIsDrawn()
+        {
+            var texture = Start("ParticleTests/spark.png");
+            var node = AddNode(r => r.AddEmitter(new PointEmitter { ParticleTexture = texture, Budget = 2, Term = 100 }));
+            TestHost.FramesUntil(() => node.IsLoaded);
+            Assert.Single(Draws(texture));
         }
 
         [Fact]
@@ -103,6 +114,17 @@ namespace Torrarex.SharpDXEngine.Tests
             TestHost.Frames(2);
             Assert.Equal(0, emitters[0].ActiveParticlesCount);
             Assert.Equal(emitters[1].ActiveParticlesCount * 6, Assert.Single(Draws(texture)).IndexCount);
+        }
+
+        [Fact]
+        public void AnEffectLoadedAsAResourceFindsItsTexturesBesideItsFile()
+        {
+            var texture = Start("ParticleTests/fx/p_spark.png");
+            Json("ring", "{'ForceAssetPrefix':'p_','Emitters':[{'Texture':'spark.png','Term':100}]}");
+            var package = TestHost.Load("ParticleTests/fx/ring.json", null, typeof(ParticleEffectResourceLoader)).Read<ParticleEffectResourcePackage>();
+            var node = AddNode(r => r.SetParticleEffect(package.Effect.DeepCopy()));
+            TestHost.FramesUntil(() => node.IsLoaded);
+            Assert.Single(Draws(texture));
         }
 
         private static string Start(string texture)

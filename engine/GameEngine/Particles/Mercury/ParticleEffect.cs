@@ -18,6 +18,7 @@ namespace Torrarex.GameEngine.Particles.Mercury
 
         public void Trigger(Vector3 position)
         {
+            lock (Emitters) // a renderer adds loaded emitters from another thread
             foreach (var emitter in Emitters)
             {
                 emitter.Trigger(position);
@@ -32,6 +33,7 @@ namespace Torrarex.GameEngine.Particles.Mercury
             {
                 Proxies.Add(proxy);
             }
+            lock (Emitters) // a renderer adds loaded emitters from another thread
             foreach (var emitter in Emitters)
             {
                 emitter.Trigger(Vector3.Zero, proxy.Index);
@@ -40,6 +42,7 @@ namespace Torrarex.GameEngine.Particles.Mercury
 
         public void Update(float elapsedSeconds)
         {
+            lock (Emitters) // a renderer adds loaded emitters from another thread
             foreach (var emitter in Emitters)
             {
                 emitter.Update(elapsedSeconds);
@@ -48,7 +51,7 @@ namespace Torrarex.GameEngine.Particles.Mercury
 
         public void SetFinalWorld(ref Matrix baseMatrix)
         {
-            foreach (var proxy in Proxies)
+            foreach (var proxy in Proxies ?? new List<ParticleEffectProxy>())
             {
                 proxy.FinalWorld = proxy.World * baseMatrix;
             }

@@ -86,6 +86,8 @@ namespace Torrarex.GameEngine.Particles.Mercury
                 effect.Emitters.Add(new PointEmitter
                 {
                     ParticleTexture = e.Texture,
+                    ParticleTextureAssetGroup = ResourcePath.GetGroup(id),
+                    ForceAssetPrefix = file.ForceAssetPrefix,
                     Budget = e.Budget > 0 ? e.Budget : sharedBudget,
                     Term = e.Term,
                     ReleaseQuantity = e.ReleaseQuantity,

@@ -121,7 +121,7 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
 	_target = null;
       }
 
-      _uiNode.Parent.RemoveChild(_uiNode);
+      _uiNode?.Parent?.RemoveChild(_uiNode);
       _uiNode = null;
 
       base.DisposeManagedResources();
@@ -178,7 +178,7 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
 
       if (forceRecreate)
       {
-	_uiNode.Parent.RemoveChild(_uiNode);
+	_uiNode.Parent?.RemoveChild(_uiNode);
 	_uiNode = null;
       }
 

@@ -63,6 +63,7 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
 	material.BlendMode = request.BlendMode;
         material.Sampler.Smoothing = TextureSamplerSmoothingMode.Linear;
 	material.CombinedAlpha = request.Alpha;
+	material.Brightness = request.Disabled ? request.DisabledBrightness : 0f;
 	material.Load();
       }
       if (_spriteRenderer.IsLoaded)

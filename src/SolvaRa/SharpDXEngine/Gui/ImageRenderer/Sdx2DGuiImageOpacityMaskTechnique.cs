@@ -95,8 +95,11 @@ namespace Torrarex.SharpDXEngine.Gui.D2DRenderingSystem
             _bitmap = bitmap;
             _sourceRect.Left = 0;
             _sourceRect.Top = 0;
-            _sourceRect.Right = bitmap.Surface.Description.Width;
-            _sourceRect.Bottom = bitmap.Surface.Description.Height;
+            using (var surface = bitmap.Surface)
+            {
+                _sourceRect.Right = surface.Description.Width;
+                _sourceRect.Bottom = surface.Description.Height;
+            }
 
             if (_bitmapBrush != null)
             {

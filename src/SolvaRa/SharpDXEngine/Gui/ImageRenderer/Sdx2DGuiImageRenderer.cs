@@ -137,14 +137,24 @@ namespace Torrarex.SharpDXEngine.Gui.D2DRenderingSystem
             if (package != null)
             {
                  _bitmapProperties.PixelFormat = new PixelFormat(package.Texture.Description.Format, AlphaMode.Premultiplied);
-                 var bitmap = _cache.GetCachedBitmap(package.Id) ?? _cache.Add(package.Id, new Bitmap1(_context, package.Texture.QueryInterface<Surface>(), _bitmapProperties));
+                 var bitmap = _cache.GetCachedBitmap(package.Id);
+                 if (bitmap == null)
+                 {
+                     using (var surface = package.Texture.QueryInterface<Surface>())
+                     {
+                         bitmap = _cache.Add(package.Id, new Bitmap1(_context, surface, _bitmapProperties));
+                     }
+                 }
 
                 UpdateInternal(request.RenderingTechnique, request, bitmap);
-                request.InvokeImageSizeChanged(new Torrarex.GameEngine.Maths.Vector2(bitmap.Surface.Description.Width, bitmap.Surface.Description.Height),request.Image);
+                using (var surface = bitmap.Surface)
+                {
+                    request.InvokeImageSizeChanged(new Torrarex.GameEngine.Maths.Vector2(surface.Description.Width, surface.Description.Height),request.Image);
+                }
                 
             }
 
-            return true;
+            return package != null;
         }
 
         private void UpdatePosition(IImageRenderRequest request)

@@ -33,8 +33,9 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers.Particles.Mercury {
         /// Do not use if SetParticleEffect method is used. Use directly ParticleEffect then.
         /// </summary>
         public void AddEmitter(AbstractEmitter emitter) {
+            ParticleEffect = ParticleEffect ?? new ParticleEffect(); // The effect the added emitters make up
             LoadEmitter(emitter, false,
-                (AbstractEmitter e) => { ((List<AbstractEmitter>)ParticleEffect.Emitters).Add(emitter); }); // Do not force load, renderer might not be loaded yet
+                (AbstractEmitter e) => { lock (ParticleEffect.Emitters) ((List<AbstractEmitter>)ParticleEffect.Emitters).Add(emitter); }); // Do not force load, renderer might not be loaded yet
         }
 
         /// <summary>
@@ -73,14 +74,15 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers.Particles.Mercury {
         protected override async Task LoadInternalAsync() {
             // First initialise the effect
             if (EffectResPath != null || ParticleEffect != null) {
-                var loadFinished = new ManualResetEvent(false);
-                var completed = false;
-                LoadParticleEffect(() => {
-                    completed = true;
-                    loadFinished.Set();
-                });
-                if (!completed) {
-                    await Task.Run(() => loadFinished.WaitOne());
+                using (var loadFinished = new ManualResetEvent(false)) {
+                    var completed = false;
+                    LoadParticleEffect(() => {
+                        loadFinished.Set(); // Before completed: once completed is seen, the event may be disposed
+                        completed = true;
+                    });
+                    if (!completed) {
+                        await Task.Run(() => loadFinished.WaitOne());
+                    }
                 }
             }
 
@@ -174,6 +176,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers.Particles.Mercury {
             if (ParticleEffect.Proxies != null && baseMatrix != Matrix.Identity) {
                 ParticleEffect.SetFinalWorld(ref baseMatrix);
             }
+            lock (ParticleEffect.Emitters) // Emitters added after load join the list from another thread
             foreach (var emitter in (List<AbstractEmitter>)ParticleEffect.Emitters) {
                 if (!(emitter.Material is ITexturedMaterialImplementation emMaterial)
                     || emMaterial.TexturePkg == null
