@@ -15,6 +15,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
     public class RenderListEx : RenderList
     {
         private int _lastCameraId;
+        private int _lastCameraId2D, _lastCameraId3D;    // Cameras whose view-projection the 2D / 3D per-frame constants hold
         private Camera _currentCamera;
 
         public RenderListEx(IRenderNodeSorter sorter)
@@ -33,7 +34,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
             }
             
             var currentMaskId = 0u;
-            _lastCameraId = -1;
+            _lastCameraId = _lastCameraId2D = _lastCameraId3D = -1;
 
             for (var index = 0; index < RendererList.Count; index++)
             {
@@ -66,9 +67,10 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
                 {
                     currentMaskId = UpdateMask(context, visitor, technique, currentMaskId, node.Renderer.TargetMaskId);
 
-                    if (_lastCameraId != ((SceneNode)_currentCamera).Id)
+                    if (_lastCameraId2D != ((SceneNode)_currentCamera).Id)
                     {
                         context.SpriteBatch.Flush(context);
+                        _lastCameraId2D = (int)((SceneNode)_currentCamera).Id;
 
                         var vp = _currentCamera.ViewProjection;
                         vp.Transpose();
@@ -113,7 +115,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
 
         private void DrawRenderer(Renderer renderer, IMaterialImplementation material, Camera nodeCamera, int layer, ShaderTechnique technique, RenderContext context)
         {
-            if (_lastCameraId != ((SceneNode)nodeCamera).Id)
+            if ((renderer.RenderMode == DisplayDimensionMode.HighRes2D ? _lastCameraId2D : _lastCameraId3D) != ((SceneNode)nodeCamera).Id)
             {
                 var vp = nodeCamera.ViewProjection;
                 vp.Transpose();
@@ -122,6 +124,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
                 {
                     context.ConstantsPerFrame2D.ViewProjection = vp;
                     context.ConstantBufferPerFrame2D.UpdateValue(ref context.ConstantsPerFrame2D, context);
+                    _lastCameraId2D = (int)((SceneNode)nodeCamera).Id;
 
                     context.CurrentSortMode = renderer.SortMode;
                     context.CurrentLayer = renderer.Layer;
@@ -131,6 +134,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
                     context.ConstantsPerFrame3D.ViewProjection = vp;
                     context.ConstantsPerFrame3D.CameraPosition = ((SceneNode)nodeCamera).ToGlobal(GameEngine.Maths.Vector3.Zero);
                     context.ConstantBufferPerFrame3D.UpdateValue(ref context.ConstantsPerFrame3D, context);
+                    _lastCameraId3D = (int)((SceneNode)nodeCamera).Id;
                 }
             }
 

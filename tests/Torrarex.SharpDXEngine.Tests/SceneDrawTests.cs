@@ -8,6 +8,7 @@ using Torrarex.GameEngine.Rendering;
 using Torrarex.GameEngine.Scenes.Nodes;
 using Torrarex.GameEngine.Scenes.Partitioning;
 using Torrarex.SharpDXEngine.Rendering.Materials;
+using Torrarex.SharpDXEngine.Rendering.Renderers;
 using Torrarex.SharpDXEngine.Rendering.RenderLists;
 using Torrarex.SharpDXEngine.Rendering.RenderTargets;
 using Xunit;
@@ -26,13 +27,16 @@ namespace Torrarex.SharpDXEngine.Tests
             TestHost.Scene.AddNode(new SceneNode()); // no renderer: skipped
             var flat = Sprite("flat");
             var deep = Sprite("deep", true, 3);
+            var batched = Sprite("batched", false, 3);
+            ((Renderer)batched.Renderer).RenderMode = DisplayDimensionMode.Mode3D; // batched by the 3D camera through the 2D constants
             var all = TestHost.Context3D.DrawRecords;
             all.Clear();
-            TestHost.FramesUntil(() => Drawn(all, deep).Any() && Drawn(all, flat).Any());
+            TestHost.FramesUntil(() => Drawn(all, deep).Any() && Drawn(all, flat).Any() && Drawn(all, batched).Any());
 
             // The first draw of each node (the 3D one after the 2D one) already carries its own camera's constants.
             Assert.Equal(Transposed(camera.ViewProjection).Concat(new[] { 1f, 2f, -5f }), Floats(Drawn(all, deep).First()).Take(19));
             Assert.Equal(Transposed(TestHost.Scene.DefaultCamera.ViewProjection), Floats(Drawn(all, flat).First()).Take(16));
+            Assert.Equal(Transposed(camera.ViewProjection), Floats(Drawn(all, batched).First()).Take(16));
 
             var records = TestHost.DrawOneFrame();
             var backBuffer = ((BackBufferTarget)TestHost.RenderManager.Target).RenderTargetView;
