@@ -78,6 +78,7 @@ namespace Torrarex.SharpDXEngine.Tests
         {
             var cube = Start(RendererImplementationType.Custom);
             cube.StencilBufferWriteMode = StencilBufferWrite.Invert;
+            cube.CullMode = GameEngine.Rendering.CullMode.None; // back faces drawn too
             Add(new SceneNode(), cube);
             TwoQuadsGeometry.Initialized = 0;
             Add(new SceneNode(), new CustomRenderer(typeof(TwoQuadsGeometry)));
@@ -88,6 +89,7 @@ namespace Torrarex.SharpDXEngine.Tests
             var faces = Enumerable.Range(0, 36).GroupBy(v => v / 6, v => string.Join(",", Vertex(draw, v, 16, 4))).Select(f => f.Distinct().Single());
             Assert.Equal(new[] { "1,0,0,1", "0,1,0,1", "0,0,1,1", "1,1,0,1", "1,0,1,1", "0,1,1,1" }, faces);
             Assert.Equal(StencilOperation.Invert, draw.DepthStencilState.Description.FrontFace.PassOperation);
+            Assert.Equal(draw.DepthStencilState.Description.FrontFace, draw.DepthStencilState.Description.BackFace);
 
             // Initialize, run once for both, gives the sized dynamic geometry its buffers (slip e4).
             Assert.Equal(1, TwoQuadsGeometry.Initialized);

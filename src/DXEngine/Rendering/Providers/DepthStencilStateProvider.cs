@@ -54,6 +54,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Providers
                         dsd.IsDepthEnabled = depthSetting[i];
                         dsd.IsStencilEnabled = j != 0 || k != 0;
                         SetStencilOperation(ref dsd.FrontFace, (StencilBufferWrite)j, (StencilBufferTest)k);
+                        dsd.BackFace = dsd.FrontFace;
                         _depthStencilStates[i, j, k] = new DepthStencilState(device, dsd);
                     }
         }
