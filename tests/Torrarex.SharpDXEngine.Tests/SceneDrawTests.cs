@@ -3,8 +3,10 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using SharpDX.Direct3D11;
 using Torrarex.GameEngine.Cameras;
+using Torrarex.GameEngine.Core;
 using Torrarex.GameEngine.Maths;
 using Torrarex.GameEngine.Rendering;
+using Torrarex.GameEngine.Rendering.RenderTargets;
 using Torrarex.GameEngine.Scenes.Nodes;
 using Torrarex.GameEngine.Scenes.Partitioning;
 using Torrarex.SharpDXEngine.Rendering.Materials;
@@ -42,6 +44,17 @@ namespace Torrarex.SharpDXEngine.Tests
             var backBuffer = ((BackBufferTarget)TestHost.RenderManager.Target).RenderTargetView;
             Assert.Same(backBuffer, Assert.Single(Drawn(records, deep)).RenderTargetView);
             Assert.Same(backBuffer, Assert.Single(Drawn(records, flat)).RenderTargetView);
+        }
+
+        [Fact]
+        public void ACameraProjectsThroughTheSizeOfATargetAssignedBetweenFrames()
+        {
+            TestHost.Start();
+            TestHost.Frames();
+            var factory = EngineManagers.ImplementationFactory;
+            var camera = TestHost.Scene.DefaultCamera;
+            camera.RenderTarget = factory.NewRenderTarget(RenderTargetTypes.Texture2D, factory.NewTexture2DRenderTargetSettings(16, 8, "SceneDrawTests/rt"), TestHost.RenderManager.Devices);
+            Assert.Equal(new Vector3(3, 4, 0), camera.Project(new Vector3(3, 4, 0)));
         }
 
         [Fact]

@@ -18,6 +18,8 @@ namespace Torrarex.GameEngine.Cameras
     public class Camera : SceneNode
     {
         private IRenderTarget _renderTarget;
+        private Matrix _viewProjection = Matrix.Identity;
+        private float _width, _height;    // the target size _viewProjection was built for
 
         public Camera(DisplayDimensionMode mode)
         {
@@ -26,7 +28,19 @@ namespace Torrarex.GameEngine.Cameras
 
         public DisplayDimensionMode Mode { get; }
 
-        public Matrix ViewProjection { get; private set; } = Matrix.Identity;
+        public Matrix ViewProjection
+        {
+            get
+            {
+                GetTargetSize(out float width, out float height);
+                if (width != _width || height != _height)
+                {
+                    OnTransformUpdated();
+                }
+
+                return _viewProjection;
+            }
+        }
 
         // The target the camera draws into; the back buffer unless set.
         public IRenderTarget RenderTarget
@@ -52,6 +66,8 @@ namespace Torrarex.GameEngine.Cameras
         protected override void OnTransformUpdated()
         {
             GetTargetSize(out float width, out float height);
+            _width = width;
+            _height = height;
             Matrix projection;
             if (Mode == DisplayDimensionMode.Mode3D)
             {
@@ -62,7 +78,7 @@ namespace Torrarex.GameEngine.Cameras
                 Matrix.OrthoOffCenterLH(0f, width, height, 0f, 0f, 1f, out projection);
             }
 
-            ViewProjection = Matrix.Invert(SceneTransform) * projection;
+            _viewProjection = Matrix.Invert(SceneTransform) * projection;
         }
 
         private void GetTargetSize(out float width, out float height)
