@@ -82,6 +82,29 @@ namespace Torrarex.SharpDXEngine.Tests
             }
         }
 
+        [Fact]
+        public void ASwapChainRefusedWithThreeBuffersIsCreatedWithTwo()
+        {
+            TestHost.Start();
+            using (var target = new TwoBufferWindowTarget())
+            {
+                target.Initialize(TestHost.RenderManager.Devices);
+                Assert.Equal(2, target.BufferCount);
+                Assert.NotNull(target.GetSwapChain());
+            }
+        }
+
+        // A window whose adapter gives at most two buffers.
+        private class TwoBufferWindowTarget : CoreWindowBackBufferTarget
+        {
+            public TwoBufferWindowTarget() : base(global::Windows.UI.Xaml.Window.Current.CoreWindow)
+            {
+            }
+
+            protected override SwapChain1 CreateSwapChain(Factory2 factory, SharpDX.Direct3D11.Device1 device, SwapChainDescription1 desc) =>
+                desc.BufferCount > 2 ? throw new SharpDXException(ResultCode.InvalidCall) : base.CreateSwapChain(factory, device, desc);
+        }
+
         private class CoreWindowGame : Game
         {
             public CoreWindowGame()

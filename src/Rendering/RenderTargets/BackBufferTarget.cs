@@ -122,8 +122,8 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
         protected override void DisposeInternal()
         {
             SizeChanged -= OnSizeChanged;
-            _renderTargetView.Dispose();
-            _depthStencilView.Dispose();
+            _renderTargetView?.Dispose();
+            _depthStencilView?.Dispose();
             _renderTargetView = null;
             _depthStencilView = null;
             base.DisposeInternal();

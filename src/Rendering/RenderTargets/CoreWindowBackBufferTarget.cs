@@ -45,5 +45,11 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
             UpdateForSizeChange();
         }
 
+        protected override void DisposeInternal()
+        {
+            Window.SizeChanged -= HandleCoreWindowSizeChanged;
+            base.DisposeInternal();
+        }
+
     }
 }

@@ -87,6 +87,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
                     catch
                     {
                         BufferCount = 2;
+                        desc.BufferCount = BufferCount;
                         SwapChain = ToDispose(CreateSwapChain(factory2, DeviceManager.Device3D, desc));
                     }
 

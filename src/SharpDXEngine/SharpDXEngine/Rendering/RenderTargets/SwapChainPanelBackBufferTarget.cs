@@ -109,6 +109,15 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
 			_SizeOrDpiChanged = false;
 		}
 
+		protected override void DisposeInternal()
+		{
+			UITask.Run(() => {
+									Window.Current.CoreWindow.SizeChanged -= HandleCoreWindowSizeChanged;
+									DisplayHelper.DisplayInformation.DpiChanged -= HandleDpiChanged;
+								}).Wait();
+			base.DisposeInternal();
+		}
+
 		protected override void OnEnabled()
 		{
 			if (_nativePanel != null)
