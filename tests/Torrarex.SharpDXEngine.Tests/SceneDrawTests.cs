@@ -3,11 +3,14 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using SharpDX.Direct3D11;
 using Torrarex.GameEngine.Cameras;
+using Torrarex.GameEngine.Core;
 using Torrarex.GameEngine.Maths;
 using Torrarex.GameEngine.Rendering;
+using Torrarex.GameEngine.Rendering.RenderTargets;
 using Torrarex.GameEngine.Scenes.Nodes;
 using Torrarex.GameEngine.Scenes.Partitioning;
 using Torrarex.SharpDXEngine.Rendering.Materials;
+using Torrarex.SharpDXEngine.Rendering.Renderers;
 using Torrarex.SharpDXEngine.Rendering.RenderLists;
 using Torrarex.SharpDXEngine.Rendering.RenderTargets;
 using Xunit;
@@ -26,18 +29,32 @@ namespace Torrarex.SharpDXEngine.Tests
             TestHost.Scene.AddNode(new SceneNode()); // no renderer: skipped
             var flat = Sprite("flat");
             var deep = Sprite("deep", true, 3);
+            var batched = Sprite("batched", false, 3);
+            ((Renderer)batched.Renderer).RenderMode = DisplayDimensionMode.Mode3D; // batched by the 3D camera through the 2D constants
             var all = TestHost.Context3D.DrawRecords;
             all.Clear();
-            TestHost.FramesUntil(() => Drawn(all, deep).Any() && Drawn(all, flat).Any());
+            TestHost.FramesUntil(() => Drawn(all, deep).Any() && Drawn(all, flat).Any() && Drawn(all, batched).Any());
 
             // The first draw of each node (the 3D one after the 2D one) already carries its own camera's constants.
             Assert.Equal(Transposed(camera.ViewProjection).Concat(new[] { 1f, 2f, -5f }), Floats(Drawn(all, deep).First()).Take(19));
             Assert.Equal(Transposed(TestHost.Scene.DefaultCamera.ViewProjection), Floats(Drawn(all, flat).First()).Take(16));
+            Assert.Equal(Transposed(camera.ViewProjection), Floats(Drawn(all, batched).First()).Take(16));
 
             var records = TestHost.DrawOneFrame();
             var backBuffer = ((BackBufferTarget)TestHost.RenderManager.Target).RenderTargetView;
             Assert.Same(backBuffer, Assert.Single(Drawn(records, deep)).RenderTargetView);
             Assert.Same(backBuffer, Assert.Single(Drawn(records, flat)).RenderTargetView);
+        }
+
+        [Fact]
+        public void ACameraProjectsThroughTheSizeOfATargetAssignedBetweenFrames()
+        {
+            TestHost.Start();
+            TestHost.Frames();
+            var factory = EngineManagers.ImplementationFactory;
+            var camera = TestHost.Scene.DefaultCamera;
+            camera.RenderTarget = factory.NewRenderTarget(RenderTargetTypes.Texture2D, factory.NewTexture2DRenderTargetSettings(16, 8, "SceneDrawTests/rt"), TestHost.RenderManager.Devices);
+            Assert.Equal(new Vector3(3, 4, 0), camera.Project(new Vector3(3, 4, 0)));
         }
 
         [Fact]
