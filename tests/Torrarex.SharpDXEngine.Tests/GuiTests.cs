@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -52,6 +54,14 @@ namespace Torrarex.SharpDXEngine.Tests
             var resized = new[] { Output().Texture.Description.Height, UiNode().X, UiNode().Y, EngineManagers.Gui.GuiRoot.Width };
             Window.Current.Resize(bounds.Width, bounds.Height);
             Assert.Equal(new[] { 200f, 150f, 100f, 300f }, resized);
+        }
+
+        [Fact]
+        public void AnImageThatCannotBeOpenedIsNotDrawn()
+        {
+            var icon = Start(GuiRenderingSystemTypes.Direct2D);
+            using (File.Open(Path.Combine(AppContext.BaseDirectory, icon), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                Assert.DoesNotContain(Draw(new ImageControl(icon)), c => c.Name == "DrawImage");
         }
 
         [Fact]

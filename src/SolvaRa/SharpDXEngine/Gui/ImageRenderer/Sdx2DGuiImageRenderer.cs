@@ -132,7 +132,7 @@ namespace Torrarex.SharpDXEngine.Gui.D2DRenderingSystem
             // create bitmap cache
 
             var textureFactory = EngineManagers.Resources.GetResource(request.Image);
-            var package = textureFactory.Read<Texture2DResourcePackage>();
+            var package = textureFactory?.Read<Texture2DResourcePackage>();
 
             if (package != null)
             {
