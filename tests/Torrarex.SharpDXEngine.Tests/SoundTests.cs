@@ -161,6 +161,34 @@ namespace Torrarex.SharpDXEngine.Tests
             TestHost.FramesUntil(() => panel.Children.Count == 1);
             TestHost.FramesUntil(() => panel.Children.Count == 0);
             Assert.Equal(SoundState.Stopped, sound.State);
+
+            sound.Play();
+            EngineManagers.Sounds.UnregisterSound("me");
+            TestHost.Frames(3);
+        }
+
+        [Fact]
+        public void MediaElementSoundStaysPausedAtItsPositionThroughADeviceReset()
+        {
+            TestHost.Start();
+            var panel = TestHost.Page.Panel;
+            ((XAudio2SoundManager)EngineManagers.Sounds).AttachSoundsContainer(panel);
+            var sound = (Sound)Register("music", new SoundEffectLoadingOptions { PlayerType = SoundPlayerType.MediaElement }, TestData.Wav(22050, 1));
+            TestHost.FramesUntil(() => (bool)typeof(MediaElementSound).GetField("Ready", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sound));
+            sound.Play();
+            TestHost.FramesUntil(() => panel.Children.OfType<MediaElement>().Any(m => m.CurrentState == MediaElementState.Playing));
+            Thread.Sleep(100);
+            sound.Pause();
+            var position = panel.Children.OfType<MediaElement>().Single().Position;
+
+            sound.PrepareForReset();
+            sound.FinalizeReset();
+            TestHost.Frames(3);
+            var element = panel.Children.OfType<MediaElement>().Single();
+            Assert.Equal(position, element.Position);
+            Assert.NotEqual(MediaElementState.Playing, element.CurrentState);
+            sound.Resume();
+            Assert.Equal(MediaElementState.Playing, element.CurrentState);
         }
     }
 }

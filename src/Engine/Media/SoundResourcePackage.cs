@@ -65,7 +65,7 @@ namespace Torrarex.SharpDXEngine.Sounds
             {
                 MediaStream = new InMemoryRandomAccessStream();
                 var data = new byte[ Stream.Length ];
-                await Stream.ReadAsync( data, 0, ( int )Stream.Length );
+                await Stream.ReadExactlyAsync( data, 0, ( int )Stream.Length );
                 await MediaStream.WriteAsync( data.AsBuffer() );
                 MediaStream.Seek( 0 );
                 data = null;

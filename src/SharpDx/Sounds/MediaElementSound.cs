@@ -65,7 +65,7 @@ namespace Torrarex.SharpDXEngine.Sounds
             foreach ( var previousPosition in PreviousPositions )
             {
                 var autoPlay = State == SoundState.PLAYING;
-                CreateSoundInstance( autoPlay );
+                CreateSoundInstance( autoPlay, previousPosition );
             }
 
             PreviousPositions.Clear();
@@ -90,17 +90,17 @@ namespace Torrarex.SharpDXEngine.Sounds
                 return;
             }
 
-            CreateSoundInstance( false );
+            CreateSoundInstance( true, TimeSpan.Zero );
 
             base.Play();
         }
 
         private void MeOnMediaFailed( object sender, ExceptionRoutedEventArgs exceptionRoutedEventArgs )
         {
-            return;
+            OrganizeMultiInstancePlaying();
         }
 
-        private void CreateSoundInstance( bool autoPlay )
+        private void CreateSoundInstance( bool autoPlay, TimeSpan position )
         {
             ( ( XAudio2SoundManager )Manager ).SoundsContainer?.Dispatcher.RunAsync( CoreDispatcherPriority.Normal, () =>
             {
@@ -126,7 +126,7 @@ namespace Torrarex.SharpDXEngine.Sounds
 
                 me.AutoPlay = autoPlay;
                 me.IsLooping = Looping;
-                me.Position = TimeSpan.Zero;
+                me.Position = position;
                 me.Volume = FinalVolume;
                 SoundsList.Add( me );
 
@@ -138,7 +138,7 @@ namespace Torrarex.SharpDXEngine.Sounds
 
                 me.MediaFailed += MeOnMediaFailed;
 
-                me.MediaOpened += ( sender, args ) => { me.Play(); };
+                me.MediaOpened += ( sender, args ) => { if ( autoPlay ) { me.Play(); } };
             } );
         }
 
@@ -271,7 +271,7 @@ namespace Torrarex.SharpDXEngine.Sounds
         private void VoiceEnd( object sender, RoutedEventArgs e )
         {
             var state = ( sender as MediaElement )?.CurrentState;
-            if ( state == MediaElementState.Closed || state == MediaElementState.Stopped )
+            if ( State != SoundState.Paused && ( state == MediaElementState.Closed || state == MediaElementState.Stopped ) )
             {
                 OrganizeMultiInstancePlaying();
             }
@@ -366,7 +366,7 @@ namespace Torrarex.SharpDXEngine.Sounds
 
             if ( SoundsList.Count <= 0 )
             {
-                Manager.StopSound( Name );
+                Manager?.StopSound( Name );
             }
         }
     }

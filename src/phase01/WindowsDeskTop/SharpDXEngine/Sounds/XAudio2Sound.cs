@@ -163,7 +163,10 @@ namespace Torrarex.SharpDXEngine.Sounds
                     voice.BufferEnd += VoiceEnd;
                 }
 
-                _voiceList.Add(voice);
+                lock(_lock)
+                {
+                    _voiceList.Add(voice);
+                }
 
                 _panningSupported = Manager.NumChannels <= 2;
 
@@ -294,6 +297,10 @@ namespace Torrarex.SharpDXEngine.Sounds
         {
             var left = 0.5f - pan * 0.5f;
             var right = 0.5f + pan * 0.5f;
+            if(Math.Abs(pan) <= 0.01f)
+            {
+                left = right = 1.0f;
+            }
 
             switch(_channelMask)
             {
@@ -393,21 +400,24 @@ namespace Torrarex.SharpDXEngine.Sounds
 
         private void OrganizePause(bool pause)
         {
-            var i = 0;
-            var max = _voiceList.Count;
-
-            while(i < max)
+            lock(_lock)
             {
-                if(pause)
-                {
-                    _voiceList[i].Stop();
-                }
-                else
-                {
-                    _voiceList[i].Start();
-                }
+                var i = 0;
+                var max = _voiceList.Count;
 
-                ++i;
+                while(i < max)
+                {
+                    if(pause)
+                    {
+                        _voiceList[i].Stop();
+                    }
+                    else
+                    {
+                        _voiceList[i].Start();
+                    }
+
+                    ++i;
+                }
             }
         }
 

@@ -72,18 +72,18 @@ namespace Torrarex.SharpDXEngine.Sounds
 
         protected override void UninitializeDevices()
         {
+            if(MasterVoice != null)
+            {
+                MasterVoice.Dispose();
+                MasterVoice = null;
+            }
+
             if(Device != null)
             {
                 Device.CriticalError -= HandleCriticalErrorEvent;
                 Device.StopEngine();                
                 Device.Dispose();
                 Device = null;
-            }
-
-            if(MasterVoice != null)
-            {
-                MasterVoice.Dispose();
-                MasterVoice = null;
             }
 
             IsStarted = false;
