@@ -139,7 +139,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers.Particles.Mercury {
             // thread that will not be awaited
             foreach (var em in ParticleEffect.Emitters) {
                 LoadEmitter(em, true, (e) => {
-                    if (--loadRemaining == 0) {
+                    if (Interlocked.Decrement(ref loadRemaining) == 0) { // emitters load on other threads
                         callback.SafeInvoke();
                     }
                 });
