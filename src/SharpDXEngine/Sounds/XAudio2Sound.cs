@@ -230,11 +230,11 @@ namespace Torrarex.SharpDXEngine.Sounds
 
         protected sealed override void SetFinalVolume(float globalVolume, float groupVolume, float volume)
         {
-            var sanity = FinalVolume;
+            var previousFinalVolume = FinalVolume;
 
             base.SetFinalVolume(globalVolume, groupVolume, volume);
 
-            if(sanity == FinalVolume)
+            if(previousFinalVolume == FinalVolume)
             {
                 return;
             }
@@ -459,7 +459,7 @@ namespace Torrarex.SharpDXEngine.Sounds
         {
             lock(_lock)
             {
-                var listChecker = new List<SourceVoice>();
+                var finishedVoices = new List<SourceVoice>();
 
                 var i = 0;
                 var max = _voiceList.Count;
@@ -468,34 +468,34 @@ namespace Torrarex.SharpDXEngine.Sounds
                 {
                     if(_voiceList[i] == null)
                     {
-                        listChecker.Add(_voiceList[i]);
+                        finishedVoices.Add(_voiceList[i]);
                         ++i;
                         continue;
                     }
 
                     if(_voiceList[i].State.BuffersQueued == 0)
                     {
-                        listChecker.Add(_voiceList[i]);
+                        finishedVoices.Add(_voiceList[i]);
                     }
 
                     ++i;
                 }
 
                 i = 0;
-                max = listChecker.Count;
+                max = finishedVoices.Count;
 
                 while(i < max)
                 {
-                    if(listChecker[i] != null)
+                    if(finishedVoices[i] != null)
                     {
-                        listChecker[i].BufferEnd -= VoiceEnd;
-                        listChecker[i].Stop();
-                        listChecker[i].FlushSourceBuffers();
-                        listChecker[i].DestroyVoice();
-                        listChecker[i].Dispose();
+                        finishedVoices[i].BufferEnd -= VoiceEnd;
+                        finishedVoices[i].Stop();
+                        finishedVoices[i].FlushSourceBuffers();
+                        finishedVoices[i].DestroyVoice();
+                        finishedVoices[i].Dispose();
                     }
 
-                    _voiceList.Remove(listChecker[i]);
+                    _voiceList.Remove(finishedVoices[i]);
 
                     MultiInstanceStop();
 

@@ -67,7 +67,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Models
                 var verts = new VertexPositionNormalTexture[header.NumVertices];
                 for (var i = 0; i < header.NumVertices; i++)
                 {
-                    var vert = new VertexPositionNormalTexture
+                    verts[i] = new VertexPositionNormalTexture
                     {
                         Position =
                         {
@@ -88,7 +88,6 @@ namespace Torrarex.SharpDXEngine.Rendering.Models
                             Y = reader.ReadSingle()
                         }
                     };
-                    verts[i] = vert;
                     if (options.GenerateNormals)
                         verts[i].Normal = Vector3.Zero;   //generated normals replace the stored ones
                 }
@@ -98,22 +97,22 @@ namespace Torrarex.SharpDXEngine.Rendering.Models
                 var indices = new ushort[header.NumIndices];
 
                 var faceIdx = 0;
-                var newOff = 0;
+                var indexOffset = 0;
                 while (faceIdx < faceCount)
                 {
                     var i1 = reader.ReadUInt16();
                     var i2 = reader.ReadUInt16();
                     var i3 = reader.ReadUInt16();
 
-                    indices[newOff] = options.InvertWinding ? i3 : i1;
-                    indices[newOff + 1] = i2;
-                    indices[newOff + 2] = options.InvertWinding ? i1 : i3;
+                    indices[indexOffset] = options.InvertWinding ? i3 : i1;
+                    indices[indexOffset + 1] = i2;
+                    indices[indexOffset + 2] = options.InvertWinding ? i1 : i3;
 
                     if (options.GenerateNormals)
                     {
-                        var p0 = verts[indices[newOff]].Position3;   //the winding kept in indices (inverted or not), as for .obj
+                        var p0 = verts[indices[indexOffset]].Position3;   //the winding kept in indices (inverted or not), as for .obj
                         var p1 = verts[i2].Position3;
-                        var p2 = verts[indices[newOff + 2]].Position3;
+                        var p2 = verts[indices[indexOffset + 2]].Position3;
                         var n = Vector3.Normalize(Vector3.Cross(p1 - p0, p2 - p0));
 
                         verts[i1].Normal += n;
@@ -122,7 +121,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Models
                     }
 
                     faceIdx++;
-                    newOff += 3;
+                    indexOffset += 3;
                 }
 
                 //Normalis normals

@@ -50,16 +50,16 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
         {
             if (RendererList.Count > 0)
             {
-                foreach (var renderer in RendererList)
-                    RenderListNode.Pool.Free(renderer);
+                foreach (var node in RendererList)
+                    RenderListNode.Pool.Free(node);
 
                 RendererList.Clear();
             }
 
             if (MaskList.Count > 0)
             {
-                foreach (var renderer in MaskList.Values)
-                    RenderListNode.Pool.Free(renderer);
+                foreach (var node in MaskList.Values)
+                    RenderListNode.Pool.Free(node);
 
                 MaskList.Clear();
             }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using EngineManager = Torrarex.GameEngine.Core.EngineManagers;
+using Torrarex.GameEngine.Core;
 using Torrarex.GameEngine.Maths;
 using Torrarex.GameEngine.Scenes;
 using Torrarex.GameEngine.Scenes.Nodes;
@@ -42,7 +42,7 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
     public Sdx3DGuiRenderingSystem(RenderContext context, Scene scene) : base(GuiRenderingSystemTypes.Direct3D)
     {
       _context = context;
-      EngineManager.Display.SizeChanged += DisplayOnSizeChanged;
+      EngineManagers.Display.SizeChanged += DisplayOnSizeChanged;
       RegisterGuiRenderer(new Sdx3DImageRenderer(context));
       RegisterGuiRenderer(new Sdx3DRectangleRenderer(context));
       RegisterGuiRenderer(new Sdx3DTextRenderer(context));
@@ -104,7 +104,7 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
 
     public override void Initialize(Scene scene)
     {
-      CreateWindowSizeDependentResources(EngineManager.Display.Width, EngineManager.Display.Height);
+      CreateWindowSizeDependentResources(EngineManagers.Display.Width, EngineManagers.Display.Height);
     }
 
     #endregion
@@ -113,7 +113,7 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
 
     protected override void DisposeManagedResources()
     {
-      EngineManager.Display.SizeChanged -= DisplayOnSizeChanged;
+      EngineManagers.Display.SizeChanged -= DisplayOnSizeChanged;
 
       if (_target != null)
       {
@@ -133,7 +133,7 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
       GetRenderer(RendererTypes.RectangleRenderer).ClearCache();
       GetRenderer(RendererTypes.TextImageRenderer).ClearCache();
 
-      EngineManager.GarbageCollect();
+      EngineManagers.GarbageCollect();
     }
 
     #endregion
@@ -142,7 +142,7 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
 
     private void DisplayOnSizeChanged(object sender, EventArgs e)
     {
-      CreateWindowSizeDependentResources(EngineManager.Display.Width, EngineManager.Display.Height);
+      CreateWindowSizeDependentResources(EngineManagers.Display.Width, EngineManagers.Display.Height);
     }
 
     private void CreateWindowSizeDependentResources(int width, int height)
@@ -152,12 +152,12 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
 	UpdateTarget(width, height);
 	UpdateGuiRt(width, height);
 
-        EngineManager.Gui.GuiRoot.Width = width;
-        EngineManager.Gui.GuiRoot.Height = height;
+        EngineManagers.Gui.GuiRoot.Width = width;
+        EngineManagers.Gui.GuiRoot.Height = height;
         return;
       }
 
-      EngineManager.Resources.ReleaseResource(_target.ResourcePath);
+      EngineManagers.Resources.ReleaseResource(_target.ResourcePath);
 
       _target.Dispose();
       _target = null;
@@ -165,8 +165,8 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
       UpdateTarget(width, height);
       UpdateGuiRt(width, height, true);
 
-      EngineManager.Gui.GuiRoot.Width = width;
-      EngineManager.Gui.GuiRoot.Height = height;
+      EngineManagers.Gui.GuiRoot.Width = width;
+      EngineManagers.Gui.GuiRoot.Height = height;
     }
 
     private void UpdateGuiRt(int width, int height, bool forceRecreate = false)
