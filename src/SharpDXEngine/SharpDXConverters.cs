@@ -13,8 +13,7 @@ namespace Torrarex.SharpDXEngine.Core
     {
         public static Color4 FromColor4(this GameEngine.Maths.Color4 color)
         {
-            Color4 color4 = new Color4(color.Red, color.Green, color.Blue, color.Alpha);
-            return color4;
+            return new Color4(color.Red, color.Green, color.Blue, color.Alpha);
         }
 
         public static TextFormat FromTextFormat(Factory factory, GameEngine.Gui.Text.TextFormat format)

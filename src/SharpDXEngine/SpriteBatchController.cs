@@ -24,7 +24,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
 
     public void Draw(RenderContext context, SpriteNode node)
     {
-      ITexturedMaterialImplementation material = (ITexturedMaterialImplementation)(node as SceneNode).Material;
+      ITexturedMaterialImplementation material = (ITexturedMaterialImplementation)node.Material;
 
       BlendMode blendMode = material.BlendMode;
 
@@ -33,27 +33,27 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
 	blendMode = material.RequiresBlending ? BlendMode.BlendModeTransparency : BlendMode.BlendModeOpaque;
       }
 
-      IRenderer renderer = (node as SceneNode).Renderer;
+      IRenderer renderer = node.Renderer;
 
-      if (!DrawingBatch || (renderer.DepthBufferMode != SpriteBatch.DepthMode || renderer.CullMode != SpriteBatch.CullMode || blendMode != SpriteBatch.BlendMode || renderer.StencilBufferReference != SpriteBatch.StencilBufferReference || renderer.StencilBufferTestMode != SpriteBatch.StencilBufferTest || renderer.StencilBufferWriteMode != SpriteBatch.StencilBufferWrite || renderer.ColorWriteEnabled != SpriteBatch.ColorWriteEnabled || (material as ITexturedMaterialProperties).Sampler.AddressMode != SpriteBatch.TexAddressMode || !((material as ITexturedMaterialProperties).Sampler.Smoothing == SpriteBatch.TexSmoothingMode)))
+      if (!DrawingBatch || (renderer.DepthBufferMode != SpriteBatch.DepthMode || renderer.CullMode != SpriteBatch.CullMode || blendMode != SpriteBatch.BlendMode || renderer.StencilBufferReference != SpriteBatch.StencilBufferReference || renderer.StencilBufferTestMode != SpriteBatch.StencilBufferTest || renderer.StencilBufferWriteMode != SpriteBatch.StencilBufferWrite || renderer.ColorWriteEnabled != SpriteBatch.ColorWriteEnabled || material.Sampler.AddressMode != SpriteBatch.TexAddressMode || !(material.Sampler.Smoothing == SpriteBatch.TexSmoothingMode)))
       {
 	StartBatch(context, node, blendMode);
       }
       Color3 color = (material as IBaseMaterialProperties).DiffuseColor;
-      Color4 color2 = new Color4(color.Red, color.Green, color.Blue, (material as IBaseMaterial).CombinedAlpha);
+      Color4 tint = new Color4(color.Red, color.Green, color.Blue, material.CombinedAlpha);
       float depth = (renderer as IDepthRenderer).Depth;
       Matrix world = renderer.Transform;
       if (material.TexturePkg != null && material.TexturePkg.UpdateFrame && material.ShaderResourceView != material.TexturePkg.ShaderResourceView)
       {
-	(material as ITexturedMaterialProperties).SetTextureFrame(new Rectangle(0f, 0f, material.TexturePkg.BaseFrame.Width, material.TexturePkg.BaseFrame.Height));
+	material.SetTextureFrame(new Rectangle(0f, 0f, material.TexturePkg.BaseFrame.Width, material.TexturePkg.BaseFrame.Height));
       }
       if (material != null && material.TexturePkg != null)
       {
-        (material as ITexturedMaterialProperties).GetTextureFrame(out Rectangle frame);
-	float num = 1f / (float)material.TexturePkg.Width;
-	float num2 = 1f / (float)material.TexturePkg.Height;
-	Rectangle sourceRectangle = new Rectangle(((float)material.TexturePkg.BaseFrame.X + frame.X) * num, ((float)material.TexturePkg.BaseFrame.Y + frame.Y) * num2, frame.Width * num, frame.Height * num2);
-	SpriteBatch.Draw(context, material.TexturePkg, ref world, ref sourceRectangle, ref color2, depth, node.Brightness, node.AlphaThreshold, node.Flip);
+        material.GetTextureFrame(out Rectangle frame);
+	float inverseWidth = 1f / material.TexturePkg.Width;
+	float inverseHeight = 1f / material.TexturePkg.Height;
+	Rectangle sourceRectangle = new Rectangle((material.TexturePkg.BaseFrame.X + frame.X) * inverseWidth, (material.TexturePkg.BaseFrame.Y + frame.Y) * inverseHeight, frame.Width * inverseWidth, frame.Height * inverseHeight);
+	SpriteBatch.Draw(context, material.TexturePkg, ref world, ref sourceRectangle, ref tint, depth, node.Brightness, node.AlphaThreshold, node.Flip);
       }
     }
 
@@ -69,8 +69,8 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
 	EndBatch(context);
       }
       DrawingBatch = true;
-      IRenderer renderer = (node as SceneNode).Renderer;
-      ITexturedMaterialImplementation implementation = (ITexturedMaterialImplementation)(node as SceneNode).Material;
+      IRenderer renderer = node.Renderer;
+      ITexturedMaterialImplementation implementation = (ITexturedMaterialImplementation)node.Material;
       SpriteBatch.Begin(context, renderer.DepthBufferMode, renderer.CullMode, blendMode, renderer.StencilBufferReference, renderer.StencilBufferTestMode, renderer.StencilBufferWriteMode, renderer.ColorWriteEnabled, implementation.Sampler.AddressMode, implementation.Sampler.Smoothing);
     }
 

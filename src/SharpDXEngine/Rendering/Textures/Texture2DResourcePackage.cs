@@ -324,7 +324,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
 
         private Image ToImage()
         {
-            using var context = ((Device1)RenderDeviceManager.Device3D).ImmediateContext.QueryInterface<DeviceContext1>();
+            using var context = RenderDeviceManager.Device3D.ImmediateContext.QueryInterface<DeviceContext1>();
 
             try
             {
@@ -402,7 +402,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
                 if (dataBox.RowPitch != rowStride || realDepthStride != depthStride)
                 {
                     var source = (byte*)dataBox.DataPointer;
-                    var destination = (byte*)(IntPtr)toData.Pointer;
+                    var destination = (byte*)toData.Pointer;
                     for (int z = 0; z < depth; ++z)
                     {
                         var rowSourcePtr = source;

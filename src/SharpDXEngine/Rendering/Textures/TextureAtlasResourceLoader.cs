@@ -30,8 +30,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
             using (var stream = await FileManager.OpenStreamAsync(resourceFile, fileSource, OpenMode.Read))
                 packedTextureAtlasData.DeserializeBinary(stream);
 
-            var resource = new TextureAtlasResourcePackage(packedTextureAtlasData);
-            return resource;
+            return new TextureAtlasResourcePackage(packedTextureAtlasData);
         }
 
         protected override void LoadResource(Stream stream, string id, string extension, object options, Action<string, object> callback)

@@ -8,7 +8,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Textures
 
         private byte[] Data;
 
-        public TextureCollisionData(int textureWidth, int textureHeight, byte[] textureData) : this((byte[])null)
+        public TextureCollisionData(int textureWidth, int textureHeight, byte[] textureData) : this(null)
         {
             var collisionMapWidth = (int)Math.Ceiling(textureWidth / (double)DownScaleFactor);
             var collisionMapHeight = (int)Math.Ceiling(textureHeight / (double)DownScaleFactor);

@@ -96,7 +96,7 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
             context2D.Clear(new RawColor4(0f, 0f, 0f, 0f));
             context2D.Transform = new RawMatrix3x2(1, 0, 0, 1, -box.Minimum.X, -box.Minimum.Y);
             _textRenderer.Draw(request, depth);
-            context2D.Transform = new RawMatrix3x2(1, 0, 0, 1, 0, 0);
+            context2D.Transform = SharpDX.Matrix3x2.Identity;
             context2D.EndDraw();
             context2D.Target = previousTarget;
         }
