@@ -51,7 +51,7 @@ namespace Torrarex.SharpDXEngine.Tests
             Assert.Equal(SoundState.Paused, sound.State);
             Assert.All(voices, v => Assert.False(v.IsRunning));
             sound.Resume();
-            Assert.Equal(SoundState.PLAYING, sound.State);
+            Assert.Equal(SoundState.Playing, sound.State);
             Assert.All(voices, v => Assert.True(v.IsRunning));
 
             EngineManagers.Sounds.SetGroupVolume("fx", 0.25f);
@@ -67,7 +67,7 @@ namespace Torrarex.SharpDXEngine.Tests
         public void NonLoopingSoundStopsAfterItsDurationLoopingKeepsPlaying()
         {
             TestHost.Start();
-            var once = Register("once", new SoundEffectLoadingOptions { PlayerType = SoundPlayerType.XAudio });
+            var once = Register("once", new SoundEffectLoadingOptions { PlayerType = SoundPlayerType.XAudio2 });
             var loop = Register("loop", new SoundEffectLoadingOptions { Looping = true });
 
             var clock = System.Diagnostics.Stopwatch.StartNew();

@@ -2,17 +2,11 @@ using System;
 
 namespace Torrarex.GameEngine.Rendering
 {
-    // 2D sorts before 3D (RenderListSorterEx compares the int values). Every 2D spelling is 0, every 3D spelling is 1.
-    // Dimension_3D and Stereo gate an IDepthRenderer cast in the effects, so they must be the 2D value.
+    // 2D sorts before 3D (RenderListSorterEx compares the int values).
     public enum DisplayDimensionMode
     {
         Mode2D = 0,
-        HighRes2D = Mode2D,
-        Display2D = Mode2D,
-        Dimension_3D = Mode2D,
-        Stereo = Mode2D,
-        Mode3D = 1,
-        High3D = Mode3D
+        Mode3D = 1
     }
 
     // 0..6 index BlendStateProvider's table. None (Default, BlendModeRuntimeDetection) and Opaque are the "auto"

@@ -6,15 +6,13 @@ namespace Torrarex.GameEngine.Sounds
     {
         Stopped,
         Playing,
-        Paused,
-        PLAYING = Playing
+        Paused
     }
 
     public enum SoundPlayerType
     {
         XAudio2,
-        MediaElement,
-        XAudio = XAudio2
+        MediaElement
     }
 
     public interface ISound : IDisposable

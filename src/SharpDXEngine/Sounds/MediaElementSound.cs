@@ -64,7 +64,7 @@ namespace Torrarex.SharpDXEngine.Sounds
         {
             foreach ( var previousPosition in PreviousPositions )
             {
-                var autoPlay = State == SoundState.PLAYING;
+                var autoPlay = State == SoundState.Playing;
                 CreateSoundInstance( autoPlay, previousPosition );
             }
 

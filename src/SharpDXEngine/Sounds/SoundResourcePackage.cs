@@ -70,7 +70,7 @@ namespace Torrarex.SharpDXEngine.Sounds
                 MediaStream.Seek( 0 );
                 data = null;
             }
-            else if ( playerType == SoundPlayerType.XAudio && SoundStream == null )
+            else if ( playerType == SoundPlayerType.XAudio2 && SoundStream == null )
             {
                 SoundStream = new SoundStream( Stream );
                 DataStream = SoundStream.ToDataStream();

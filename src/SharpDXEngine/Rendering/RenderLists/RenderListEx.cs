@@ -54,7 +54,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
                     context.SpriteBatch.Flush(context);
                 
                 // Optimization: Change z-depth only in 2D mode and if node requires a custom ordering
-                if (renderer.RenderMode == DisplayDimensionMode.HighRes2D && renderer is IDepthRenderer && renderer.SortMode != DisplayDimensionMode.High3D)
+                if (renderer.RenderMode == DisplayDimensionMode.Mode2D && renderer is IDepthRenderer && renderer.SortMode != DisplayDimensionMode.Mode3D)
                 {
                     ((ITweenable)node.SceneNode).Z = 0;    // Custom ordering requires the same Z for all nodes, actual order is cached in Depth
                     ((IDepthRenderer)renderer).Depth = (RendererList.Count - node.AddOrder)/Scene.DepthLatency;
@@ -115,12 +115,12 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
 
         private void DrawRenderer(Renderer renderer, IMaterialImplementation material, Camera nodeCamera, int layer, ShaderTechnique technique, RenderContext context)
         {
-            if ((renderer.RenderMode == DisplayDimensionMode.HighRes2D ? _lastCameraId2D : _lastCameraId3D) != ((SceneNode)nodeCamera).Id)
+            if ((renderer.RenderMode == DisplayDimensionMode.Mode2D ? _lastCameraId2D : _lastCameraId3D) != ((SceneNode)nodeCamera).Id)
             {
                 var vp = nodeCamera.ViewProjection;
                 vp.Transpose();
                 
-                if (renderer.RenderMode == DisplayDimensionMode.HighRes2D)
+                if (renderer.RenderMode == DisplayDimensionMode.Mode2D)
                 {
                     context.ConstantsPerFrame2D.ViewProjection = vp;
                     context.ConstantBufferPerFrame2D.UpdateValue(ref context.ConstantsPerFrame2D, context);

@@ -31,7 +31,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
                 var mode = r.RenderMode;
                 var layer = r.Layer;
 
-                if (lastMode == DisplayDimensionMode.HighRes2D && mode == DisplayDimensionMode.High3D)
+                if (lastMode == DisplayDimensionMode.Mode2D && mode == DisplayDimensionMode.Mode3D)
                 {
                     ProcessBucket(visitor, nodeList, lastIdx, i, layer2D);
                     lastIdx = i + 1;
@@ -51,7 +51,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
             while (lastIdx <= idx)
             {
                 var node = nodeList[lastIdx++];
-                if (node.Renderer.RenderMode == DisplayDimensionMode.HighRes2D)
+                if (node.Renderer.RenderMode == DisplayDimensionMode.Mode2D)
                 {
                     node.AddOrder = addOrder++;
                     node.ScreenZ = -node.AddOrder;

@@ -194,7 +194,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
 
 			// State update
 
-			var frameCBuffer = renderer.RenderMode == DisplayDimensionMode.Display2D ? context.ConstantBufferPerFrame2D.Buffer : context.ConstantBufferPerFrame3D.Buffer;
+			var frameCBuffer = renderer.RenderMode == DisplayDimensionMode.Mode2D ? context.ConstantBufferPerFrame2D.Buffer : context.ConstantBufferPerFrame3D.Buffer;
 			stateManager.VertexShader = (effect.VertexShaderData.VertexShader);
 			stateManager.PixelShader = (effect.PixelShaderData.PixelShader);
 			if (PerFrameConstantsBinding != ConstantBufferBinding.None)

@@ -35,7 +35,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders.Builtin
             constants.Color = mat.DiffuseColor.ToVector3();
             constants.Brightness = mat.Brightness;
             constants.Alpha = mat.CombinedAlpha;
-            constants.Depth = renderer.RenderMode == DisplayDimensionMode.Dimension_3D ? ((IDepthRenderer)renderer).Depth : 0.0f;
+            constants.Depth = renderer.RenderMode == DisplayDimensionMode.Mode2D ? ((IDepthRenderer)renderer).Depth : 0.0f;
 
             var xform = (renderer as Renderer).Transform;
             xform.Transpose();

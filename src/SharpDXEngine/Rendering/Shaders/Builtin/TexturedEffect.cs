@@ -28,7 +28,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders.Builtin
             constants.Color = mtl.DiffuseColor.ToVector3();
             constants.Brightness = mtl.Brightness;
             constants.Alpha = mtl.CombinedAlpha;
-            constants.Depth = renderer.RenderMode == DisplayDimensionMode.Stereo ? ((IDepthRenderer)renderer).Depth : 0;
+            constants.Depth = renderer.RenderMode == DisplayDimensionMode.Mode2D ? ((IDepthRenderer)renderer).Depth : 0;
             Matrix transformMatrix = ((Renderer)renderer).Transform;
             transformMatrix.Transpose();
             constants.World = transformMatrix;
@@ -60,7 +60,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders.Builtin
                 fixed (float* arr = constants.BrightnessDepthAlphaThreshold)
                 {
                     arr[instanceIndex * 4 + 0] = mtl.Brightness;
-                    arr[instanceIndex * 4 + 1] = renderer.RenderMode == DisplayDimensionMode.Stereo ? ((IDepthRenderer)renderer).Depth : 0;
+                    arr[instanceIndex * 4 + 1] = renderer.RenderMode == DisplayDimensionMode.Mode2D ? ((IDepthRenderer)renderer).Depth : 0;
                     arr[instanceIndex * 4 + 2] = mtl.AlphaThreshold;
                     arr[instanceIndex * 4 + 3] = 0;
                 }
