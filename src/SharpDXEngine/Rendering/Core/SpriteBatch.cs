@@ -131,7 +131,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
             var state = context.State;
             state.VertexShader = vertexShader.VertexShader;
             state.PixelShader = _effect.GetPixelShader(ShaderTechnique.Default).PixelShader;
-            state.SetConstantBuffer(0, ConstantBufferBinding.VertexShader, context.ConstantBufferPerFrame2D.Buffer);
+            state.SetConstantBuffer((int)ConstantBufferIndex.PerFrame, ConstantBufferBinding.VertexShader, context.ConstantBufferPerFrame2D.Buffer);
             state.SetShaderResourceView(0, _texture);
             state.InputLayout = _inputLayout;
             state.DepthBufferMode = DepthMode;

@@ -45,12 +45,12 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderLists
                 ProcessBucket(visitor, nodeList, lastIdx, nodeList.Count - 1, layer2D);
         }
 
-        private static void ProcessBucket(IDefaultSceneGraphVisitor visitor, IReadOnlyList<RenderListNode> nodeList, int lastIdx, int idx, int layer2D)
+        private static void ProcessBucket(IDefaultSceneGraphVisitor visitor, IReadOnlyList<RenderListNode> nodeList, int first, int last, int layer2D)
         {
             var addOrder = 0;
-            while (lastIdx <= idx)
+            while (first <= last)
             {
-                var node = nodeList[lastIdx++];
+                var node = nodeList[first++];
                 if (node.Renderer.RenderMode == DisplayDimensionMode.Mode2D)
                 {
                     node.AddOrder = addOrder++;

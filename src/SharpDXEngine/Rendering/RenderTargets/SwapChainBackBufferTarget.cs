@@ -76,9 +76,9 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
                 // Otherwise, create a new one using the same adapter as the existing Direct3D device.
                 SwapChainDescription1 desc;
                 CreateSwapChainDescription(out desc);
-                using (var device1 = DeviceManager.Device3D.QueryInterface<DXGI.Device2>())
-                using (var dxdevice = device1.Adapter)
-                using (var factory2 = dxdevice.GetParent<Factory2>())
+                using (var dxgiDevice = DeviceManager.Device3D.QueryInterface<DXGI.Device2>())
+                using (var adapter = dxgiDevice.Adapter)
+                using (var factory2 = adapter.GetParent<Factory2>())
                 {
                     try
                     {
@@ -91,7 +91,7 @@ namespace Torrarex.SharpDXEngine.Rendering.RenderTargets
                         SwapChain = ToDispose(CreateSwapChain(factory2, DeviceManager.Device3D, desc));
                     }
 
-                    device1.MaximumFrameLatency = 3;
+                    dxgiDevice.MaximumFrameLatency = 3;
                 }
             }
 

@@ -46,7 +46,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers
         #endregion
 
 
-        /// /// Sets/ the hardware representation for the geometry.
+        // Sets the hardware representation for the geometry.
         protected override IGeometry InitializeGeometry()
         {
             return ModelPkg.Geometry;
@@ -224,14 +224,14 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers
         // Gets a compatible input layout from the vertex input description and the shader to render.
         protected InputLayout GetVertexLayout(IMaterialImplementation material, ShaderTechnique technique, RenderDeviceManager deviceManager)
         {
-            IShaderEffect imageEffect = GetEffectForInputLayout(material);
+            IShaderEffect effect = GetEffectForInputLayout(material);
 
-            if (imageEffect == null || !imageEffect.IsLoaded)
+            if (effect == null || !effect.IsLoaded)
             {
                 return null;
             }
 
-            string key = imageEffect.GetType() + "-" + Geometry.VertexDesc.Name;
+            string key = effect.GetType() + "-" + Geometry.VertexDesc.Name;
 
             if (CachedInputLayouts.ContainsKey(key))
             {
@@ -242,7 +242,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers
 
             try
             {
-                inputLayout = new InputLayout(deviceManager.Device3D, imageEffect.GetVertexShader(technique).Bytecode, Geometry.VertexDesc.InputElements);
+                inputLayout = new InputLayout(deviceManager.Device3D, effect.GetVertexShader(technique).Bytecode, Geometry.VertexDesc.InputElements);
                 CachedInputLayouts[key] = inputLayout;
             }
             catch (Exception ex)
@@ -458,7 +458,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers
         {
             DynamicTrailBufferGeometry bufferGeometry = EngineManagers.GeometryProvider.GetObject(typeof(DynamicTrailBufferGeometry)) as DynamicTrailBufferGeometry;
 
-            bufferGeometry.ResizeBuffer(MaxTrailPoints * 2, 0);
+            bufferGeometry.ResizeBuffer(MaxTrailPoints * DynamicTrailBufferGeometry.VerticesPerTrailPoint, 0);
 
             return bufferGeometry;
         }
@@ -488,7 +488,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers
             int currentOffset;
             int vertexCount = 0;
 
-            dynamicGeometry.Lock(TrailPoints.Count * 2, out currentOffset);
+            dynamicGeometry.Lock(TrailPoints.Count * DynamicTrailBufferGeometry.VerticesPerTrailPoint, out currentOffset);
 
             int startingOffset = currentOffset;
 
@@ -513,7 +513,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers
                 dynamicGeometry.VertexData[currentOffset].Color = vertexColor;
                 dynamicGeometry.VertexData[currentOffset++].TexCoord = trailUVs[CurrentUvSet, 1];
 
-                vertexCount += 2;
+                vertexCount += DynamicTrailBufferGeometry.VerticesPerTrailPoint;
 
                 CurrentUvSet = (CurrentUvSet + 1) % 2;
             }

@@ -7,7 +7,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
     public struct LightedConstantsPerObject
     {
         // World Matrix
-        [FieldOffset(4 * 0)]
+        [FieldOffset(0)]
         public Matrix World;
 
         [FieldOffset(64)]

@@ -31,7 +31,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
 		private TConstants Constants;
 		private TInstancedConstants InstancedConstants;
 
-		private ShaderTechniqueData[] Techniques = new ShaderTechniqueData[2];
+		private ShaderTechniqueData[] Techniques = new ShaderTechniqueData[(int)ShaderTechnique.Num];
 		
 		// Per object, not directly in-editor customizable
 		private DynamicConstantBuffer<TConstants> ConstantBuffer;
@@ -160,7 +160,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
 			// Update dynamic constant buffers
 			ReadConstants(renderer, material, technique, ref Constants);
 			ConstantBuffer.UpdateValue(ref Constants, context);
-			context.State.SetConstantBuffer(1, PerObjectConstantsBinding, ConstantBuffer.Buffer);
+			context.State.SetConstantBuffer((int)ConstantBufferIndex.PerObject, PerObjectConstantsBinding, ConstantBuffer.Buffer);
 
 			return true;
 		}
@@ -178,7 +178,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
 			for (int i = 0; i < renderers.Count; i++)
 				ReadInstanceConstants(i, renderers[i], materials[i], technique, ref InstancedConstants);
 			InstancedConstantBuffer.UpdateValue(ref InstancedConstants, context);
-			context.State.SetConstantBuffer(1, PerObjectConstantsBinding, InstancedConstantBuffer.Buffer);
+			context.State.SetConstantBuffer((int)ConstantBufferIndex.PerObject, PerObjectConstantsBinding, InstancedConstantBuffer.Buffer);
 
 			return true;
 		}
@@ -186,8 +186,8 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
 		private bool PrepareApply(IRenderer renderer, IMaterial material, ShaderTechnique technique, RenderContext context)
 		{
 			// Select current pixel/vertex shader
-			var effect = Techniques[(int)technique];
-			if (effect == null)
+			var tech = Techniques[(int)technique];
+			if (tech == null)
 				return false;
 
 			var stateManager = context.State;
@@ -195,14 +195,14 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders
 			// State update
 
 			var frameCBuffer = renderer.RenderMode == DisplayDimensionMode.Mode2D ? context.ConstantBufferPerFrame2D.Buffer : context.ConstantBufferPerFrame3D.Buffer;
-			stateManager.VertexShader = (effect.VertexShaderData.VertexShader);
-			stateManager.PixelShader = (effect.PixelShaderData.PixelShader);
+			stateManager.VertexShader = (tech.VertexShaderData.VertexShader);
+			stateManager.PixelShader = (tech.PixelShaderData.PixelShader);
 			if (PerFrameConstantsBinding != ConstantBufferBinding.None)
-				stateManager.SetConstantBuffer(0, PerFrameConstantsBinding, frameCBuffer);
+				stateManager.SetConstantBuffer((int)ConstantBufferIndex.PerFrame, PerFrameConstantsBinding, frameCBuffer);
 			if (LightDataConstantsBinding != ConstantBufferBinding.None)
 			{
 				context.ActiveLightCollection.UpdateForMaterial(material, context);
-				stateManager.SetConstantBuffer(2, LightDataConstantsBinding, context.ActiveLightCollection.Buffer);
+				stateManager.SetConstantBuffer((int)ConstantBufferIndex.LightData, LightDataConstantsBinding, context.ActiveLightCollection.Buffer);
 			}
 
 			return true;

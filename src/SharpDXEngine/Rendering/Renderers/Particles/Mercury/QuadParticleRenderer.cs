@@ -47,7 +47,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers.Particles.Mercury {
 
             // Lock buffer and get offset
             var geometry = Geometry as DynamicQuadBufferGeometry;
-            geometry.Lock(emitter.ActiveParticlesCount * 4, out var offset);
+            geometry.Lock(emitter.ActiveParticlesCount * QuadGeometryData.VerticesPerQuad, out var offset);
 
             var initialOffset = offset;
             int numVertices = 0;
@@ -120,8 +120,8 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers.Particles.Mercury {
                 rotationMatrix.M33 = cosy*cosx;
 
                 // Construct billboard matrix (so that the quadrilateral faces camera) if needed
-                var scale1 = emitter.BillboardStyle;
-                if (scale1 == BillboardStyle.AffectingRotation) {
+                var billboardStyle = emitter.BillboardStyle;
+                if (billboardStyle == BillboardStyle.AffectingRotation) {
                     rotationMatrix.M41 = position.X;
                     rotationMatrix.M42 = position.Y;
                     rotationMatrix.M43 = position.Z;
@@ -162,13 +162,13 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers.Particles.Mercury {
                 var vert2 = new Vector4(worldPos2, 1f);
                 var vert3 = new Vector4(worldPos3, 1f);
 
-                if (offset + 4 <= geometry.VertexData.Length) { // Ensure that there's enough space for next particle (quad vertices)
+                if (offset + QuadGeometryData.VerticesPerQuad <= geometry.VertexData.Length) { // Ensure that there's enough space for next particle (quad vertices)
                     // Set vertex data
                     geometry.VertexData[offset++].UpdateData(ref vert0, ref clr, ref uv0);
                     geometry.VertexData[offset++].UpdateData(ref vert1, ref clr, ref uv1);
                     geometry.VertexData[offset++].UpdateData(ref vert2, ref clr, ref uv2);
                     geometry.VertexData[offset++].UpdateData(ref vert3, ref clr, ref uv3);
-                    numVertices += 4;
+                    numVertices += QuadGeometryData.VerticesPerQuad;
                 }
             } while (iterator.MoveNextReadOnly(ref particle));
 
@@ -188,7 +188,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Renderers.Particles.Mercury {
         protected override IGeometry InitializeGeometry() {
             DynamicQuadBufferGeometry geometry =
                 GameEngine.Core.EngineManagers.GeometryProvider.GetObject(typeof(DynamicQuadBufferGeometry)) as DynamicQuadBufferGeometry;
-            geometry.ResizeBuffer(MaxParticles * 4, MaxParticles * 6);
+            geometry.ResizeBuffer(MaxParticles * QuadGeometryData.VerticesPerQuad, MaxParticles * QuadGeometryData.IndicesPerQuad);
             return geometry;
         }
 
