@@ -13,8 +13,8 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders.Builtin
         private readonly string VertexShaderPath;
         private readonly string PixelShaderPath;
 
-        protected LightedTexturedEffect(ConstantBufferBinding objectConstantBinding, ConstantBufferBinding lightingType, string vertexShaderPath, string pixelShaderPath) : 
-            base(ConstantBufferBinding.VertexShader, objectConstantBinding, lightingType)
+        protected LightedTexturedEffect(ConstantBufferBinding objectConstantBinding, ConstantBufferBinding lightDataConstantsBinding, string vertexShaderPath, string pixelShaderPath) : 
+            base(ConstantBufferBinding.VertexShader, objectConstantBinding, lightDataConstantsBinding)
         {
             VertexShaderPath = vertexShaderPath;
             PixelShaderPath = pixelShaderPath;
@@ -35,27 +35,27 @@ namespace Torrarex.SharpDXEngine.Rendering.Shaders.Builtin
             ref LightedConstantsPerObject constants
             )
         {
-            var mat = material as ITexturedMaterialImplementation;
-            var mat2 = material as ILightedMaterial;
-            constants.DiffuseColor = mat2.DiffuseColor.ToVector3();
-            constants.EmissiveColor = mat2.EmissiveColor.ToVector3();
-            constants.SpecularColor = mat2.SpecularColor.ToVector3();
-            constants.SpecularPower = mat2.SpecularPower;
+            var texturedMaterial = material as ITexturedMaterialImplementation;
+            var lightedMaterial = material as ILightedMaterial;
+            constants.DiffuseColor = lightedMaterial.DiffuseColor.ToVector3();
+            constants.EmissiveColor = lightedMaterial.EmissiveColor.ToVector3();
+            constants.SpecularColor = lightedMaterial.SpecularColor.ToVector3();
+            constants.SpecularPower = lightedMaterial.SpecularPower;
 
             var xform = (renderer as Renderer).Transform;
             xform.Transpose();
             constants.World = xform;
 
             Rectangle frame;
-            mat.GetTextureFrame(out frame);
+            texturedMaterial.GetTextureFrame(out frame);
             constants.TextureWindow = new Vector4(
-                (mat.TexturePkg.BaseFrame.X + frame.X) / mat.TexturePkg.Description.Width,
-                (mat.TexturePkg.BaseFrame.Y + frame.Y) / mat.TexturePkg.Description.Height,
-                (frame.Width) / mat.TexturePkg.Description.Width,
-                (frame.Height) / mat.TexturePkg.Description.Height);
-            constants.Brightness = mat.Brightness;
-            constants.Alpha = mat.CombinedAlpha;
-            constants.AlphaThreshold = mat.AlphaThreshold;
+                (texturedMaterial.TexturePkg.BaseFrame.X + frame.X) / texturedMaterial.TexturePkg.Description.Width,
+                (texturedMaterial.TexturePkg.BaseFrame.Y + frame.Y) / texturedMaterial.TexturePkg.Description.Height,
+                (frame.Width) / texturedMaterial.TexturePkg.Description.Width,
+                (frame.Height) / texturedMaterial.TexturePkg.Description.Height);
+            constants.Brightness = texturedMaterial.Brightness;
+            constants.Alpha = texturedMaterial.CombinedAlpha;
+            constants.AlphaThreshold = texturedMaterial.AlphaThreshold;
         }
 
         protected override void ReadInstanceConstants(
