@@ -23,8 +23,3 @@ namespace Torrarex.Win10.Core.Performance
 {
     internal static class NamespaceMarker { }
 }
-
-namespace GameSchema
-{
-    internal static class NamespaceMarker { }
-}

@@ -16,7 +16,6 @@ using BitmapRenderTarget =SharpDX.Direct2D1.BitmapRenderTarget;
 using BitmapOptions = SharpDX.Direct2D1.BitmapOptions;
 using DeviceContext = SharpDX.Direct2D1.DeviceContext;
 using Device = SharpDX.Direct3D11.Device;
-using ID3D11Texture2D = SharpDX.Direct3D11.Texture2D;
 using AlphaMode = SharpDX.Direct2D1.AlphaMode;
 using Format = SharpDX.DXGI.Format;
 
@@ -131,8 +130,8 @@ namespace Torrarex.SharpDXEngine.Gui.D2DRenderingSystem
 
             // create bitmap cache
 
-            var textureFactory = EngineManagers.Resources.GetResource(request.Image);
-            var package = textureFactory?.Read<Texture2DResourcePackage>();
+            var textureHandle = EngineManagers.Resources.GetResource(request.Image);
+            var package = textureHandle?.Read<Texture2DResourcePackage>();
 
             if (package != null)
             {

@@ -201,14 +201,14 @@ namespace Torrarex.SharpDXEngine.Rendering.Core
                   int height = (int)(stream.Length / map.Pitch);
                   data = new byte[surface.Description.Width * surface.Description.Height * 4];
 
-                  int j = 0;
+                  int dataIndex = 0;
                   int rowLen = surface.Description.Width * 4;
                   for (int i = 0; i < height; i++)
                   {
-                     for (int j2 = 0; j2 < map.Pitch; j2++)
+                     for (int rowByte = 0; rowByte < map.Pitch; rowByte++)
                      {
-                        if (j2 < rowLen)
-                           data[j++] = stream.Read<byte>();
+                        if (rowByte < rowLen)
+                           data[dataIndex++] = stream.Read<byte>();
                         else
                            stream.Read<byte>();
                      }

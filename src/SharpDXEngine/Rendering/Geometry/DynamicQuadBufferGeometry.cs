@@ -4,20 +4,18 @@ namespace Torrarex.SharpDXEngine.Rendering.Geometry
     using Maths = GameEngine.Maths;
     using GameEngine.Cinematography;
     using Core;
-    using GameSchema;
     using Vertices;
     using SharpDX.Direct3D;
-    using Vertices;
 
 
     public class DynamicQuadBufferGeometry : DynamicBufferGeometry<VertexPositionColorTexture>
     {
         public DynamicQuadBufferGeometry() : base(0, 0) { }
-        public DynamicQuadBufferGeometry(int maxQuads) : base(maxQuads * 4, maxQuads * 6) { }
+        public DynamicQuadBufferGeometry(int maxQuads) : base(maxQuads * QuadGeometryData.VerticesPerQuad, maxQuads * QuadGeometryData.IndicesPerQuad) { }
 
         protected override void SetBufferData(out IVertexDescription vertexDesc, out PrimitiveTopology topology)
         {
-            var numQuads = this.NumVertices / 4;
+            var numQuads = this.NumVertices / QuadGeometryData.VerticesPerQuad;
             var quadData = new VertexPositionColorTexture[]
             {
                 new VertexPositionColorTexture(QuadGeometryData.VertexPosition0, new Maths.Color4(1.0f), QuadGeometryData.Uv0),
@@ -27,7 +25,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Geometry
             };
 
             for (int v = 0; v < this.NumVertices; ++v)
-                this.VertexData[v] = quadData[v % 4];
+                this.VertexData[v] = quadData[v % QuadGeometryData.VerticesPerQuad];
 
             int iVertex = 0;
             int iIndex = 0;
@@ -42,7 +40,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Geometry
                 this.IndexData[iIndex++] = (ushort)(iVertex + 3);
                 this.IndexData[iIndex++] = (ushort)(iVertex + 1);
 
-                iVertex += 4;
+                iVertex += QuadGeometryData.VerticesPerQuad;
             }
 
             vertexDesc = VertexPositionColorTexture.Desc;

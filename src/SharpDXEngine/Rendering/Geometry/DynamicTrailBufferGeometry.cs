@@ -4,7 +4,6 @@ namespace Torrarex.SharpDXEngine.Rendering.Geometry
     using Maths = GameEngine.Maths;
     using GameEngine.Cinematography;
     using Core;
-    using GameSchema;
     using Vertices;
     using SharpDX.Direct3D;
 

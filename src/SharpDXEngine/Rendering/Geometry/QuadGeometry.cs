@@ -3,7 +3,6 @@ namespace Torrarex.SharpDXEngine.Rendering.Geometry
     using Maths = GameEngine.Maths;
     using Core;
     using GameEngine.Rendering;
-    using GameSchema;
     using Vertices;
     using GameEngine.Cinematography;
     using SharpDX.Direct3D;

@@ -4,18 +4,17 @@ namespace Torrarex.SharpDXEngine.Rendering.Geometry
     using Maths = GameEngine.Maths;
     using GameEngine.Cinematography;
     using Core;
-    using GameSchema;
     using Vertices;
     using SharpDX.Direct3D;
 
     public class SpriteBatchBufferGeometry : DynamicBufferGeometry<VertexSpriteBatch>
     {
         public SpriteBatchBufferGeometry() : base(0, 0) { }
-        public SpriteBatchBufferGeometry(int maxQuads) : base(maxQuads * 4, maxQuads * 6) { }
+        public SpriteBatchBufferGeometry(int maxQuads) : base(maxQuads * QuadGeometryData.VerticesPerQuad, maxQuads * QuadGeometryData.IndicesPerQuad) { }
 
         protected override void SetBufferData(out IVertexDescription vertexDesc, out PrimitiveTopology topology)
         {
-            var numQuads = this.NumVertices / 4;
+            var numQuads = this.NumVertices / QuadGeometryData.VerticesPerQuad;
             var quadData = new VertexSpriteBatch[]
             {
                 new VertexSpriteBatch(QuadGeometryData.VertexPosition0, new Maths.Color4(1.0f), QuadGeometryData.Uv0),
@@ -25,7 +24,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Geometry
             };
 
             for (int v = 0; v < this.NumVertices; ++v)
-                this.VertexData[v] = quadData[v % 4];
+                this.VertexData[v] = quadData[v % QuadGeometryData.VerticesPerQuad];
 
             int iVertex = 0;
             int iIndex = 0;
@@ -40,7 +39,7 @@ namespace Torrarex.SharpDXEngine.Rendering.Geometry
                 this.IndexData[iIndex++] = (ushort)(iVertex + 3);
                 this.IndexData[iIndex++] = (ushort)(iVertex + 1);
 
-                iVertex += 4;
+                iVertex += QuadGeometryData.VerticesPerQuad;
             }
 
             vertexDesc = VertexSpriteBatch.Desc;

@@ -38,7 +38,7 @@ namespace Torrarex.SharpDXEngine.Gui.D3DRenderingSystem
     /// <returns />
     public TBaseEntityType Get(string name)
     {
-      return (TBaseEntityType)this._entityCache[name];
+      return this._entityCache[name];
     }
 
     /// <summary>
