@@ -51,7 +51,9 @@ namespace Torrarex.GameEngine.Particles.Mercury
 
         public void SetFinalWorld(ref Matrix baseMatrix)
         {
-            foreach (var proxy in Proxies ?? new List<ParticleEffectProxy>())
+            if (Proxies == null)
+                return;
+            foreach (var proxy in Proxies)
             {
                 proxy.FinalWorld = proxy.World * baseMatrix;
             }
